@@ -54,7 +54,7 @@ namespace  CS
 						Messagebox mb = MessageboxManager.Instance.Show(TextDataManager.Instance.GetData(15092u, true), Messagebox.Buttons.OK);
 						mb.HandleResult += delegate(Messagebox.Result res, object data)
 						{
-							Application.Quit();
+							UnityEngine.Application.Quit();
 						};
 						// Stops further checks so the limit box appears once; quitting waits for
 						// its dismissal.

@@ -78,8 +78,8 @@ namespace CS {
             if (loader == null) {
                 // Only an editor run with simulatable set gets the simulated loader; device builds
                 // on Android and iOS use the native loader, other platforms the standard one.
-                if (!Application.isEditor || !simulatable) {
-                    if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer) {
+                if (!UnityEngine.Application.isEditor || !simulatable) {
+                    if (UnityEngine.Application.platform == RuntimePlatform.Android || UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer) {
                         loader = new AssetBundleLoaderNative(name);
                     } else {
                         loader = new AssetBundleLoaderStandard(name);

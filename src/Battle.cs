@@ -396,8 +396,8 @@ namespace CS
             {
                 EquipmentData data = EquipmentDataManager.Instance.GetData(kind);
                 // Armor and helmets get ItemArmor; other equipment subtypes get ItemEquipment.
-                if( data.mSubType == (int)ItemEquipmentSubType.IES_ARMOR ||
-                    data.mSubType == (int)ItemEquipmentSubType.IES_HELMET)
+                if( data.mSubType == (int)EquipmentType.ET_VEST ||
+                    data.mSubType == (int)EquipmentType.ET_HELMET)
                     item = new ItemArmor(id, data);
                 else
                     item = new ItemEquipment(id, data);
@@ -644,15 +644,15 @@ namespace CS
         {
             Throwable throwable = null;
             ItemThrowable item = thrower.GetWeapon() as ItemThrowable;
-            if(item.GetSubType() == (int)ItemThrowableSubType.ITS_FRAGGRENADE)
+            if(item.GetSubType() == (int)ThrowableType.TT_FRAG_GRENADE)
             {
                 throwable = new FragGrenade(thrower, id);
             }
-            else if(item.GetSubType() == (int)ItemThrowableSubType.ITS_INCENDIARYGRENADE)
+            else if(item.GetSubType() == (int)ThrowableType.TT_INCENDIARY_GRENADE)
             {
                 throwable = new IncendiaryGrenade(thrower, id);
             }
-            else if (item.GetSubType() == (int)ItemThrowableSubType.ITS_SMOKEGRENADE)
+            else if (item.GetSubType() == (int)ThrowableType.TT_SMOKE_GRENADE)
             {
                 throwable = new SmokeGrenade(thrower, id);
             }

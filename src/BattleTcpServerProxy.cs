@@ -21,8 +21,8 @@ namespace CS
 			if (stage != null)
             {
 				Battle battle = stage.GetBattle();
-				// A disconnect once the battle reaches Ending is left alone.
-				if(battle != null && battle.GetState() < Battle.State.Ending)
+				// A disconnect once the battle reaches ENDED is left alone.
+				if(battle != null && battle.GetState() < Battle.State.ENDED)
                 {
 					ServerProxyManager.Instance.DisconnectAll();
 					StageManager.Instance.SetCurrentStage<StageLogin>();
@@ -66,7 +66,7 @@ namespace CS
 		{
 			NetErrorCode err = (NetErrorCode)br.ReadUInt16();
 
-			if (err == NetErrorCode.NONE)
+			if (err == NetErrorCode.ERR_NULL)
 			{
 				// Read order is port, session ID, then battle info.
 				int serverUdpPort = (int)br.ReadUInt32();

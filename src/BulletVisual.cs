@@ -36,7 +36,7 @@ namespace CS
                 flame.transform.SetParent(mGameObject.transform, false);
 
             }
-            else if(mBullet.GetData().mSubType == (byte) WeaponSubType.WST_PISTOL)
+            else if(mBullet.GetData().mSubType == (byte) GunSubType.GST_PISTOL)
             {
                 GameObject bullet = Object.Instantiate(AssetBundleManager.Instance.Retrieve(AssetBundleNames.Effect).GetAsset<GameObject>("CS_Effect_Missle_Pistol")) as GameObject;
                 bullet.transform.SetParent(mGameObject.transform, false);
@@ -67,7 +67,7 @@ namespace CS
 
         public void Update(float deltaTime)
         {
-            if (mGameObject != null && mBullet.GetState() == BulletState.BS_FLYING)
+            if (mGameObject != null && mBullet.GetState() == Bullet.State.SPAWN)
             {
                 // Position snaps to the bullet's last position only after drifting more than
                 // mMissileUpdateDistance, not every frame.

@@ -76,7 +76,7 @@ namespace CS
             if(channel == ChatChannel.CC_WHISPER)
             {
                 NetErrorCode ret = (NetErrorCode)br.ReadUInt16();
-                if (ret != NetErrorCode.ERR_SUCCESSED)
+                if (ret != NetErrorCode.ERR_NULL)
                 {
                     return ret;
                 }
@@ -111,7 +111,7 @@ namespace CS
 
             mChats.Add(chat);
 
-            return NetErrorCode.ERR_SUCCESSED;
+            return NetErrorCode.ERR_NULL;
         }
 
         public List<Chat> GetChats()

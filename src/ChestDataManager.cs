@@ -141,32 +141,32 @@ namespace CS
 			{
 				for (UInt16 i = 0; i < pair.Value.mLoots.Length; ++i)
 				{
-					if(!UnityEngine.Mathf.Approximately(pair.Value.mLoots[i].mChance, 0.0f) && pair.Value.mLoots[i].mReward.mType == (UInt16)ChestRewardType.None)
+					if(!UnityEngine.Mathf.Approximately(pair.Value.mLoots[i].mChance, 0.0f) && pair.Value.mLoots[i].mReward.mType == (UInt16)RewardType.RT_NONE)
 						UnityEngine.Debug.LogWarning("Chest data with invalid loot type: " + pair.Value.mKind + ", " + pair.Value.mLoots[i].mReward.mType + ".");
 
-					if(pair.Value.mLoots[i].mReward.mType == (UInt16)ChestRewardType.Skin)
+					if(pair.Value.mLoots[i].mReward.mType == (UInt16)RewardType.RT_SKIN)
 					{
 						if(SkinDataManager.Instance.GetData(pair.Value.mLoots[i].mReward.mData[0]) == null)
 							UnityEngine.Debug.LogWarning("Chest data with invalid skin loot: " + pair.Value.mKind + ", " + pair.Value.mLoots[i].mReward.mData[0] + ".");
 					}
-					else if(pair.Value.mLoots[i].mReward.mType == (UInt16)ChestRewardType.Unit)
+					else if(pair.Value.mLoots[i].mReward.mType == (UInt16)RewardType.RT_CHARACTER)
 					{
 						if(UnitDataManager.Instance.GetData(pair.Value.mLoots[i].mReward.mData[0]) == null)
 							UnityEngine.Debug.LogWarning("Chest data with invalid character loot: " + pair.Value.mKind + ", " + pair.Value.mLoots[i].mReward.mData[0] + ".");
 					}
-					else if(pair.Value.mLoots[i].mReward.mType == (UInt16)ChestRewardType.Chest)
+					else if(pair.Value.mLoots[i].mReward.mType == (UInt16)RewardType.RT_CHEST)
 					{
 						// Chest rewards are checked against this same table, so a chest may refer
 						// to any chest loaded in the same pass, including itself.
 						if(Instance.GetData(pair.Value.mLoots[i].mReward.mData[0]) == null)
 							UnityEngine.Debug.LogWarning("Chest data with invalid chest loot: " + pair.Value.mKind + ", " + pair.Value.mLoots[i].mReward.mData[0] + ".");
 					}
-					else if(pair.Value.mLoots[i].mReward.mType == (UInt16)ChestRewardType.Badge)
+					else if(pair.Value.mLoots[i].mReward.mType == (UInt16)RewardType.RT_BADGE)
 					{
 						if(BadgeDataManager.Instance.GetData(pair.Value.mLoots[i].mReward.mData[0]) == null)
 							UnityEngine.Debug.LogWarning("Chest data with invalid badge loot: " + pair.Value.mKind + ", " + pair.Value.mLoots[i].mReward.mData[0] + ".");
 					}
-					else if(pair.Value.mLoots[i].mReward.mType == (UInt16)ChestRewardType.Chip)
+					else if(pair.Value.mLoots[i].mReward.mType == (UInt16)RewardType.RT_CHIP)
 					{
 						if(ChipDataManager.Instance.GetData(pair.Value.mLoots[i].mReward.mData[0]) == null)
 							UnityEngine.Debug.LogWarning("Chest data with invalid chip loot: " + pair.Value.mKind + ", " + pair.Value.mLoots[i].mReward.mData[0] + ".");
@@ -176,7 +176,7 @@ namespace CS
 
 			foreach(System.Collections.Generic.KeyValuePair<UInt32, ChestData> pair in mDataList)
 			{
-				if(pair.Value.mType == (UInt16)ChestType.Premium)
+				if(pair.Value.mType == (UInt16)ChestType.CT_PREMIUM)
 				{
 					UInt16 purchaseIndex = Utility.GetPremiumChestPurchaseIndex(pair.Value.mKind);
 					if(purchaseIndex >= Defines.CHEST_PREMIUM_PURCHASE_COUNT)

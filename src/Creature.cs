@@ -427,8 +427,8 @@ public class Creature
 
         mRigidbody.velocity = Vector3.zero;
 
-        // At WIN or later states no new movement is added, so the creature stops.
-        if (mBattle.GetState () < Battle.State.WIN)
+        // At ENDED or later states no new movement is added, so the creature stops.
+        if (mBattle.GetState () < Battle.State.ENDED)
         {
             Vector3 move = Vector3.zero;
 
@@ -518,7 +518,7 @@ public class Creature
 
     protected void UpdateTurn (float deltaTime)
     {
-        if (mBattle.GetState () < Battle.State.WIN)
+        if (mBattle.GetState () < Battle.State.ENDED)
         {
             if (mTarget != null)
             {

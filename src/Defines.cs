@@ -164,6 +164,16 @@ namespace CS
 		public static ushort BATTLE_SCORE_WINNER_RANK = 1;
 		public static ushort BATTLE_SCORE_TOP_RANK = 5;
 		public static long BATTLE_REWARD_TUTORIAL = 666L;
+		public static ushort BATTLE_MODE_SOLO = (ushort)BattleMode.BM_SURVIVAL_SOLO;
+		public static ushort BATTLE_MODE_DUO = (ushort)BattleMode.BM_SURVIVAL_DUO;
+		public static ushort BATTLE_MODE_SQUAD = (ushort)BattleMode.BM_SURVIVAL_SQUAD;
+		public static ushort BATTLE_MODE_TUTORIAL = (ushort)BattleMode.BM_TUTORIAL;
+		public static ushort BATTLE_MODE_DEATHMATCH = (ushort)BattleMode.BM_DEATHMATCH;
+		public static ushort BATTLE_MODE_ZOMBIE = (ushort)BattleMode.BM_ZOMBIE;
+		/// <summary>
+		/// Number of teams in a deathmatch: the local team and the opposing one.
+		/// </summary>
+		public static int VTEAM_NUM = 2;
 		public static ushort DEFAULT_LEVEL = 1;
 		public static long EXPERIENCE_RECEIVE_LIMIT_DAILY = 4500L;
 		public static ushort LADDER_UNLOCK_LEVEL = 0;
@@ -218,6 +228,9 @@ namespace CS
 		public static ushort CHEST_LOOTS = 254;
 		public static ushort CHEST_PREMIUM_PURCHASE_COUNT = 3;
 		public static ushort CHEST_PREMIUM_PURCHASE_FIRST_TIME_EXTRA = 1;
+		public static ushort CHEST_PREMIUM = (ushort)ChestType.CT_PREMIUM;
+		public static ushort CHIP_CHARACTER = (ushort)ChipType.CPT_CHARACTER;
+		public static ushort CHIP_BADGE = (ushort)ChipType.CPT_BADGE;
 		/// <summary>
 		/// Paired by index with ChestPurchaseBatchCountExtra, which has two entries, all zero.
 		/// </summary>
@@ -282,6 +295,13 @@ namespace CS
 			{ 100000L, 80000L, 60000L, 40000L, 20000L }
 		};
 		public static ushort REWARD_DATA_SIZE = 2;
+		/// <summary>
+		/// AccountInfo.mFirstRechargeStatus: NULL before the first recharge, NONEED once recharged
+		/// (the bonus can be received), RECEIVED after the bonus was taken.
+		/// </summary>
+		public static ushort FIRST_RECHARGE_STATUS_NULL = 0;
+		public static ushort FIRST_RECHARGE_STATUS_NONEED = 1;
+		public static ushort FIRST_RECHARGE_STATUS_RECEIVED = 2;
 		/// <summary>
 		/// FirstRechargeRewardType, FirstRechargeRewardData0 and FirstRechargeRewardData1 are read
 		/// by the same index and must all keep seven entries.

@@ -294,7 +294,7 @@ namespace CS
                     // rows never shift up to fill gaps.
                     for (ushort i = 0; i < mStat.Length; i++)
                     {
-                        if (badge.GetInstance().mStats.mStat[i].mType != (uint)BadgeStat.NULL)
+                        if (badge.GetInstance().mStats.mStat[i].mType != (uint)BadgeStat.None)
                         {
                             string name = Utility.GetBadgeStatName((BadgeStat)badge.GetInstance().mStats.mStat[i].mType);
                             // The value is formatted from the stat type and the badge level, not

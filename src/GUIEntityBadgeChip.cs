@@ -63,7 +63,7 @@ namespace CS
 				var data = ChipDataManager.Instance.GetData(c.GetInstance().mKind);
 				// Only badge fragments with a positive count are listed; chips with no chip data
 				// are skipped so the sort below can read their data.
-				if ((data == null) || (data.mType != (game_database.ChipType)CHIP_TYPE.UNIT_BADGE) || (c.GetInstance().mCount <= 0))
+				if ((data == null) || (data.mType != (ushort)ChipType.CPT_BADGE) || (c.GetInstance().mCount <= 0))
 				{
 					continue;
 				}

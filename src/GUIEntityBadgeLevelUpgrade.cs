@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using System;
 using System.Collections.Generic;
-using TextDefines = DataTableKeys.Text;
 
 namespace CS
 {
@@ -600,7 +599,7 @@ namespace CS
 		public static void RequestBadgeRankUpgrade(uint badge, List<KeyValuePair<ushort, long>> materials)
 		{
 			NetPacket packet = new NetPacket();
-			packet.Push((ushort)MessageType.BADGE_RANK_UPGRADE_REQ);
+			packet.Push((ushort)NetMessage.MSG_BADGE_LEVEL_UPGRADE);
 			packet.Push(badge);
 			packet.Push((ushort)materials.Count);
 			

@@ -3,7 +3,6 @@ namespace CS
 	using System;
 	using System.Collections;
 
-	using Guild;
 	
 	/// <summary>
 	/// Modal popup that plays the rank-up result; SetData must be called after Initialise, since it

@@ -1,8 +1,6 @@
 namespace CS
 {
     using System;
-	using Map;
-	using Guild;
 	
     /// <summary>
     /// Compares the badge's current ability with a rerolled one; Apply sends the confirm and
@@ -141,7 +139,7 @@ namespace CS
 			// The packet holds the attribute id as a ushort, then the badge instance id;
 			// UpdateHeader must run after the last Push so the header matches the contents.
 			NetPacket packet				= new NetPacket();
-			packet.Push( (ushort)CASAttribute.BADGE_REFORGE_REQUEST );
+			packet.Push( (ushort)NetMessage.MSG_BADGE_REFORGE );
 			packet.Push( badge );
 			packet.UpdateHeader();
 			ServerProxyManager.Instance.GetWorldServerProxy().Send( packet.Base );
@@ -150,7 +148,7 @@ namespace CS
 		public static void RequestBadgeReforgeConfirm( uint badge )
 		{
 			NetPacket packet				= new NetPacket();
-			packet.Push( (ushort)CASAttribute.BADGE_REFORGE_CONFIRM );
+			packet.Push( (ushort)NetMessage.MSG_BADGE_REFORGE_CONFIRM );
 			packet.Push( badge );
 			packet.UpdateHeader();
 			ServerProxyManager.Instance.GetWorldServerProxy().Send( packet.Base );

@@ -1,7 +1,5 @@
 namespace CS
 {
-	using Map;
-	using Guild;
 
 	/// <summary>
 	/// A salvage prompt with no window of its own; SetBadge opens a message box, and any answer
@@ -51,7 +49,7 @@ namespace CS
 		public static void RequestBadgeSalvage( uint badge )
 		{
 			NetPacket packet				= new NetPacket();
-			packet.Push( (ushort)CASAttribute.BADGE_SALVAGE_REQUEST );
+			packet.Push( (ushort)NetMessage.MSG_BADGE_SALVAGE );
 			packet.Push( badge );
 			packet.UpdateHeader();
 			ServerProxyManager.Instance.GetWorldServerProxy().Send( packet.Base );

@@ -293,7 +293,7 @@ namespace CS
             // Packet layout: the protocol id, then the mode as a ushort. UpdateHeader must follow
             // the last Push so the header covers the whole body.
             NetPacket request = new NetPacket();
-            request.Push((ushort)TacticsProtocol.CS_PLAYER_BATTLE_REQUEST);
+            request.Push((ushort)NetMessage.MSG_PLAYER_JOIN_BATTLE_QUEUE);
             request.Push((ushort)mode);
             request.UpdateHeader();
             ServerProxyManager.Instance.GetWorldServerProxy().Send(request.Base);
@@ -302,7 +302,7 @@ namespace CS
         public static void RequestPartyBattle(BattleMode mode)
         {
             NetPacket request = new NetPacket();
-            request.Push((ushort)TacticsProtocol.CS_PARTY_BATTLE_REQUEST);
+            request.Push((ushort)NetMessage.MSG_PARTY_JOIN_BATTLE_QUEUE);
             request.Push((ushort)mode);
             request.UpdateHeader();
             ServerProxyManager.Instance.GetWorldServerProxy().Send(request.Base);
@@ -311,7 +311,7 @@ namespace CS
         public static void RequestPartyMemberStatus(PartyMemberStatus status)
         {
             NetPacket request = new NetPacket();
-            request.Push((ushort)PartyProtocol.CS_PARTY_MEMBER_STATUS_REQUEST);
+            request.Push((ushort)NetMessage.MSG_PARTY_MEMBER_STATUS);
             request.Push((ushort)status);
             request.UpdateHeader();
             ServerProxyManager.Instance.GetWorldServerProxy().Send(request.Base);

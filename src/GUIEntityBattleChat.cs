@@ -219,7 +219,7 @@ namespace CS
             NetPacket packet = new NetPacket();
             // Fields are written as command, channel, then message, and the header is updated
             // after all pushes.
-            packet.Push((ushort)Defines.Net.BattleClientCommand.BCC_CHAT);
+            packet.Push((ushort)NetMessage.MSG_BATTLE_CHAT);
             packet.Push((ushort)channel);
             packet.Push(msg);
             packet.UpdateHeader();

@@ -151,7 +151,7 @@ namespace CS
         public static void RequestPlayerLeave()
         {
             NetPacket request = new NetPacket();
-            request.Push((ushort)TacticsProtocol.CS_PLAYER_LEAVE_REQUEST);
+            request.Push((ushort)NetMessage.MSG_PLAYER_LEAVE_BATTLE_QUEUE);
             request.UpdateHeader();
             ServerProxyManager.Instance.GetWorldServerProxy().Send(request.Base);
         }
@@ -159,7 +159,7 @@ namespace CS
         public static void RequestPartyLeave()
         {
             NetPacket request = new NetPacket();
-            request.Push((ushort)TacticsProtocol.CS_PARTY_LEAVE_REQUEST);
+            request.Push((ushort)NetMessage.MSG_PARTY_LEAVE_BATTLE_QUEUE);
             request.UpdateHeader();
             ServerProxyManager.Instance.GetWorldServerProxy().Send(request.Base);
         }

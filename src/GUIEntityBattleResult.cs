@@ -239,9 +239,9 @@ namespace CS
 				killText = TextDataManager.Instance.GetData(10025,true);
 			// In mode 4 kills of allies are subtracted, so the shown count can drop below the raw
 			// kill count.
-			short kills = mReport.GetResult().mBattleScore.mKills;
+			short kills = (short)mReport.GetResult().mBattleScore.mKills;
 			if (mReport.GetResult().mMode == 4)
-				kills -= mReport.GetResult().mBattleScore.mAlliesKills;
+				kills -= (short)mReport.GetResult().mBattleScore.mAlliesKills;
 			mKill.text = string.Format(killText,kills);
 			// Kill group starts 65 units after the rank group's right edge; e.g. rank at x=0 with
 			// width 120 puts kills at x=185.

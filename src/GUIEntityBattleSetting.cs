@@ -319,7 +319,7 @@ namespace CS
 			PlayerPrefs.Save();
 
 			// On caps at 30 frames per second; off sets 60, not unlimited.
-			Application.targetFrameRate = (on == 1) ? 30 : 60;
+			UnityEngine.Application.targetFrameRate = (on == 1) ? 30 : 60;
 
 			// update user interface
 			mWindow.transform.Find("BG/LimitFramerate/On").GetComponent<Image>().sprite = (on == 1 ? mOnSprite : mOffSprite);

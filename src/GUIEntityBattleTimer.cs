@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Extensions;
 
 namespace CS
 {
@@ -26,7 +25,7 @@ namespace CS
 
 		public override void Destroy()
 		{
-			Destroy(mWindow);
+			GameObject.Destroy(mWindow);
 		}
 
 		public override void Update(float deltaTime)

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using EnhancedUI.EnhancedScroller;
-using Extensions;
 
 namespace CS
 {
@@ -202,7 +200,7 @@ namespace CS
 
 		public override void Destroy()
 		{
-			Destroy(mTimer);
+			GameObject.Destroy(mTimer);
 			foreach (Item it in mItems)
 			{
 				it.Destroy();

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Extensions;
 
 namespace CS
 {
@@ -46,7 +45,7 @@ namespace CS
 
 		public override void Destroy()
 		{
-			Destroy(mWindow);
+			GameObject.Destroy(mWindow);
 		}
 
 		public override void Update(float deltaTime)

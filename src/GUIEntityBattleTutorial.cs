@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using EnhancedUI.EnhancedScroller;
-using Extensions;
 
 namespace CS
 {
@@ -61,7 +59,7 @@ namespace CS
 
 		public override void Destroy()
 		{
-			Destroy(mWindow);
+			GameObject.Destroy(mWindow);
 		}
 
 		public override void Update(float deltaTime)
@@ -224,7 +222,7 @@ namespace CS
 		public static void RequestTutorialStep(ushort step)
 		{
 			NetPacket request				= new NetPacket();
-			request.Push((ushort)MessageTitle.MT_CLIENT_BATTLE_TUTORIAL_STEP_REQUEST);
+			request.Push((ushort)NetMessage.MSG_TUTORIAL_STEP);
 			request.Push(step);
 			request.UpdateHeader();
 			ServerProxyManager.Instance.GetBattleTcpServerProxy().Send(request.Base);
@@ -233,7 +231,7 @@ namespace CS
 		public static void RequestTutorialMark(ushort step)
 		{
 			NetPacket request				= new NetPacket();
-			request.Push((ushort)MessageTitle.MT_CLIENT_WORLD_TUTORIAL_MARK);
+			request.Push((ushort)NetMessage.MSG_TUTORIAL_MARK);
 			request.Push(step);
 			request.UpdateHeader();
 			ServerProxyManager.Instance.GetWorldServerProxy().Send(request.Base);

@@ -48,7 +48,7 @@ namespace CS
 			mOperator = op;
 			// Only heal-type consumables set a name; other types keep whatever text the label
 			// already had.
-			if(mOperator.GetConsumable().GetData().mStat.mType == StatData.Type.HEAL)
+			if(mOperator.GetConsumable().GetData().mStat.mType == (ushort)ConsumableStatType.CST_HEALTH)
 			{
 				mName.text = TextDataManager.Instance.GetData(10002);
 			}
@@ -69,7 +69,7 @@ namespace CS
 		{
 			float elapsed = mOperator.GetStateDelta();
 			float total = mOperator.GetConsumable().GetData().mCastTime;
-			if(mOperator.GetConsumable().GetSubType() == Consumable.SubType.Bandage)
+			if(mOperator.GetConsumable().GetSubType() == (ushort)Consumable.SubType.Bandage)
 			{
 				// Bandages are sped up by the unit's medic stat: a 4 s cast with mMedic 0.25 takes
 				// 3 s. An mMedic of 1 or more makes total zero or negative.

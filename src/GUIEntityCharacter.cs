@@ -678,7 +678,7 @@ namespace CS {
         public static void RequestSelectCharacter(uint character) {
             NetPacket packet = new NetPacket();
 
-            packet.Push((ushort)PacketID.PACKET_SELECT_CHARACTER);
+            packet.Push((ushort)NetMessage.MSG_CHARACTER_SELECT);
             {
                 packet.Push(character);
             }
@@ -690,7 +690,7 @@ namespace CS {
         public static void RequestUnlockCharacter(uint character) {
             NetPacket packet = new NetPacket();
 
-            packet.Push((ushort)PacketID.PACKET_UNLOCK_CHARACTER);
+            packet.Push((ushort)NetMessage.MSG_CHARACTER_UNLOCK);
             {
                 packet.Push(character);
             }
@@ -705,7 +705,7 @@ namespace CS {
 		public static void RequestApplySkin(uint character, uint skin) {
 			NetPacket packet = new NetPacket();
 
-			packet.Push((ushort)PacketID.PACKET_APPLY_SKIN);
+			packet.Push((ushort)NetMessage.MSG_CHARACTER_SKIN_APPLY);
 			{
 				packet.Push(character);
 				packet.Push(skin);
@@ -718,7 +718,7 @@ namespace CS {
 		public static void RequestUnlockSkin(uint skin) {
 			NetPacket packet = new NetPacket();
 
-			packet.Push((ushort)PacketID.PACKET_UNLOCK_SKIN);
+			packet.Push((ushort)NetMessage.MSG_CHARACTER_SKIN_UNLOCK);
 			{
 				packet.Push(skin);
 			}

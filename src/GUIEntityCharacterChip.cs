@@ -54,7 +54,7 @@ namespace CS
 				var data = ChipDataManager.Instance.GetData(c.GetInstance().mKind);
 				// Keeps only character fragments with a positive count; chips lacking chip data
 				// are dropped before the sort reads it.
-				if ((data == null) || (data.mType != (game_database.ChipType)CHIP_TYPE.UNIT_CHARATER) || (c.GetInstance().mCount <= 0))
+				if ((data == null) || (data.mType != (ushort)ChipType.CPT_CHARACTER) || (c.GetInstance().mCount <= 0))
 				{
 					continue;
 				}

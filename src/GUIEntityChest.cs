@@ -223,7 +223,7 @@ namespace CS
         public static void RequestPurchaseChest(uint kind, ChestPurchaseBatch batch)
         {
             NetPacket packet = new NetPacket();
-            packet.Push((ushort)WorldProtocol.CMSG_PURCHASE_CHEST);
+            packet.Push((ushort)NetMessage.MSG_CHEST_PURCHASE);
             packet.Push(kind);
             packet.Push((ushort)batch);
             packet.UpdateHeader();

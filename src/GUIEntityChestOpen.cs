@@ -232,7 +232,7 @@ namespace CS
 			NetPacket packet	= new NetPacket();
 			// The packet holds the type and then the chest id; the header is updated only after
 			// the payload is complete.
-			packet.Push((ushort)WorldPacketType.CS_CHEST_OPEN);
+			packet.Push((ushort)NetMessage.MSG_CHEST_OPEN);
 			packet.Push(id);
 			packet.UpdateHeader();
 			ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);
@@ -251,11 +251,11 @@ namespace CS
 			float worst								= 0.0f;
 			float best								= 0.0f;
 
-			// Slots whose type is NONE are hidden rather than left empty, so a skin with fewer
+			// Slots whose type is SA_INVALID are hidden rather than left empty, so a skin with fewer
 			// attributes shows no stale rows from an earlier opening.
 			for (int n = 0; n < Defines.MAX_SKIN_ATTRIBUTES; ++n)
 			{
-				if (skin.GetInstance().mStats.mAttribute[n].mType != (ushort)SkinAttribute.NONE)
+				if (skin.GetInstance().mStats.mAttribute[n].mType != (ushort)SkinAttribute.SA_INVALID)
 				{
 					mAttributeTitle[n].gameObject.SetActive(true);
 

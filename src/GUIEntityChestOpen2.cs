@@ -39,7 +39,7 @@ namespace CS
             // The window is instantiated from the GUI asset bundle and parented under the GUI
             // root; every Find below assumes that prefab's child names and fails with a null
             // reference if one is renamed.
-            mWindow = Instantiate<GameObject>(AssetBundleManager.Instance.Retrieve(AssetBundleNames.GUI).GetAsset<GameObject>("ChestOpen2"));
+            mWindow = GameObject.Instantiate<GameObject>(AssetBundleManager.Instance.Retrieve(AssetBundleNames.GUI).GetAsset<GameObject>("ChestOpen2"));
             mWindow.transform.SetParent(GUISystem.Instance.GetGUIRoot().transform, false);
 
             mGuarantee = mWindow.transform.Find("Guarantee").GetComponent<Text>();
@@ -99,7 +99,7 @@ namespace CS
         public override void Destroy()
         {
             mScene.Destroy();
-            Destroy(mWindow);
+            GameObject.Destroy(mWindow);
         }
 
         public override void Update(float deltaTime)
@@ -194,7 +194,7 @@ namespace CS
             Utility.ApplyRewardIcon(mLootIcon, reward, false);
             mLootName.text = Utility.GetRewardName(reward);
 
-            if (reward.mType == (byte)RewardType.SKIN)
+            if (reward.mType == (byte)RewardType.RT_SKIN)
             {
                 Skin skin = LocalPlayer.Instance.GetDepot().GetSkin(receives[0]);
                 HandleGotSkin(skin);
@@ -281,7 +281,7 @@ namespace CS
         public static void RequestOpenChest(UInt32 id)
         {
             NetPacket packet = new NetPacket();
-            packet.Push((UInt16)Network.ClientProtocol.CP_GUI_CHEST_OPEN);
+            packet.Push((UInt16)NetMessage.MSG_CHEST_OPEN);
             packet.Push(id);
             packet.UpdateHeader();
             ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);

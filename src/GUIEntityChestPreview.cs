@@ -28,7 +28,7 @@ namespace CS
             /// </summary>
             public void Setup(Transform parent, Vector2 location)
             {
-                mGroup = Instantiate<GameObject>(AssetBundleManager.Instance.Retrieve(AssetBundleNames.GUI).GetAsset<GameObject>("ChestPreviewItem"));
+                mGroup = GameObject.Instantiate<GameObject>(AssetBundleManager.Instance.Retrieve(AssetBundleNames.GUI).GetAsset<GameObject>("ChestPreviewItem"));
                 mGroup.transform.SetParent(parent, false);
                 (mGroup.transform as RectTransform).anchoredPosition = location;
 
@@ -73,7 +73,7 @@ namespace CS
 
         public override void Initialise()
         {
-            mWindow = Instantiate<GameObject>(AssetBundleManager.Instance.Retrieve(AssetBundleNames.GUI).GetAsset<GameObject>("ChestPreview"));
+            mWindow = GameObject.Instantiate<GameObject>(AssetBundleManager.Instance.Retrieve(AssetBundleNames.GUI).GetAsset<GameObject>("ChestPreview"));
             mWindow.transform.SetParent(GUISystem.Instance.GetGUIRoot().transform, false);
 
             Button cancel = mWindow.transform.Find("Panel/ButtonCancel").GetComponent<Button>();
@@ -107,7 +107,7 @@ namespace CS
             // 랜덤 보상
             {
                 Reward reward = new Reward();
-                reward.mType = (byte)RewardType.RANDOM;
+                reward.mType = (byte)RewardType.RT_CHARACTER;
                 reward.mData[0] = (uint)RewardRandomType.CHARACTER_OR_CHIP;
 
                 Item item = new Item();
@@ -130,7 +130,7 @@ namespace CS
             List<ChestLootData> sortedList = new List<ChestLootData>();
             foreach (ChestLootData entry in data.mLoots)
             {
-                if (entry.mReward.mType == (byte)RewardType.SKIN && entry.mChance > 0f)
+                if (entry.mReward.mType == (byte)RewardType.RT_SKIN && entry.mChance > 0f)
                 {
                     sortedList.Add(entry);
                 }
@@ -183,7 +183,7 @@ namespace CS
 
         public override void Destroy()
         {
-            Destroy(mWindow);
+            GameObject.Destroy(mWindow);
         }
     }
 }

@@ -32,7 +32,7 @@ namespace CS
 
         public override void Initialise()
         {
-            mWindow = Instantiate<GameObject>(AssetBundleManager.Instance.Retrieve(AssetBundleNames.GUI).GetAsset<GameObject>("ChestPurchase"));
+            mWindow = GameObject.Instantiate<GameObject>(AssetBundleManager.Instance.Retrieve(AssetBundleNames.GUI).GetAsset<GameObject>("ChestPurchase"));
             mWindow.transform.SetParent(GUISystem.Instance.GetGUIRoot().transform, false);
 
             for (int i = 0; i < mBatchToggle.Length; ++i)
@@ -72,7 +72,7 @@ namespace CS
 
         public override void Destroy()
         {
-            Destroy(mWindow);
+            GameObject.Destroy(mWindow);
         }
 
         public void SetData(ChestData chest)

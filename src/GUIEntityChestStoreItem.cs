@@ -92,7 +92,7 @@ namespace CS
                 bool bExtraActive = false;
                 // The extra button shows only for premium chests whose per-kind premium purchase
                 // counter is zero or less. The index comes from the chest kind.
-                if(mChest.mType == (uint)ChestData.Type.CT_PREMIUM && LocalPlayer.Instance.GetPlayerInfo().mChestPremiumPurchaseTimes[(int)Utility.GetPremiumChestPurchaseIndex(mChest.mKind)] <= 0)
+                if(mChest.mType == (uint)ChestType.CT_PREMIUM && LocalPlayer.Instance.GetPlayerInfo().mChestPremiumPurchaseTimes[(int)Utility.GetPremiumChestPurchaseIndex(mChest.mKind)] <= 0)
                 {
                     bExtraActive = true;
                 }
@@ -156,7 +156,7 @@ namespace CS
             {
                 // Free-type chests get a confirm box showing currency and amount. Premium chests
                 // open a separate purchase screen instead; other types do nothing.
-                if(mChest.mType == (uint)ChestData.Type.CT_FREE)
+                if(mChest.mType == (uint)ChestType.CT_NORMAL)
                 {
                     KeyValuePair<CurrencyType, long> price = LocalPlayer.Instance.GetChestPrice(mChest);
                     Messagebox msgbox = MessageboxManager.Instance.Show(
@@ -164,7 +164,7 @@ namespace CS
                         , Messagebox.Buttons.None);
                     msgbox.HandleResult += HandlePurchaseConfirm;
                 }
-                else if(mChest.mType == (uint)ChestData.Type.CT_PREMIUM)
+                else if(mChest.mType == (uint)ChestType.CT_PREMIUM)
                 {
                     GUIEntityChestPurchase entity = GUISystem.Instance.OpenEntity<GUIEntityChestPurchase>();
                     if (entity != null)

@@ -50,7 +50,7 @@ namespace CS
         /// </summary>
         public void HandleCreatePlayer(NetErrorCode res)
         {
-            if (res != NetErrorCode.ERR_OK)
+            if (res != NetErrorCode.ERR_NULL)
             {
                 string resText = string.Empty;
                 if (res == NetErrorCode.ERR_PLAYER_ALREADY_EXIST)
@@ -118,7 +118,7 @@ namespace CS
         {
             NetPacket packet = new NetPacket();
 
-            packet.Push((ushort)TCMessageOP.PLAYER_CREATE);
+            packet.Push((ushort)NetMessage.MSG_PLAYER_CREATE);
             packet.Push(name);
 
             packet.UpdateHeader();

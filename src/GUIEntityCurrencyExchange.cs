@@ -24,7 +24,7 @@ namespace CS
         {
             // Parented to the GUI root with worldPositionStays false, so the prefab's own local
             // layout is kept.
-            mWindow = Instantiate(AssetBundleManager.Instance.Retrieve(AssetBundleNames.GUI).GetAsset<GameObject>("CurrencyExchange"));
+            mWindow = GameObject.Instantiate(AssetBundleManager.Instance.Retrieve(AssetBundleNames.GUI).GetAsset<GameObject>("CurrencyExchange"));
             mWindow.transform.SetParent(GUISystem.Instance.GetGUIRoot().transform, false);
 
             mItemGroup = mWindow.transform;
@@ -37,7 +37,7 @@ namespace CS
         public override void Destroy()
         {
             // Items are children of mWindow, so destroying the window takes them with it.
-            Destroy(mWindow);
+            GameObject.Destroy(mWindow);
         }
 
         protected void SetupItems()
@@ -86,7 +86,7 @@ namespace CS
             {
                 mOption = option;
 
-                mGroup = Instantiate(AssetBundleManager.Instance.Retrieve(AssetBundleNames.GUI).GetAsset<GameObject>("CurrencyExchangeItem"));
+                mGroup = GameObject.Instantiate(AssetBundleManager.Instance.Retrieve(AssetBundleNames.GUI).GetAsset<GameObject>("CurrencyExchangeItem"));
                 mGroup.transform.SetParent(parent, false);
                 (mGroup.transform as RectTransform).anchoredPosition = location;
 

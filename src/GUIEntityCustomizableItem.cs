@@ -573,9 +573,9 @@ namespace CS
                     {
                         mIcon.material = null;
                         Quality quality = (Quality)SkinDataManager.Instance.GetData(mKind).mQuality;
-                        // POOR quality gets its own fixed tint instead of the shared quality
+                        // QT_COMMON quality gets its own fixed tint instead of the shared quality
                         // colour.
-                        if (quality == Quality.POOR)
+                        if (quality == Quality.QT_COMMON)
                         {
                             mQuality.color = new Color32(99, 165, 198, 255);
                         }
@@ -907,7 +907,7 @@ namespace CS
                     switch (mParentWidget.GetSkinApplicableType())
                     {
                         case SkinApplicableType.SAT_GUN:
-                        case SkinApplicableType.SAT_DEFAULT:
+                        case SkinApplicableType.SAT_MELEE:
                             assetBundleName = AssetBundleNames.Item;
                             break;
                         case SkinApplicableType.SAT_VEHICLE:

@@ -1,12 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
-using ifloat = Implementation.Fixed<int, int, Implementation.XmlFix<int, int>>;
-using CL2;
 
 using BadgeKind = System.UInt32;
 using MapCode = System.UInt32;
-using game_database;
-using item_prototype;
 
 namespace CS
 {
@@ -150,7 +146,7 @@ namespace CS
 		public static void RequestChipExchange(uint chip)
 		{
 			NetPacket packet = new NetPacket();
-			packet.Push((ushort)CsGameProtocol.GC_CHANGE_ITEM_CHIP_REQ);
+			packet.Push((ushort)NetMessage.MSG_CHIP_EXCHANGE);
 			packet.Push(chip);  // CHIP_UID
 			packet.UpdateHeader();
 			ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);

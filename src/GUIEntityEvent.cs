@@ -373,7 +373,7 @@ namespace CS
             public static void RequestReceiveBonus(uint kind)
             {
                 var packet = new NetPacket();
-                packet.Push((ushort)NetMessageDefine.CM_LOGIN_BONUS_RECEIVE);
+                packet.Push((ushort)NetMessage.MSG_LOGIN_BONUS_RECEIVE);
                 packet.Push(kind);
                 packet.UpdateHeader();
                 ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);
@@ -566,7 +566,7 @@ namespace CS
             public static void RequestReceiveBonus()
             {
                 var packet = new NetPacket();
-                packet.Push((ushort)NetMessageDefine.CM_ONLINE_BONUS_RECEIVE);
+                packet.Push((ushort)NetMessage.MSG_ONLINE_BONUS_RECEIVE);
                 packet.UpdateHeader();
                 ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);
             }
@@ -912,7 +912,7 @@ namespace CS
             public static void RequestRaffle(bool free)
             {
                 var packet = new NetPacket();
-                packet.Push((ushort)NetMessageDefine.CM_RAFFLE_RAFFLE);
+                packet.Push((ushort)NetMessage.MSG_RAFFLE);
                 packet.Push(free);
                 packet.UpdateHeader();
                 ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);
@@ -997,7 +997,7 @@ namespace CS
             public static void RequestReceiveBonus(uint kind)
             {
                 var packet = new NetPacket();
-                packet.Push((ushort)NetMessageDefine.CM_RECHARGE_ACCUMULATE_BONUS_RECEIVE);
+                packet.Push((ushort)NetMessage.MSG_RECHARGE_ACCUMULATE_BONUS_RECEIVE);
                 packet.Push(kind);
                 packet.UpdateHeader();
                 ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);
@@ -1177,7 +1177,7 @@ namespace CS
             public static void RequestReceiveBonus()
             {
                 var packet = new NetPacket();
-                packet.Push((ushort)NetMessageDefine.CM_RECHARGE_DAILY_BONUS_RECEIVE);
+                packet.Push((ushort)NetMessage.MSG_RECHARGE_DAILY_BONUS_RECEIVE);
                 packet.UpdateHeader();
                 ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);
             }
@@ -1406,7 +1406,7 @@ namespace CS
                         mLeaderboardName[i].SetData(mLeaderboard[i].mSocialStats);
                         mLeaderboardName[i].SetActive(true);
                         mLeaderboardCurrency[i].enabled = true;
-                        mLeaderboardRecharge[i].text = mLeaderboard[i].mData[(int)GUIEntityLeaderboard.DataField.Recharge].ToString("N0");
+                        mLeaderboardRecharge[i].text = mLeaderboard[i].mData[0].ToString("N0");
                     }
                 }
                 mLeaderboardLocalRank.text = Utility.GetLeaderboardRank(mRank);

@@ -74,8 +74,8 @@ namespace CS
 
         public void Refresh() 
         {
-            // Any status besides invalid or receivable hides both buttons, leaving only Close.
-            if (LocalPlayer.Instance.GetFirstRechargeRewardStatus() == RewardStatus.RTS_INVALID)
+            // Any status besides unreceivable or receivable hides both buttons, leaving only Close.
+            if (LocalPlayer.Instance.GetFirstRechargeRewardStatus() == RewardStatus.RTS_UNRECEIVABLE)
             {
                 mButtonRecharge.gameObject.SetActive(true);
                 mButtonReceive.gameObject.SetActive(false);
@@ -97,7 +97,7 @@ namespace CS
         {
             NetPacket packet = new NetPacket();
 
-            packet.Push((ushort)TCMessageOP.BONUS_FIRST_RECHARGE_REQUEST);
+            packet.Push((ushort)NetMessage.MSG_FIRST_RECHARGE_BONUS_RECEIVE);
             packet.UpdateHeader();
 
             // send to world-server

@@ -199,7 +199,7 @@ namespace CS
         var buttonSign = mWindow.transform.Find("ButtonSign").gameObject;
         // Sign is wired only while some sign status other than not receivable applies. Once Update
         // hides it, it stays hidden.
-        if (LocalPlayer.Instance.GetSignStatus() != RewardStatus.RTS_NOT_RECEIVABLE)
+        if (LocalPlayer.Instance.GetSignStatus() != RewardStatus.RTS_UNRECEIVABLE)
         {
           mButtonSign = buttonSign.GetComponent<UnityEngine.UI.Button>();
           mButtonSign.gameObject.AddComponent<ButtonSoundHandler>();
@@ -310,7 +310,7 @@ namespace CS
         {
           // Not receivable and receivable share the _0 sprite. Every other status uses the _1
           // sprite.
-          if (status == RewardStatus.RTS_NOT_RECEIVABLE || status == RewardStatus.RTS_RECEIVABLE)
+          if (status == RewardStatus.RTS_UNRECEIVABLE || status == RewardStatus.RTS_RECEIVABLE)
           {
             mButtonQQBlueVip.image.sprite = AssetBundleManager.Instance.Retrieve(AssetBundleNames.GUI).GetAsset<UnityEngine.Sprite>("CS_UI_FloatBar_Button_BlueVip_0");
           }
@@ -329,7 +329,7 @@ namespace CS
         var status = LocalPlayer.Instance.GetQQYellowVipRewardStatus();
         if (mQQYellowVipRewardStatus != status)
         {
-          if (status == RewardStatus.RTS_NOT_RECEIVABLE || status == RewardStatus.RTS_RECEIVABLE)
+          if (status == RewardStatus.RTS_UNRECEIVABLE || status == RewardStatus.RTS_RECEIVABLE)
           {
             mButtonQQYellowVip.image.sprite = AssetBundleManager.Instance.Retrieve(AssetBundleNames.GUI).GetAsset<UnityEngine.Sprite>("CS_UI_FloatBar_Button_YellowVip_0");
           }
@@ -403,7 +403,7 @@ namespace CS
         {
           // Not receivable hides the sign button for good. Other statuses only switch the blink on
           // or off.
-          if (status == RewardStatus.RTS_NOT_RECEIVABLE)
+          if (status == RewardStatus.RTS_UNRECEIVABLE)
           {
             mButtonSign.gameObject.SetActive(false);
             needRelocate = true;

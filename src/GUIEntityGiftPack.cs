@@ -109,7 +109,7 @@ public class GUIEntityGiftPack : GUIEntity
   public static void RequestPurchaseGiftPack()
   {
     var packet = new NetPacket();
-    packet.Push((ushort)ClientToWorldMessage.CS_PURCHASE_GIFT_PACK);
+    packet.Push((ushort)NetMessage.MSG_GIFT_PACK_PURCHASE);
     packet.UpdateHeader();
     ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);
   }

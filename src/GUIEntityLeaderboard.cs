@@ -449,7 +449,7 @@ public class GUIEntityLeaderboard : GUIEntity, GUIEntity.IModal, GUIEntity.IPopu
 	public static void RequestLeaderboard(ushort prev, ushort type, ushort page)
 	{
 		NetPacket packet = new NetPacket();
-		packet.Push((ushort)M2GP.LEADERBOARD_REQUEST);
+		packet.Push((ushort)NetMessage.MSG_LEADERBOARD_GET);
 		packet.Push(prev);
 		packet.Push(type);
 		packet.Push(page);
@@ -877,7 +877,7 @@ public class GUIEntityLeaderboard : GUIEntity, GUIEntity.IModal, GUIEntity.IPopu
 	public static void RequestRewardReceive(ushort type)
 	{
 		NetPacket packet = new NetPacket();
-		packet.Push((ushort)M2GP.LEADERBOARD_REWARD_RECEIVE);
+		packet.Push((ushort)NetMessage.MSG_LEADERBOARD_REWARD_RECEIVE);
 		packet.Push(type);
 		packet.UpdateHeader();
 		ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);

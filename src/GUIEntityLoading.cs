@@ -1,5 +1,4 @@
 using System;
-using Cute;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;

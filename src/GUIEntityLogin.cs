@@ -132,7 +132,7 @@ namespace CS
 
 			// The field order here is the wire format, so both sides must change together.
 			NetPacket base_packet = new NetPacket();
-			base_packet.Push((UInt16)NetProtocol.NET_C2S_LOGIN_VERIFY);
+			base_packet.Push((UInt16)NetMessage.MSG_ACCOUNT_AUTH);
 			base_packet.Push(Defines.VERSION_SERVER);
 			base_packet.Push(name);
 			base_packet.Push(channel);

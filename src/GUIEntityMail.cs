@@ -38,7 +38,7 @@ namespace CS
 			protected void Refresh()
 			{
 				// Icon
-				Utility.ApplyRewardIcon(mIcon, mReward);
+				Utility.ApplyRewardIcon(mIcon, mReward, true);
 				// Count
 				mName.text = Utility.GetRewardCountedName(mReward);
 			}
@@ -111,7 +111,7 @@ namespace CS
 				{
 					// Empty reward slots are skipped so they neither show nor take horizontal
 					// space.
-					if (i.mType == RewardType.ARD_NONE)
+					if (i.mType == (ushort)RewardType.RT_NONE)
 						continue;
 
 					Attachment attachment = new Attachment();
@@ -257,7 +257,7 @@ namespace CS
 		public static void RequestMailRead(ulong id)
 		{
 			NetPacket packet = new NetPacket();
-			packet.Push(Opcode.CMSG_MAIL_READ);
+			packet.Push((ushort)NetMessage.MSG_MAIL_READ);
 			packet.Push(id);
 			packet.UpdateHeader();
 			ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);
@@ -266,7 +266,7 @@ namespace CS
 		public static void RequestMailAttachmentsReceive(ulong id)
 		{
 			NetPacket packet = new NetPacket();
-			packet.Push(Opcode.CMSG_MAIL_ATTACHMENT_RECEIVE);
+			packet.Push((ushort)NetMessage.MSG_MAIL_ATTACHMENTS_RECEIVE);
 			packet.Push(id);
 			packet.UpdateHeader();
 			ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);

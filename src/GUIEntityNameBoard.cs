@@ -148,9 +148,9 @@ namespace CS
 
 				if ( mGroup.activeSelf )
 				{
-					bool isBattleAreaVisible = ( mUnit.GetBattle().GetState() >= Battle.State.Prepare );
+					bool isBattleAreaVisible = ( mUnit.GetBattle().GetState() >= Battle.State.PREPARED );
 					Unit localUnit = mUnit.GetBattle().GetLocalUnit();
-					// Enemy health is hidden until the battle reaches Prepare; friendly health
+					// Enemy health is hidden until the battle reaches PREPARED; friendly health
 					// shows from the start.
 					bool isHealthBarVisible = mUnit.IsAlive() && ( isBattleAreaVisible || mUnit.IsFriendly( localUnit ) );
 					if ( mHealthBarGroup.activeSelf != isHealthBarVisible )
@@ -202,9 +202,9 @@ namespace CS
 					}
 
 					bool show = false;
-					// Names always show in Safe mode, and otherwise only for friendly units on
+					// Names always show in the tutorial, and otherwise only for friendly units on
 					// teams larger than one.
-					if ( mUnit.GetBattle().GetInfo().mMode == BattleInfo.ModeType.Safe )
+					if ( mUnit.GetBattle().GetInfo().mMode == (ushort)BattleMode.BM_TUTORIAL )
 					{
 						show = true;
 					}
@@ -235,7 +235,7 @@ namespace CS
 				Combatant combatant = mUnit.GetCombatant();
 				Color color = Utility.GetFactionColor( mUnit );
 
-				if ( combatant.GetNameplate() == Combatant.Nameplate.Default )
+				if ( combatant.GetNameplate() == (ushort)Nameplate.NP_NONE )
 				{
 					mHealthBackground.enabled = true;
 					mHealthPlate.enabled = false;

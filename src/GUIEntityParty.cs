@@ -47,7 +47,7 @@ namespace CS {
 			/// </summary>
 			protected void HandleButtonQuitClicked() {
 				NetPacket packet = new NetPacket();
-				packet.Push((ushort)NetMessageCode.REQUEST_QUIT_PARTY);
+				packet.Push((ushort)NetMessage.MSG_PARTY_LEAVE);
 				packet.UpdateHeader();
 
 				ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);
@@ -102,9 +102,9 @@ namespace CS {
 
 				// status
 				PartyMemberStatus status = mMember.GetStatus();
-				// A leader still in session is shown as ready, so the leader's row never displays
-				// the in-session status.
-				if (status == PartyMemberStatus.PMS_IN_SESSION && party.IsLeader(mMember.GetGUID()))
+				// A leader who is not ready is shown as ready, so the leader's row never displays
+				// the unready status.
+				if (status == PartyMemberStatus.PMS_UNREADY && party.IsLeader(mMember.GetGUID()))
 					status = PartyMemberStatus.PMS_READY;
 				mStatus.color = Utility.GetPartyMemberStatusColor(status);
 				mStatus.text = TextDataManager.Instance.GetData(Utility.GetPartyMemberStatusName(status), true);
@@ -123,7 +123,7 @@ namespace CS {
 			/// </summary>
 			protected void HandleButtonKickClicked() {
 				NetPacket packet = new NetPacket();
-				packet.Push((ushort)NetMessageCode.REQUEST_PARTY_KICK);
+				packet.Push((ushort)NetMessage.MSG_PARTY_KICK);
 				packet.Push(mMember.GetGUID());
 				packet.UpdateHeader();
 

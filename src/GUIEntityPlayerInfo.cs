@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using CS.Profile;
-using CS.Battle.Ladder;
-using CS.General;
 
 namespace CS
 {

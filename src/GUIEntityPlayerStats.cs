@@ -106,7 +106,7 @@ namespace CS
 		}
 
 		/// <summary>
-		/// Drops every row and creates one per Nameplate value below Count, including Invalid at
+		/// Drops every row and creates one per Nameplate value below NP_COUNT, including NP_NONE at
 		/// index 0.
 		/// </summary>
 		protected void RebuildNameplateList()
@@ -116,7 +116,7 @@ namespace CS
 				iter.Destroy();
 			}
 			mNameplateItems.Clear();
-			for(var i = 0; i < (int)Nameplate.Count; ++i)
+			for(var i = 0; i < (int)Nameplate.NP_COUNT; ++i)
 			{
 				var item = new NameplateItem();
 				// Rows are 107 units apart, going down. For example, row 2 sits at y = -214.
@@ -164,8 +164,8 @@ namespace CS
 				mNameplateDetailState.color = new Color32(166, 166, 166, 255);
 			}
 
-			// Invalid has no icon or health bar sprite, so both previews are hidden.
-			if(mNameplateSelected == Nameplate.Invalid)
+			// NP_NONE has no icon or health bar sprite, so both previews are hidden.
+			if(mNameplateSelected == Nameplate.NP_NONE)
 			{
 				mNameplateDetailIcon.gameObject.SetActive(false);
 				mNameplateDetailHealthBar.gameObject.SetActive(false);
@@ -188,7 +188,7 @@ namespace CS
 		public static void RequestNameplateUpdate(ushort nameplate)
 		{
 			var packet = new NetPacket();
-			packet.Push((ushort)NWC.WC_GAME_PLAYER_NAMEPLATE_UPDATE_CMD);
+			packet.Push((ushort)NetMessage.MSG_NAMEPLATE_UPDATE);
 			packet.Push((ushort)nameplate);
 			packet.UpdateHeader();
 			ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);
@@ -270,7 +270,7 @@ namespace CS
 
 			public void Refresh()
 			{
-				if(mNameplate == Nameplate.Invalid)
+				if(mNameplate == Nameplate.NP_NONE)
 				{
 					mIcon.gameObject.SetActive(false);
 				}
@@ -584,7 +584,7 @@ namespace CS
 						var systemMessageEntity = GUISystem.Instance.GetEntity<GUIEntitySystemMessage>();
 						if(systemMessageEntity != null)
 						{
-							systemMessageEntity.Pop(TextDataManager.Instance.GetData(TextDefines.TEXT_DEVELOPING), Defines.SystemMessageNormal); 
+							systemMessageEntity.Pop(TextDataManager.Instance.GetData(TextDefines.TEXT_DEVELOPING), Defines.SystemMessageNormal, true); 
 						}
 					}
 					else

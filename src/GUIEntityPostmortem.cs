@@ -56,7 +56,7 @@ namespace CS
 
 			public void SetKiller( Combatant killer )
 			{
-				if ( killer.GetNameplate() == Combatant.Nameplate.Default )
+				if ( killer.GetNameplate() == (ushort)Nameplate.NP_NONE )
 				{
 					mNameplate.enabled = false;
 				}

@@ -194,7 +194,7 @@ namespace CS {
 		/// </summary>
 		public static void RequestReceiveBeginnerReward() {
 			NetPacket packet = new NetPacket();
-			packet.Push((ushort)NetMessageCode.REQUEST_RECEIVE_QQBLUE_VIP_REWARD_BEGINNER);
+			packet.Push((ushort)NetMessage.MSG_QQ_BLUE_VIP_REWARD_BEGINNER_RECEIVE);
 			packet.UpdateHeader();
 
 			ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);
@@ -202,7 +202,7 @@ namespace CS {
 
 		public static void RequestReceiveDailyReward() {
 			NetPacket packet = new NetPacket();
-			packet.Push((ushort)NetMessageCode.REQUEST_RECEIVE_QQBLUE_VIP_REWARD_DAILY);
+			packet.Push((ushort)NetMessage.MSG_QQ_BLUE_VIP_REWARD_DAILY_RECEIVE);
 			packet.UpdateHeader();
 
 			ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);
@@ -210,7 +210,7 @@ namespace CS {
 
 		public static void RequestReceiveYearDailyReward() {
 			NetPacket packet = new NetPacket();
-			packet.Push((ushort)NetMessageCode.REQUEST_RECEIVE_QQBLUE_VIP_REWARD_YEAR_DAILY);
+			packet.Push((ushort)NetMessage.MSG_QQ_BLUE_VIP_REWARD_YEAR_DAILY_RECEIVE);
 			packet.UpdateHeader();
 
 			ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);
@@ -218,7 +218,7 @@ namespace CS {
 
 		public static void RequestReceiveSuperDailyReward() {
 			NetPacket packet = new NetPacket();
-			packet.Push((ushort)NetMessageCode.REQUEST_RECEIVE_QQBLUE_VIP_REWARD_SUPER_DAILY);
+			packet.Push((ushort)NetMessage.MSG_QQ_BLUE_VIP_REWARD_SUPER_DAILY_RECEIVE);
 			packet.UpdateHeader();
 
 			ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);

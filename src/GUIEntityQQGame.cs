@@ -110,7 +110,7 @@ namespace CS {
 		/// </summary>
 		public static void RequestReceiveBeginnerReward() {
 			NetPacket packet = new NetPacket();
-			packet.Push((ushort)NetMessageCode.REQUEST_RECEIVE_QQGAME_REWARD_BEGINNER);
+			packet.Push((ushort)NetMessage.MSG_QQ_GAME_REWARD_BEGINNER_RECEIVE);
 			packet.UpdateHeader();
 
 			ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);
@@ -118,7 +118,7 @@ namespace CS {
 
 		public static void RequestReceiveDailyReward() {
 			NetPacket packet = new NetPacket();
-			packet.Push((ushort)NetMessageCode.REQUEST_RECEIVE_QQGAME_REWARD_DAILY);
+			packet.Push((ushort)NetMessage.MSG_QQ_GAME_REWARD_DAILY_RECEIVE);
 			packet.UpdateHeader();
 
 			ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);

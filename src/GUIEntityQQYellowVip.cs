@@ -233,7 +233,7 @@ namespace CS
 		public static void RequestReceiveBeginnerReward()
 		{
 			NetPacket packet = new NetPacket();
-			packet.Push((ushort)PacketDefine.C2W_QQ_YELLOW_VIP_REWARD_RECEIVE_BEGINNER);
+			packet.Push((ushort)NetMessage.MSG_QQ_YELLOW_VIP_REWARD_BEGINNER_RECEIVE);
 			// UpdateHeader comes after every Push so the header reflects the final packet
 			// contents.
 			packet.UpdateHeader();
@@ -244,7 +244,7 @@ namespace CS
 		public static void RequestReceiveDailyReward()
 		{
 			NetPacket packet = new NetPacket();
-			packet.Push((ushort)PacketDefine.C2W_QQ_YELLOW_VIP_REWARD_RECEIVE_DAILY);
+			packet.Push((ushort)NetMessage.MSG_QQ_YELLOW_VIP_REWARD_DAILY_RECEIVE);
 			packet.UpdateHeader();
 
 			ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);
@@ -253,7 +253,7 @@ namespace CS
 		public static void RequestReceiveYearDailyReward()
 		{
 			NetPacket packet = new NetPacket();
-			packet.Push((ushort)PacketDefine.C2W_QQ_YELLOW_VIP_REWARD_RECEIVE_YEAR_DAILY);
+			packet.Push((ushort)NetMessage.MSG_QQ_YELLOW_VIP_REWARD_YEAR_DAILY_RECEIVE);
 			packet.UpdateHeader();
 
 			ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);
@@ -262,7 +262,7 @@ namespace CS
 		public static void RequestReceiveSuperDailyReward()
 		{
 			NetPacket packet = new NetPacket();
-			packet.Push((ushort)PacketDefine.C2W_QQ_YELLOW_VIP_REWARD_RECEIVE_SUPER_DAILY);
+			packet.Push((ushort)NetMessage.MSG_QQ_YELLOW_VIP_REWARD_SUPER_DAILY_RECEIVE);
 			packet.UpdateHeader();
 
 			ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);

@@ -61,12 +61,12 @@ namespace CS
 			public void SetData(QuestData data)
 			{
 				mData = data;
-				if(data.mType == QuestType.QT_DAILY)
+				if(data.mType == (ushort)QuestType.QUT_DAILY)
 				{
 					mNameBackground.color = new Color32(108, 125, 133, 255);
 					mWeekly.SetActive(false);
 				}
-				else if(data.mType == QuestType.QT_WEEKLY)
+				else if(data.mType == (ushort)QuestType.QUT_WEEKLY)
 				{
 					mNameBackground.color = new Color32(204, 122, 80, 255);
 					mWeekly.SetActive(true);
@@ -294,7 +294,7 @@ namespace CS
 		public static void RequestQuestComplete(uint kind)
 		{
 			NetPacket packet = new NetPacket();
-			packet.Push((ushort)PacketDefine.C2W_QUEST_REWARD_REQUEST_RECEIVE);
+			packet.Push((ushort)NetMessage.MSG_QUEST_COMPLETE);
 			packet.Push(kind);
 			packet.UpdateHeader();
 			ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);

@@ -30,7 +30,7 @@ namespace CS
 
         public override void Initialise()
         {
-            mWindow = Instantiate(AssetBundleManager.Instance.Retrieve(AssetBundleNames.GUI).GetAsset<GameObject>("Recharge"));
+            mWindow = GameObject.Instantiate(AssetBundleManager.Instance.Retrieve(AssetBundleNames.GUI).GetAsset<GameObject>("Recharge"));
             mWindow.transform.SetParent(GUISystem.Instance.GetGUIRoot().transform, false);
 
             // init blue vip item
@@ -79,7 +79,7 @@ namespace CS
 
         public override void Destroy()
         {
-            Destroy(mWindow);
+            GameObject.Destroy(mWindow);
         }
 
         protected void HandleButtonBlueVipPurchase()
@@ -142,7 +142,7 @@ namespace CS
             {
                 mOption = option;
 
-                mGroup = Instantiate(AssetBundleManager.Instance.Retrieve(AssetBundleNames.GUI).GetAsset<GameObject>("RechargeItem"));
+                mGroup = GameObject.Instantiate(AssetBundleManager.Instance.Retrieve(AssetBundleNames.GUI).GetAsset<GameObject>("RechargeItem"));
                 mGroup.transform.SetParent(parent, false);
                 (mGroup.transform as RectTransform).anchoredPosition = location;
 
@@ -283,7 +283,7 @@ namespace CS
                     // silently.
                     if (systemMsg != null)
                     {
-                        systemMsg.Pop(string.Format(TextDataManager.Instance.GetData(10298), res), Defines.SystemMessageNormal);
+                        systemMsg.Pop(string.Format(TextDataManager.Instance.GetData(10298), res), Defines.SystemMessageNormal, true);
                     }
                 }
             }

@@ -244,7 +244,7 @@ namespace CS
 
     protected ValueItem      mValueItem = new ValueItem();
     /// <summary>
-    /// One row per attribute slot; slots whose type is SAK_NONE are hidden in SetSkin.
+    /// One row per attribute slot; slots whose type is SA_INVALID are hidden in SetSkin.
     /// </summary>
     protected AttributeItem[]  mAttributeItems = new AttributeItem[Defines.MAX_SKIN_ATTRIBUTES];
 
@@ -326,7 +326,7 @@ namespace CS
 
       for(int i=0; i<Defines.MAX_SKIN_ATTRIBUTES; ++i)
       {
-        if(skin.GetInstance().mStats.mAttribute[i].mType != (int)SkinAttribute.SAK_NONE)
+        if(skin.GetInstance().mStats.mAttribute[i].mType != (int)SkinAttribute.SA_INVALID)
         {
           mAttributeItems[i].SetActive(true);
 
@@ -410,7 +410,7 @@ namespace CS
         int attributeCount = 0;
         for(int i=0; i<Defines.MAX_SKIN_ATTRIBUTES; ++i)
         {
-          if(mSkin.GetInstance().mStats.mAttribute[i].mType != (int)SkinAttribute.SAK_NONE)
+          if(mSkin.GetInstance().mStats.mAttribute[i].mType != (int)SkinAttribute.SA_INVALID)
           {
             ++attributeCount;
 
@@ -427,7 +427,7 @@ namespace CS
           GUIEntitySystemMessage entitySystemMessage = GUISystem.Instance.GetEntity<GUIEntitySystemMessage>();
           if(entitySystemMessage != null)
           {
-            entitySystemMessage.Pop(TextDataManager.Instance.GetData(15040u), Defines.SystemMessageNormal);
+            entitySystemMessage.Pop(TextDataManager.Instance.GetData(15040u), Defines.SystemMessageNormal, true);
           }
           return;
         }
@@ -448,7 +448,7 @@ namespace CS
       int lockCount = 0;
       for(int i=0; i<Defines.MAX_SKIN_ATTRIBUTES; ++i)
       {
-        if(mSkin.GetInstance().mStats.mAttribute[i].mType != (int)SkinAttribute.SAK_NONE)
+        if(mSkin.GetInstance().mStats.mAttribute[i].mType != (int)SkinAttribute.SA_INVALID)
         {
           if(mAttributeItems[i].Locked == true)
           {
@@ -490,7 +490,7 @@ namespace CS
       for(int i=0; i<Defines.MAX_SKIN_ATTRIBUTES; ++i)
       {
         // A lock flag is sent only for present attributes; empty slots are always 0.
-        locked[i] = (mSkin.GetInstance().mStats.mAttribute[i].mType != (int)SkinAttribute.SAK_NONE && mAttributeItems[i].Locked == true) ? (ushort)1 : (ushort)0;
+        locked[i] = (mSkin.GetInstance().mStats.mAttribute[i].mType != (int)SkinAttribute.SA_INVALID && mAttributeItems[i].Locked == true) ? (ushort)1 : (ushort)0;
       }
 
       RequestReforgeSkin(mSkin.GetInstance().mID, locked);
@@ -505,7 +505,7 @@ namespace CS
     {
       NetPacket packet = new NetPacket();
 
-      packet.Push((ushort)Protocols.CS_REFORGE_SKIN);
+      packet.Push((ushort)NetMessage.MSG_SKIN_REFORGE);
       packet.Push(skinID);
       for(int i=0; i<Defines.MAX_SKIN_ATTRIBUTES; ++i)
       {
@@ -528,7 +528,7 @@ namespace CS
 
         for(int i=0; i<Defines.MAX_SKIN_ATTRIBUTES; ++i)
         {
-          if(mSkin.GetInstance().mStats.mAttribute[i].mType != (int)SkinAttribute.SAK_NONE && mAttributeItems[i].Locked == false)
+          if(mSkin.GetInstance().mStats.mAttribute[i].mType != (int)SkinAttribute.SA_INVALID && mAttributeItems[i].Locked == false)
           {
             mAttributeItems[i].ShowData();
           }
@@ -560,7 +560,7 @@ namespace CS
 
       for(int i=0; i<Defines.MAX_SKIN_ATTRIBUTES; ++i)
       {
-        if(mSkin.GetInstance().mStats.mAttribute[i].mType != (int)SkinAttribute.SAK_NONE && mAttributeItems[i].Locked == false)
+        if(mSkin.GetInstance().mStats.mAttribute[i].mType != (int)SkinAttribute.SA_INVALID && mAttributeItems[i].Locked == false)
         {
           mAttributeItems[i].PlayEffect();
 

@@ -51,14 +51,14 @@ namespace CS
     }
 
     /// <summary>
-    /// Entries of type RWT_NONE are dropped; if nothing is left the popup closes at once.
+    /// Entries of type RT_NONE are dropped; if nothing is left the popup closes at once.
     /// </summary>
     public void HandleReward(params Reward[] rewards)
     {
       List<Reward> rewards_ = new List<Reward>();
       foreach(Reward reward in rewards)
       {
-        if(reward.mType != (byte)RewardType.RWT_NONE)
+        if(reward.mType != (byte)RewardType.RT_NONE)
         {
           rewards_.Add(reward);
         }

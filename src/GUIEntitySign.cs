@@ -127,7 +127,7 @@ namespace CS
     {
       NetPacket packet = new NetPacket();
 
-      packet.Push((ushort)Protocols.CS_SIGN);
+      packet.Push((ushort)NetMessage.MSG_SIGN);
       packet.UpdateHeader();
 
       ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 #if !SERVER
-using CSProtocol;
 #endif
 
 
@@ -289,7 +288,7 @@ namespace CS
 
             FriendInfo friend = LocalPlayer.Instance.GetSocial().GetFriend(mMenuFriend);
             if (friend != null)
-                if (friend.mStatus.mStatus == (byte)CSProtocol.SocialStatusType.SST_OFFLINE)
+                if (friend.mStatus.mStatus == (byte)SocialStatusType.SST_OFFLINE)
                 {
                     GUIEntitySystemMessage entity = GUISystem.Instance.GetEntity<GUIEntitySystemMessage>();
                     if (entity != null)
@@ -323,7 +322,7 @@ namespace CS
         protected void HandleMenuItemRemoveClicked()
         {
             NetPacket packet = new NetPacket();
-            packet.Push((ushort)(ushort)CSMsgType.MSG_RemoveFriend);
+            packet.Push((ushort)(ushort)NetMessage.MSG_FRIEND_REMOVE);
             packet.Push(mMenuFriend);
             packet.UpdateHeader();
             ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);
@@ -404,7 +403,7 @@ namespace CS
             }
 
             NetPacket packet = new NetPacket();
-            packet.Push((ushort)(ushort)CSMsgType.MSG_ApplyFriend);
+            packet.Push((ushort)(ushort)NetMessage.MSG_FRIEND_APPLY);
             packet.Push(name);
             packet.UpdateHeader();
             ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);
@@ -440,7 +439,7 @@ namespace CS
             }
 
             NetPacket packet = new NetPacket();
-            packet.Push((ushort)(ushort)CSMsgType.MSG_InviteOtherToParty);
+            packet.Push((ushort)(ushort)NetMessage.MSG_PARTY_INVITE);
             packet.Push(invite);
             packet.UpdateHeader();
             ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);
@@ -452,7 +451,7 @@ namespace CS
         public static void RequestPlayerStats(uint playerID)
         {
             NetPacket packet = new NetPacket();
-            packet.Push((ushort)CSMsgType.MSG_RequestPlayerAppreance);
+            packet.Push((ushort)NetMessage.MSG_PLAYER_STATS);
             packet.Push(playerID);
             packet.UpdateHeader();
             ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);

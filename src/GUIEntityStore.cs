@@ -41,7 +41,7 @@ namespace CS
 
         public override void Initialise()
         {
-            mWindow = Instantiate(AssetBundleManager.Instance.Retrieve(AssetBundleNames.GUI).GetAsset<GameObject>("Store"));
+            mWindow = GameObject.Instantiate(AssetBundleManager.Instance.Retrieve(AssetBundleNames.GUI).GetAsset<GameObject>("Store"));
             mWindow.transform.SetParent(GUISystem.Instance.GetGUIRoot().transform, false);
 
             {
@@ -115,7 +115,7 @@ namespace CS
             // Child entities live in GUISystem, not under mWindow, so they must be removed
             // explicitly or they would outlive the store.
             ClearEntitiesReferenced();
-            Destroy(mWindow);
+            GameObject.Destroy(mWindow);
         }
 
         /// <summary>

@@ -197,7 +197,7 @@ namespace CS {
                     GUIEntitySystemMessage  gui             = GUISystem.Instance.GetEntity<GUIEntitySystemMessage>();
 
                     if (gui != null) {
-                        gui.Pop(TextDataManager.Instance.GetData(15250), Defines.SystemMessageNormal);
+                        gui.Pop(TextDataManager.Instance.GetData(15250), Defines.SystemMessageNormal, true);
                     }
                 }
             }

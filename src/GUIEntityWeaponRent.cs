@@ -137,7 +137,7 @@ namespace CS
         public static void RequestWeaponRent()
         {
             NetPacket packet = new NetPacket();
-            packet.Push((ushort)PacketToWorld.CS_WEAPON_RENT);
+            packet.Push((ushort)NetMessage.MSG_WEAPON_RENT);
             packet.UpdateHeader();
             ServerProxyManager.Instance.GetWorldServerProxy().Send(packet.Base);
         }

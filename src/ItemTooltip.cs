@@ -146,7 +146,7 @@ namespace CS
                     description += " ";
                     description += AmmunitionDataManager.Instance.GetData(data.mAmmunition).mName;
 
-                    if (data.mSubType == (ushort)EquipmentSubType.Backpack)
+                    if (data.mSubType == (ushort)EquipmentType.ET_BACKPACK)
                     {
                         description += "\n\n";
                         description += TextDataManager.Instance.GetData(15186, true);
@@ -171,7 +171,7 @@ namespace CS
 
                             // Durability on armour shows the live value over the maximum, e.g.
                             // "1,250/2,000", in place of the fixed value from the data.
-                            if (data.mStats[i].mType == (ushort)ItemStat.Durability &&
+                            if (data.mStats[i].mType == (ushort)ItemStat.IS_DURABILITY &&
                                 itemEquipment is ItemArmor)
                             {
                                 ItemArmor itemArmor = itemEquipment as ItemArmor;

@@ -909,8 +909,8 @@ namespace CS
 			// On desktop, pointer -2 triggers the special operation and only pointer -1 reaches
 			// the touch logic. Other ids are ignored. Mobile builds pass finger ids straight
 			// through.
-			if (Application.platform != RuntimePlatform.Android &&
-				Application.platform != RuntimePlatform.IPhonePlayer)
+			if (UnityEngine.Application.platform != RuntimePlatform.Android &&
+				UnityEngine.Application.platform != RuntimePlatform.IPhonePlayer)
 			{
 				if (pointerId == -2)
 				{
@@ -1547,7 +1547,7 @@ namespace CS
 				this.StopAutoMove();
 
 			}
-			if (Application.isEditor || Defines.PUBLISHER == Publisher.PUB_YQ_DEBUG)
+			if (UnityEngine.Application.isEditor || Defines.PUBLISHER == Publisher.PUB_YQ_DEBUG)
 			{
 				if (Input.GetKeyDown(KeyCode.O))
 				{
@@ -1675,7 +1675,7 @@ namespace CS
 					{
 						downTeammates.Sort(delegate (Unit a, Unit b)
 						{
-							return MathHelper.Sign(
+							return (int)MathHelper.Sign(
 								Vector3.Distance(this.mUnit.GetPosition(), a.GetPosition()) -
 								Vector3.Distance(this.mUnit.GetPosition(), b.GetPosition()));
 						});
@@ -1693,7 +1693,7 @@ namespace CS
 					{
 						doorways.Sort(delegate (Doorway a, Doorway b)
 						{
-							return MathHelper.Sign(
+							return (int)MathHelper.Sign(
 								Vector3.Distance(this.mUnit.GetPosition(), a.GetPosition()) -
 								Vector3.Distance(this.mUnit.GetPosition(), b.GetPosition()));
 						});
@@ -1710,7 +1710,7 @@ namespace CS
 					{
 						vehicles.Sort(delegate (KeyValuePair<KeyValuePair<Vehicle, ushort>, float> a, KeyValuePair<KeyValuePair<Vehicle, ushort>, float> b)
 						{
-							return MathHelper.Sign(a.Value - b.Value);
+							return (int)MathHelper.Sign(a.Value - b.Value);
 						});
 
 						KeyValuePair<KeyValuePair<Vehicle, ushort>, float> kv = vehicles[0];
@@ -1729,7 +1729,7 @@ namespace CS
 					{
 						loots.Sort(delegate (Loot a, Loot b)
 						{
-							return MathHelper.Sign(
+							return (int)MathHelper.Sign(
 								Vector3.Distance(this.mUnit.GetPosition(), a.GetPosition()) -
 								Vector3.Distance(this.mUnit.GetPosition(), b.GetPosition()));
 						});
@@ -2110,7 +2110,7 @@ namespace CS
 		protected void RequestMove(float angle)
 		{
 			NetPacket packet = new NetPacket();
-			packet.Push((ushort)NetMessage.MSG_MOVE_START);
+			packet.Push((ushort)NetMessage.MSG_MOVE);
 			packet.Push(angle);
 			this.mUnit.WriteStatus(packet);
 			packet.UpdateHeader();
@@ -2120,7 +2120,7 @@ namespace CS
 		protected void RequestStopMove()
 		{
 			NetPacket packet = new NetPacket();
-			packet.Push((ushort)NetMessage.MSG_MOVE_END);
+			packet.Push((ushort)NetMessage.MSG_MOVE_STOP);
 			this.mUnit.WriteStatus(packet);
 			packet.UpdateHeader();
 			ServerProxyManager.Instance.GetBattleTcpServerProxy().Send(packet.Base);
@@ -2189,7 +2189,7 @@ namespace CS
 		public void RequestStopOperate()
 		{
 			NetPacket packet = new NetPacket();
-			packet.Push((ushort)NetMessage.MSG_STOP_OPERATE);
+			packet.Push((ushort)NetMessage.MSG_OPERATE_STOP);
 			this.mUnit.WriteStatus(packet);
 			packet.UpdateHeader();
 			ServerProxyManager.Instance.GetBattleTcpServerProxy().Send(packet.Base);
@@ -2214,7 +2214,7 @@ namespace CS
 		protected void RequestRevive(uint revived)
 		{
 			NetPacket packet = new NetPacket();
-			packet.Push((ushort)NetMessage.MSG_REVIVE);
+			packet.Push((ushort)NetMessage.MSG_REVIVE_BEGIN);
 			packet.Push(revived);
 			packet.UpdateHeader();
 			ServerProxyManager.Instance.GetBattleTcpServerProxy().Send(packet.Base);
@@ -2223,7 +2223,7 @@ namespace CS
 		protected void RequestReviveCancel()
 		{
 			NetPacket packet = new NetPacket();
-			packet.Push((ushort)NetMessage.MSG_REVIVE_QUIT);
+			packet.Push((ushort)NetMessage.MSG_REVIVE_CANCEL);
 			packet.UpdateHeader();
 			ServerProxyManager.Instance.GetBattleTcpServerProxy().Send(packet.Base);
 		}

@@ -248,7 +248,7 @@ namespace CS
 		public KeyValuePair<CurrencyType, long> GetChestPrice(ChestData chest)
 		{
 			KeyValuePair<CurrencyType, long> price = new KeyValuePair<CurrencyType, long>(CurrencyType.CRT_SILVER, 0);
-			if (chest.mType == (ushort)ChestType.Name)
+			if (chest.mType == (ushort)ChestType.CT_NORMAL)
 			{
 				WorldServerProxy proxy = ServerProxyManager.Instance.GetWorldServerProxy();
 				if (proxy != null)
@@ -270,7 +270,7 @@ namespace CS
 					price = new KeyValuePair<CurrencyType, long>(CurrencyType.CRT_SILVER, price0);
 				}
 			}
-			else if (chest.mType == (ushort)ChestType.Crystal)
+			else if (chest.mType == (ushort)ChestType.CT_PREMIUM)
 			{
 				price = new KeyValuePair<CurrencyType, long>(CurrencyType.CRT_GOLD, (long)chest.mPrice[0]);
 			}

@@ -35,7 +35,7 @@ namespace CS
 		{
 			NetErrorCode err = (NetErrorCode)br.ReadUInt16();
 
-			if (err == NetErrorCode.NONE)
+			if (err == NetErrorCode.ERR_NULL)
 			{
 				GUIEntityLogin login = GUISystem.Instance.GetEntity<GUIEntityLogin>();
 				if (login != null)
@@ -58,7 +58,7 @@ namespace CS
 					LocalPlayer.Instance.GetDUID().SetSub(uid);
 
 					NetPacket send = new NetPacket();
-					send.Push((ushort)NetMessage.MSG_LOGIN_WORLD);
+					send.Push((ushort)NetMessage.MSG_PLAYER_LOGIN);
 					send.Push(uid);
 					send.Push(idx);
 					// Writes the length header, so it must come after the last Push.

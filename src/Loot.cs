@@ -187,7 +187,7 @@ namespace CS
 				ItemSlot slot = PickSlotWithItem();
 				if (slot != null)
 				{   
-					model = slot.GetItem().GetModel();
+					model = slot.GetItem().GetModel(BodyType.BT_DEFAULT);
 				}
 			}
 			
@@ -250,7 +250,7 @@ namespace CS
 				if (slot != null)
 				{
 					ItemGun gun = slot.GetItem() as ItemGun;
-					if (gun != null && gun.GetSubType() == ItemGunSubType.IGST_LAUNCHER)
+					if (gun != null && gun.GetSubType() == (ushort)GunSubType.GST_ROCKET)
 					{
                             var magazineRoot = Utility.FindGameObjectByName(go, Defines.ItemDummyNames[0], false);
                             // A launcher holding ammo shows its ammunition model under the

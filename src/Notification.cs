@@ -79,7 +79,7 @@ namespace CS
       // Packet layout: message id as ushort, then the sender's player id as uint. UpdateHeader
       // must run after the last Push so the header reflects the full payload.
       NetPacket p = new NetPacket();
-      p.Push((ushort)INETMSG.PM_CLIENT_ACCEPT_PLAYER_FRIEND);
+      p.Push((ushort)NetMessage.MSG_FRIEND_APPLY_APPROVE);
       p.Push(mPlayerID);
       p.UpdateHeader();
       ServerProxyManager.Instance.GetWorldServerProxy().Send(p.Base);
@@ -90,7 +90,7 @@ namespace CS
     public override void Negative()
     {
       NetPacket p = new NetPacket();
-      p.Push((ushort)INETMSG.PM_CLIENT_REJECT_PLAYER_FRIEND);
+      p.Push((ushort)NetMessage.MSG_FRIEND_APPLY_REJECT);
       p.Push(mPlayerID);
       p.UpdateHeader();
       ServerProxyManager.Instance.GetWorldServerProxy().Send(p.Base);
@@ -123,7 +123,7 @@ namespace CS
       }
 
       NetPacket p = new NetPacket();
-      p.Push((ushort)INETMSG.PM_CLIENT_ACCEPT_PLAYER_INVITE);
+      p.Push((ushort)NetMessage.MSG_PARTY_ACCEPT);
       p.Push(mPlayerID);
       p.UpdateHeader();
       ServerProxyManager.Instance.GetWorldServerProxy().Send(p.Base);
@@ -134,7 +134,7 @@ namespace CS
     public override void Negative()
     {
       NetPacket p = new NetPacket();
-      p.Push((ushort)INETMSG.PM_CLIENT_REJECT_PLAYER_INVITE);
+      p.Push((ushort)NetMessage.MSG_PARTY_REJECT);
       p.Push(mPlayerID);
       p.UpdateHeader();
       ServerProxyManager.Instance.GetWorldServerProxy().Send(p.Base);

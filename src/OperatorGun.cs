@@ -62,7 +62,7 @@ namespace CS
       // whether or not sniping is currently enabled.
       float sight = Defines.BATTLE_SIGHT_DEFAULT;
 
-      if (mGun.GetData().mSpecialFunction == (uint)SpecialFunction.Snipe_Base)
+      if (mGun.GetData().mSpecialFunction == (uint)WeaponSpecialFunction.WSF_SNIPE)
       {
         sight = mGun.GetStats().mSpecialFunctionData[(uint)SpecialFunctionDataIndex.Snipe_Sight];
       }
@@ -77,7 +77,7 @@ namespace CS
     {
       float sightZoomSpeed = Defines.BATTLE_SIGHT_ZOOM_SPEED_DEFAULT;
 
-      if (mGun.GetData().mSpecialFunction == (uint)SpecialFunction.Snipe_Base)
+      if (mGun.GetData().mSpecialFunction == (uint)WeaponSpecialFunction.WSF_SNIPE)
       {
         sightZoomSpeed = mGun.GetStats().mSpecialFunctionData[(uint)SpecialFunctionDataIndex.Snipe_SightSpeed];
       }
@@ -161,7 +161,7 @@ namespace CS
 
     public bool IsSniping()
     {
-      return mGun.GetData().mSpecialFunction == (uint)SpecialFunction.Snipe_Base && mSpecialFunctionEnabled;
+      return mGun.GetData().mSpecialFunction == (uint)WeaponSpecialFunction.WSF_SNIPE && mSpecialFunctionEnabled;
     }
 
     public float GetDrift()
@@ -274,13 +274,13 @@ namespace CS
     {
       uint extra = 0;
 
-      if (mGun.GetData().mSubType == (uint)GunSubKind.GSK_ASSAULT)
+      if (mGun.GetData().mSubType == (uint)GunSubType.GST_AR)
       {
         // Extra clip size for assault rifle.
         TalentData talent = mUnit.HasTalent(TalentKind.TK_7);
         if (talent != null)
         {
-          extra += (uint)talent.mData[(uint)TalentDataStatsIndex.ExtraMagazineSize];
+          extra += (uint)talent.mData[(uint)TalentDataField.TDF_7_1];
         }
       }
 
@@ -297,7 +297,7 @@ namespace CS
 
       float rateAdditional = 0.0f;
 
-      if (mGun.GetData().mSubType == (uint)GunSubKind.GSK_ASSAULT)
+      if (mGun.GetData().mSubType == (uint)GunSubType.GST_AR)
       {
         KeyValuePair<BadgeAbilityData, float> data = mUnit.HasBadgeAbility(BadgeAbilityKind.BAK_16);
         if (data.Key != null)
@@ -305,7 +305,7 @@ namespace CS
           rateAdditional += (float)data.Value;
 				}
       }
-      else if (mGun.GetData().mSubType == (uint)GunSubKind.GSK_MACHINE)
+      else if (mGun.GetData().mSubType == (uint)GunSubType.GST_MG)
       {
         KeyValuePair<BadgeAbilityData, float> data = mUnit.HasBadgeAbility(BadgeAbilityKind.BAK_17);
         if (data.Key != null)
@@ -313,7 +313,7 @@ namespace CS
           rateAdditional += (float)data.Value;
         }
       }
-      else if (mGun.GetData().mSubType == (uint)GunSubKind.GSK_SUBMACHINE)
+      else if (mGun.GetData().mSubType == (uint)GunSubType.GST_SMG)
       {
         KeyValuePair<BadgeAbilityData, float> data = mUnit.HasBadgeAbility(BadgeAbilityKind.BAK_18);
         if (data.Key != null)
@@ -321,7 +321,7 @@ namespace CS
           rateAdditional += (float)data.Value;
         }
       }
-      else if (mGun.GetData().mSubType == (uint)GunSubKind.GSK_HANDGUN)
+      else if (mGun.GetData().mSubType == (uint)GunSubType.GST_PISTOL)
       {
         KeyValuePair<BadgeAbilityData, float> data = mUnit.HasBadgeAbility(BadgeAbilityKind.BAK_19);
         if (data.Key != null)
@@ -329,7 +329,7 @@ namespace CS
           rateAdditional += (float)data.Value;
         }
       }
-      else if (mGun.GetData().mSubType == (uint)GunSubKind.GSK_MARKSMAN)
+      else if (mGun.GetData().mSubType == (uint)GunSubType.GST_MARKSMAN)
       {
         KeyValuePair<BadgeAbilityData, float> data = mUnit.HasBadgeAbility(BadgeAbilityKind.BAK_20);
         if (data.Key != null)
@@ -337,7 +337,7 @@ namespace CS
           rateAdditional += (float)data.Value;
         }
       }
-      else if (mGun.GetData().mSubType == (uint)GunSubKind.GSK_SNIPE)
+      else if (mGun.GetData().mSubType == (uint)GunSubType.GST_SNIPER)
       {
         KeyValuePair<BadgeAbilityData, float> data = mUnit.HasBadgeAbility(BadgeAbilityKind.BAK_21);
         if (data.Key != null)
@@ -345,7 +345,7 @@ namespace CS
           rateAdditional += (float)data.Value;
         }
       }
-      else if (mGun.GetData().mSubType == (uint)GunSubKind.GSK_SHOTGUN)
+      else if (mGun.GetData().mSubType == (uint)GunSubType.GST_SHOTGUN)
       {
         KeyValuePair<BadgeAbilityData, float> data = mUnit.HasBadgeAbility(BadgeAbilityKind.BAK_22);
         if (data.Key != null)
@@ -372,12 +372,12 @@ namespace CS
 
       float rateAdditional = 0.0f;
 
-      if (mGun.GetData().mSubType == (uint)GunSubKind.GSK_MARKSMAN)
+      if (mGun.GetData().mSubType == (uint)GunSubType.GST_MARKSMAN)
       {
         TalentData talent = mUnit.HasTalent(TalentKind.TK_12);
         if (talent != null)
         {
-          rateAdditional += (float)talent.mData[(int)TalentDataStatsIndex.FireRecoverRate];
+          rateAdditional += (float)talent.mData[(int)TalentDataField.TDF_12_1];
         }
       }
 
@@ -397,7 +397,7 @@ namespace CS
 
       // While sniping is enabled, the snipe minimum replaces the gun's minimum. Drift is clamped
       // up to it on the next update.
-      if (mSpecialFunctionEnabled && mGun.GetData().mSpecialFunction == (uint)SpecialFunction.Snipe_Base) driftMin = mGun.GetStats().mSpecialFunctionData[(int)SpecialFunctionDataIndex.Snipe_DriftMin];
+      if (mSpecialFunctionEnabled && mGun.GetData().mSpecialFunction == (uint)WeaponSpecialFunction.WSF_SNIPE) driftMin = mGun.GetStats().mSpecialFunctionData[(int)SpecialFunctionDataIndex.Snipe_DriftMin];
 
       return driftMin;
     }
@@ -406,9 +406,9 @@ namespace CS
     {
       // Guns with no special function never change the flag. The snipe hooks fire only for the
       // snipe function.
-      if (mGun.GetData().mSpecialFunction != (uint)SpecialFunction.None) mSpecialFunctionEnabled = !mSpecialFunctionEnabled;
+      if (mGun.GetData().mSpecialFunction != (uint)WeaponSpecialFunction.WSF_NONE) mSpecialFunctionEnabled = !mSpecialFunctionEnabled;
 
-      if (mGun.GetData().mSpecialFunction == (uint)SpecialFunction.Snipe_Base)
+      if (mGun.GetData().mSpecialFunction == (uint)WeaponSpecialFunction.WSF_SNIPE)
       {
         if (mSpecialFunctionEnabled) mUnit.HandleSnipeBegin();
         else mUnit.HandleSnipeEnd();

@@ -34,7 +34,7 @@ namespace CS {
         public static SceneLoader LoadScene(string name, bool simulatable = true) {
             SceneLoader loader = null;
 
-            if (!Application.isEditor || !simulatable) {
+            if (!UnityEngine.Application.isEditor || !simulatable) {
                 loader = new SceneLoaderAssetBundle(name);
             } else {
                 loader = new SceneLoaderSimulated(name);

@@ -70,8 +70,8 @@ namespace CS
                 }
             }
 
-            // Warns about rows with a positive cost that is paid in a currency other than Robux or
-            // Credit. Free skins, where mCost is 0 or below, are not checked.
+            // Warns about rows with a positive cost that is paid in a currency other than CRT_GOLD or
+            // CRT_SILVER. Free skins, where mCost is 0 or below, are not checked.
             SelfTest();
 
             mLoaded = true;
@@ -129,8 +129,8 @@ namespace CS
             foreach (var kvp in mDataList)
             {
                 if ((kvp.Value.mCost > 0) &&
-                    (kvp.Value.mCostType != (ushort)CurrencyType.Robux) &&
-                    (kvp.Value.mCostType != (ushort)CurrencyType.Credit))
+                    (kvp.Value.mCostType != (ushort)CurrencyType.CRT_GOLD) &&
+                    (kvp.Value.mCostType != (ushort)CurrencyType.CRT_SILVER))
                 {
                     UnityEngine.Debug.LogWarning("Skin could be purchased by an unexpected currency: " + kvp.Value.mKind + ", " +
                                                 ((CurrencyType)kvp.Value.mCostType).ToString() + ".");

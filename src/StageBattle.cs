@@ -198,7 +198,7 @@ namespace CS
 				}
 			}
 			// Runs in every state, including while loading, so the battle can move through its own
-			// states (such as reaching Prepared) before the stage does.
+			// states (such as reaching PREPARED) before the stage does.
 			this.mBattle.UpdateState(deltaTime);
 		}
 		public override void LateUpdate(float deltaTime)
@@ -265,7 +265,7 @@ namespace CS
 		{
 			// Waits on the battle's own state, which Update keeps advancing every frame, rather
 			// than on any loader.
-			if (this.mBattle.GetState() >= Battle.State.Prepared)
+			if (this.mBattle.GetState() >= Battle.State.PREPARED)
 			{
 				this.mLoadingListener.BeginSources();
 				this.PrepareEntities();
@@ -305,7 +305,7 @@ namespace CS
 		{
 			// Waits here until the battle has started, unless the battle asks for preload, in
 			// which case the controls and screens are built at once.
-			if (this.mBattle.NeedPreload() || this.mBattle.GetState() >= Battle.State.Started)
+			if (this.mBattle.NeedPreload() || this.mBattle.GetState() >= Battle.State.LOADED)
 			{
 				// The loading screen stays up until this point, which covers the wait for the
 				// battle to start.
@@ -370,8 +370,8 @@ namespace CS
 					GUIEntityBattleScore gUIEntityBattleScore = GUISystem.Instance.AddEntity<GUIEntityBattleScore>();
 					gUIEntityBattleScore.Setup(this.mBattle, this.mLocalController);
 					// Before and at the start, only the join count is shown; alive and kill counts
-					// appear only when the battle is past Started.
-					if (this.mBattle.GetState() <= Battle.State.Started)
+					// appear only when the battle is past LOADED.
+					if (this.mBattle.GetState() <= Battle.State.LOADED)
 					{
 						gUIEntityBattleScore.SetAliveVisible(false);
 						gUIEntityBattleScore.SetKillVisible(false);
@@ -386,7 +386,7 @@ namespace CS
 				}
 				// The countdown is added only for survival battles that have not yet started,
 				// which can happen when preload let this step run early.
-				if (this.mBattle is BattleSurvival && this.mBattle.GetState() < Battle.State.Started)
+				if (this.mBattle is BattleSurvival && this.mBattle.GetState() < Battle.State.LOADED)
 				{
 					GUIEntityBattleCountdown gUIEntityBattleCountdown = GUISystem.Instance.AddEntity<GUIEntityBattleCountdown>();
 					if (gUIEntityBattleCountdown != null)

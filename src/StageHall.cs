@@ -241,17 +241,16 @@ namespace CS
         }
 
         /// <summary>
-        /// Leaves this state once the player has reached at least PS_EXISTED. This relies on the
-        /// order of the PlayerState values.
+        /// Leaves this state once the player has reached at least PS_UNCREATED, that is, once the
+        /// server has said whether the player exists. This relies on the order of the PlayerState
+        /// values.
         /// </summary>
         protected void UpdateWaitingPlayerCreated()
         {
-            if (LocalPlayer.Instance.GetState() >= PlayerState.PS_EXISTED)
+            if (LocalPlayer.Instance.GetState() >= PlayerState.PS_UNCREATED)
             {
-                // This test runs only after the >= PS_EXISTED check has passed, so it can be true
-                // only if PS_UNCREATED is ordered at or after PS_EXISTED. In that case the loading
-                // panel is swapped for the character creation panel, and the stage waits in
-                // WaitingPlayerLoaded until creation and loading finish.
+                // An uncreated player swaps the loading panel for the character creation panel,
+                // and the stage waits in WaitingPlayerLoaded until creation and loading finish.
                 if (LocalPlayer.Instance.GetState() == PlayerState.PS_UNCREATED)
                 {
                     GUISystem.Instance.RemoveEntity<GUIEntityLoading>();
@@ -858,7 +857,7 @@ namespace CS
 
             // Called after the scene is unloaded, so bundles used only by the lobby scene can be
             // released too.
-            AssetBundleManager.Instance.UnloadUntouchedAssetBundles();
+            AssetBundleManager.Instance.UnloadUntouchedAssetBundles(true);
         }
 
         protected void HandleGUIEntityAdded(GUIEntity entity)

@@ -3715,7 +3715,7 @@ namespace CS
 
             mRigidbody.velocity = Vector3.zero;
             // Movement stops once the battle is finished, and while casting, sniping or mounted.
-            if ((int)mBattle.GetState() < (int)Battle.State.FINISHED && !IsCasting() && !IsSniping() && !IsMounted())
+            if ((int)mBattle.GetState() < (int)Battle.State.ENDED && !IsCasting() && !IsSniping() && !IsMounted())
             {
                 if (mExtraImpulseApplying)
                     mRigidbody.velocity += mExtraImpulse;

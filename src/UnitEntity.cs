@@ -460,10 +460,10 @@ namespace CS
                 else if (weapon.mApplicableType == (int)SkinApplicableType.SAT_THROWABLE)
                 {
                     ThrowableData throwData = ThrowableDataManager.Instance.GetData(weapon.mApplicableKind);
-                    if (throwData.mSubType == (int)ThrowableSubType.TST_FRAG ||
-                        throwData.mSubType == (int)ThrowableSubType.TST_STICKY ||
-                        throwData.mSubType == (int)ThrowableSubType.TST_SMOKE ||
-                        throwData.mSubType == (int)ThrowableSubType.TST_DECOY)
+                    if (throwData.mSubType == (int)ThrowableType.TT_FRAG_GRENADE ||
+                        throwData.mSubType == (int)ThrowableType.TT_INCENDIARY_GRENADE ||
+                        throwData.mSubType == (int)ThrowableType.TT_SMOKE_GRENADE ||
+                        throwData.mSubType == (int)ThrowableType.TT_FLASH_GRENADE)
                     {
                         animatorWeapon = (int)AnimatorWeapon.Nade;
                     }
@@ -655,7 +655,7 @@ namespace CS
             UnitDummy dummy = UnitDummy.Count;
             if (slot == WeaponSlot.WS_1)
             {
-                dummy = left ? UnitDummy.EquipPoint_Back_Left : UnitDummy.EquipPoint_Back_Right;
+                dummy = left ? UnitDummy.EquipPoint_Back_Left_0 : UnitDummy.EquipPoint_Back_Right_0;
             }
             else if (slot == WeaponSlot.WS_2)
             {

@@ -1828,7 +1828,7 @@ namespace CS
             SkinData defaultSkinData = GetDefaultSkin(type, kind, body);
             // The loop stops at the first body type whose default is this skin. Comparing
             // references works because all the SkinData come from the same data manager.
-            for (ushort j = 0; j < (ushort)BodyType.MAX; ++j)
+            for (ushort j = 0; j < (ushort)BodyType.BT_COUNT; ++j)
             {
                 SkinData testData = GetDefaultSkin(type, kind, (BodyType)j);
                 if (testData != null && testData.mKind == skin)
@@ -1958,7 +1958,7 @@ namespace CS
             if (skin != null)
             {
                 bool isDefault = false;
-                for (ushort j = 0; j < (ushort)BodyType.MAX; ++j)
+                for (ushort j = 0; j < (ushort)BodyType.BT_COUNT; ++j)
                 {
                     if (GetDefaultSkin(type, kind, (BodyType)j) == skin)
                     {
@@ -2045,7 +2045,7 @@ namespace CS
         {
             Color result = Color.white;
 
-            if (status == PartyMemberStatus.PMS_NONE)
+            if (status == PartyMemberStatus.PMS_UNREADY)
             {
                 result = new Color32(255, 96, 0, 255);
             }
@@ -2072,7 +2072,7 @@ namespace CS
         {
             uint result = TextDefines.TEXT_NONE;
 
-            if (status == PartyMemberStatus.PMS_NONE)
+            if (status == PartyMemberStatus.PMS_UNREADY)
             {
                 result = 10212;
             }
@@ -2663,7 +2663,7 @@ namespace CS
         {
             // For every reward type, mData[0] holds the id of the currency, item or data entry. An
             // empty string is returned when the lookup fails.
-            if (reward.mType == (ushort)RewardType.RT_CURRENCY)
+            if (reward.mType == (ushort)RewardType.RT_MOENY)
             {
                 CurrencyType currencyType = (CurrencyType)reward.mData[0];
                 return Utility.GetCurrencyColoredText(currencyType, TextDataManager.Instance.GetData(Utility.GetCurrencyName(currencyType)));
@@ -2794,7 +2794,7 @@ namespace CS
             {
                 return string.Empty;
             }
-            if (reward.mType == (ushort)RewardType.RT_CURRENCY)
+            if (reward.mType == (ushort)RewardType.RT_MOENY)
             {
                 // Currency always shows its amount. "N0" adds group separators in the current
                 // culture, for example "1,000".
@@ -2843,7 +2843,7 @@ namespace CS
         /// </summary>
         public static void ApplyRewardIcon(RectTransform parent, Reward reward, bool adjust)
         {
-            if (reward.mType == (ushort)RewardType.RT_CURRENCY)
+            if (reward.mType == (ushort)RewardType.RT_MOENY)
             {
                 CurrencyType currencyType = (CurrencyType)reward.mData[0];
                 GameObject go = GameObject.Instantiate<GameObject>(AssetBundleManager.Instance.Retrieve(AssetBundleNames.GUI).GetAsset<GameObject>("RewardIcon_Default"), parent, false);

@@ -917,7 +917,7 @@ namespace CS
                 // UpdateHeader must come after the last Push so the length in the header covers
                 // the whole body.
                 NetPacket ks = new NetPacket();
-                ks.Push((ushort)NetMessage.MSG_BATTLE_PLAYER_ADMIT);
+                ks.Push((ushort)NetMessage.MSG_JOIN_BATTLE);
                 ks.Push(battleID);
                 ks.Push(LocalPlayer.Instance.GetDUID().GetMain());
                 ks.Push(LocalPlayer.Instance.GetDUID().GetSub());
@@ -2364,7 +2364,7 @@ namespace CS
                 StageHall stage = StageManager.Instance.GetCurrentStage() as StageHall;
                 // Teammate dressing rooms exist only once the hall has reached the camp state.
                 // Before that there is nothing to rebuild.
-                if (stage != null && stage.GetState() >= StageHall.StageHallState.SHS_CAMP)
+                if (stage != null && stage.GetState() >= StageHall.State.Processing)
                     stage.GetCamp().RebuildTeammateDressingRooms();
 
                 GUIEntityParty eParty = GUISystem.Instance.GetEntity<GUIEntityParty>();
@@ -2416,7 +2416,7 @@ namespace CS
                 LocalPlayer.Instance.SetPreferedBattleMode(Defines.PartyPreferedBattleMode);
 
             StageHall stage = StageManager.Instance.GetCurrentStage() as StageHall;
-            if (stage != null && stage.GetState() >= StageHall.StageHallState.SHS_CAMP)
+            if (stage != null && stage.GetState() >= StageHall.State.Processing)
                 stage.GetCamp().RebuildTeammateDressingRooms();
 
             GUIEntityParty eParty = GUISystem.Instance.GetEntity<GUIEntityParty>();
@@ -2458,7 +2458,7 @@ namespace CS
             }
 
             StageHall stage = StageManager.Instance.GetCurrentStage() as StageHall;
-            if (stage != null && stage.GetState() >= StageHall.StageHallState.SHS_CAMP)
+            if (stage != null && stage.GetState() >= StageHall.State.Processing)
                 stage.GetCamp().RebuildTeammateDressingRooms();
 
             GUIEntityParty entity = GUISystem.Instance.GetEntity<GUIEntityParty>();
@@ -2490,7 +2490,7 @@ namespace CS
             }
 
             StageHall stage = StageManager.Instance.GetCurrentStage() as StageHall;
-            if (stage != null && stage.GetState() >= StageHall.StageHallState.SHS_CAMP)
+            if (stage != null && stage.GetState() >= StageHall.State.Processing)
                 stage.GetCamp().RebuildTeammateDressingRooms();
 
             GUIEntityParty entity = GUISystem.Instance.GetEntity<GUIEntityParty>();

@@ -1,0 +1,12 @@
+namespace CS
+{
+    /// <summary>
+    /// Easing curves of Equations.ChangeFloat.
+    /// </summary>
+    public enum Ease
+    {
+        Linear,
+        EaseOutCirc,
+        EaseOutElastic
+    }
+}
