@@ -6,7 +6,6 @@ namespace CS
     public enum LoopStyle
     {
         Once,
-        Loop,
         Pingpong
     }
 }
