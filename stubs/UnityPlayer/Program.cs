@@ -35,7 +35,7 @@ namespace UnityPlayer
             }) { IsBackground = true };
             reader.Start();
 
-            LoadBootScene();
+            Boot();
             while (!EngineLoop.QuitRequested)
             {
                 string command;
@@ -51,7 +51,8 @@ namespace UnityPlayer
             return 0;
         }
 
-        static void LoadBootScene()
+        /// <summary>Loads the boot scene and runs its first frame.</summary>
+        public static void Boot()
         {
             new GameObject("EventSystem").AddComponent<EventSystem>();
             new GameObject("Canvas").AddComponent<Canvas>();
@@ -67,14 +68,14 @@ namespace UnityPlayer
             return Math.Max(1, 1000 / rate);
         }
 
-        static void Frame()
+        public static void Frame()
         {
             double now = sClock.Elapsed.TotalSeconds;
             EngineLoop.RunFrame((float)(now - sLastFrame));
             sLastFrame = now;
         }
 
-        static void RunFor(double seconds)
+        public static void RunFor(double seconds)
         {
             double end = sClock.Elapsed.TotalSeconds + seconds;
             while (!EngineLoop.QuitRequested && sClock.Elapsed.TotalSeconds < end)
@@ -85,7 +86,7 @@ namespace UnityPlayer
         }
 
         /// <summary>Runs one typed command; false ends the run.</summary>
-        static bool Execute(string command)
+        public static bool Execute(string command)
         {
             if (command.Length == 0) return true;
             string[] parts = command.Split(new[] { ' ' }, 2);
