@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Runtime.Loader;
 using System.Text;
 using System.Threading;
+using GameServer;
 using Xunit;
 
 namespace Game.Tests
@@ -12,7 +13,8 @@ namespace Game.Tests
     /// <summary>
     /// One run of the game as the player program starts it (stubs/UnityPlayer: boot scene, frames on the real clock,
     /// typed commands), in a load context of its own so that every run starts from fresh statics. Runs share the
-    /// console and the current directory (the repository root, where Data/ is), so they go one at a time.
+    /// console and the current directory, so they go one at a time. With a server, the run's directory is a copy of
+    /// Data/ (linked) whose ServerData points at that server's login port.
     /// </summary>
     public sealed class GameRun : IDisposable
     {
@@ -43,16 +45,56 @@ namespace Game.Tests
             return dir;
         }
 
-        /// <summary>Boots the game; setup runs first, in the run's context (e.g. to set Defines.PUBLISHER).</summary>
-        public GameRun(Action<GameRun> setup = null)
+        public readonly Server Server;
+        readonly StringWriter mServerLog = new StringWriter();
+
+        /// <summary>A stand-in server on free ports, with the repository's data, logging into the run's log.</summary>
+        public static Server StartServer(Action<ServerSettings> configure = null, TextWriter log = null)
         {
-            System.Environment.CurrentDirectory = RepositoryRoot;
+            ServerSettings settings = new ServerSettings { LoginPort = 0, WorldPort = 0, BattlePort = 0, BattleUdpPort = 0,
+                DataDir = Path.Combine(RepositoryRoot, "Data"), Log = log };
+            if (configure != null) configure(settings);
+            Server server = new Server(settings);
+            server.Start();
+            return server;
+        }
+
+        /// <summary>Boots the game against a new stand-in server (withServer) or none; setup runs first, in the run's
+        /// context (e.g. to set Defines.PUBLISHER).</summary>
+        public GameRun(bool withServer = true, Action<GameRun> setup = null, Action<ServerSettings> configure = null)
+            : this(withServer ? -1 : 0, setup, configure)
+        {
+        }
+
+        /// <summary>Boots the game against the login server on loginPort (one the test listens on itself).</summary>
+        public GameRun(int loginPort, Action<GameRun> setup = null, Action<ServerSettings> configure = null)
+        {
+            if (loginPort < 0)
+            {
+                Server = StartServer(configure, TextWriter.Synchronized(mServerLog));
+                loginPort = Server.Login.Port;
+            }
+            // The sign-in stand-in's account: "player" unless a test names another after boot.
+            System.Environment.SetEnvironmentVariable("QUICKSDK_ACCOUNT", null);
+            System.Environment.CurrentDirectory = loginPort == 0 ? RepositoryRoot : RunDirectory(loginPort);
             Console.SetOut(TextWriter.Synchronized(mLog));
             Type program = Type("UnityPlayer.Program");
             mExecute = program.GetMethod("Execute");
             mRunFor = program.GetMethod("RunFor");
             if (setup != null) setup(this);
             program.GetMethod("Boot").Invoke(null, null);
+        }
+
+        static string RunDirectory(int loginPort)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "gamerun-" + loginPort);
+            if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            Directory.CreateDirectory(Path.Combine(dir, "Data", "config"));
+            foreach (string bundle in Directory.GetDirectories(Path.Combine(RepositoryRoot, "Data")))
+                if (Path.GetFileName(bundle) != "config")
+                    Directory.CreateSymbolicLink(Path.Combine(dir, "Data", Path.GetFileName(bundle)), bundle);
+            File.WriteAllText(Path.Combine(dir, "Data", "config", "ServerData.txt"), "1\t127.0.0.1\t" + loginPort + "\n");
+            return dir;
         }
 
         public Type Type(string fullName)
@@ -73,6 +115,8 @@ namespace Game.Tests
         }
 
         public string Log { get { return mLog.ToString(); } }
+
+        public string ServerLog { get { return mServerLog.ToString(); } }
 
         /// <summary>A typed command of the player (click, type, key, wait, quit); false when it ends the run.</summary>
         public bool Command(string line)
@@ -103,7 +147,7 @@ namespace Game.Tests
             while (!(screen = Show()).Contains(text))
             {
                 if (DateTime.UtcNow > end || QuitRequested)
-                    Assert.Fail("never shown: " + text + "\n" + Tail(screen + "\n--- log ---\n" + Log));
+                    Assert.Fail("never shown: " + text + "\n" + Tail(screen + "\n--- log ---\n" + Log) + "\n--- server ---\n" + Tail(ServerLog));
                 Frames(0.1);
             }
             return screen;
@@ -124,6 +168,7 @@ namespace Game.Tests
             // As the player does at its end: every object is destroyed, so Main.OnDestroy shuts the game down.
             Type("UnityEngine.EngineLoop").GetMethod("Reset").Invoke(null, null);
             Console.SetOut(mConsole);
+            if (Server != null) Server.Stop();
             mContext.Unload();
         }
     }

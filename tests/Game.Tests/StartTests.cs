@@ -8,7 +8,7 @@ namespace Game.Tests
         [Fact]
         public void StartShowsTheLoginButtonAndEscapeThenOkQuits()
         {
-            using (GameRun run = new GameRun())
+            using (GameRun run = new GameRun(false))
             {
                 run.WaitFor("Panel/ButtonLogin");
                 Assert.Contains("LoginDefault(Clone)/Panel/ButtonLogin", run.Show());

@@ -1,0 +1,33 @@
+// Stand-in for the game's server executables (no server code exists here): hosts the login and world servers of
+// one GameServer.Server until the process is killed.
+//   GameServer [--login-port N] [--world-port N] [--battle-port N] [--capacity N] [--data DIR]
+using System;
+using System.Threading;
+
+namespace GameServer
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            ServerSettings settings = new ServerSettings();
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                string v = args[i + 1];
+                switch (args[i])
+                {
+                    case "--login-port": settings.LoginPort = int.Parse(v); break;
+                    case "--world-port": settings.WorldPort = int.Parse(v); break;
+                    case "--battle-port": settings.BattlePort = int.Parse(v); settings.BattleUdpPort = settings.BattlePort + 1; break;
+                    case "--capacity": settings.Capacity = int.Parse(v); break;
+                    case "--data": settings.DataDir = v; break;
+                    default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
+                }
+            }
+            Server server = new Server(settings);
+            server.Start();
+            Thread.Sleep(Timeout.Infinite);
+            return 0;
+        }
+    }
+}
