@@ -153,6 +153,17 @@ namespace Game.Tests
             return screen;
         }
 
+        /// <summary>Logs in with the login button (a new account), creates the player and waits for the hall.</summary>
+        public string EnterHall(string name = "Hero")
+        {
+            WaitFor("ButtonLogin");
+            Command("click ButtonLogin");
+            WaitFor("ButtonCreate");
+            Command("type InputField " + name);
+            Command("click ButtonCreate");
+            return WaitFor("SystemBar(Clone)/Name/Text: " + name);
+        }
+
         public bool QuitRequested
         {
             get { return (bool)Type("UnityEngine.EngineLoop").GetProperty("QuitRequested").GetValue(null); }
