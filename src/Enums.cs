@@ -194,9 +194,10 @@ namespace CS
     {
         /// <summary>
         /// Normal chests are paid in silver at a daily rising price, premium chests in gold.
+        /// GUIEntityChestOpen2 compares a chest's type with the literal 101 for premium.
         /// </summary>
         CT_NORMAL = 0,
-        CT_PREMIUM = 1
+        CT_PREMIUM = 101
     }
 
     public enum ChipType

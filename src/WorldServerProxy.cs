@@ -1550,7 +1550,7 @@ namespace CS
 
             GUIEntityCharacter eCharacter = GUISystem.Instance.GetEntity<GUIEntityCharacter>();
             if (eCharacter != null)
-                eCharacter.HandleSkinUnlock();
+                eCharacter.HandleSkinApply();
         }
 
         protected void HandleChestsGet(BinaryReader br)
@@ -2607,8 +2607,8 @@ namespace CS
 
         protected void HandleLeaderboardGet(BinaryReader br)
         {
+            ushort prev = br.ReadUInt16();
             ushort type = br.ReadUInt16();
-            ushort group = br.ReadUInt16();
             ushort page = br.ReadUInt16();
 
             List<LeaderboardItem> items = new List<LeaderboardItem>();
@@ -2621,16 +2621,16 @@ namespace CS
             }
 
             ushort rankMe = 0;
-            // Only board type 0 adds this player's own rank after the items. For other types
-            // rankMe stays 0.
-            if (0 == type)
+            // Only the current period (prev 0) adds this player's own rank after the items. For
+            // the previous period rankMe stays 0.
+            if (0 == prev)
                 rankMe = br.ReadUInt16();
 
             GUIEntityLeaderboard eLeaderboard = GUISystem.Instance.GetEntity<GUIEntityLeaderboard>();
             if (eLeaderboard != null)
             {
-                eLeaderboard.SetPage(type, group, page, items);
-                if (0 == type)
+                eLeaderboard.SetPage(prev, type, page, items);
+                if (0 == prev)
                     eLeaderboard.SetMyRank(rankMe);
             }
 

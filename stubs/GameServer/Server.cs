@@ -15,6 +15,8 @@ namespace GameServer
         public int WorldPort = 27002;
         public int BattlePort = 27003;
         public int BattleUdpPort = 27004;
+        /// <summary>HTTP port of the QQ OpenAPI stand-in (QQOpenApi; the QQ publisher's profile request).</summary>
+        public int QQPort = 27005;
         /// <summary>Address the servers listen on and hand out to the client.</summary>
         public string Host = "127.0.0.1";
         public string DataDir = "Data";
@@ -25,6 +27,11 @@ namespace GameServer
         public long StartGold = Server.START_GOLD;
         /// <summary>Time zone handed to the client, in hours east of UTC.</summary>
         public int TimeZone = (int)TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalHours;
+        /// <summary>Battles: seconds a queued player waits for others before the battle is made; a battle's duration;
+        /// seconds from its end to its close (the result screen stays up that long).</summary>
+        public float BattleQueueTime = 3f;
+        public float BattleDuration = 60f;
+        public float BattleCloseTime = 30f;
         /// <summary>Where the message log goes (null = nowhere).</summary>
         public TextWriter Log = Console.Out;
     }
@@ -38,6 +45,10 @@ namespace GameServer
         public const NetErrorCode ERR_LOGIN_TICKET = (NetErrorCode)1002;     // world: uid/idx not issued by login
         public const NetErrorCode ERR_NAME_INVALID = (NetErrorCode)1003;     // create: empty, over-long or blocked name
         public const NetErrorCode ERR_LOGGED_IN_ELSEWHERE = (NetErrorCode)1004; // kick: same account logged in again
+        public const NetErrorCode ERR_BATTLE_MODE = (NetErrorCode)1100;       // queue: a mode that cannot be queued for
+        public const NetErrorCode ERR_BATTLE_QUEUED = (NetErrorCode)1101;     // queue: already queued or in a battle
+        public const NetErrorCode ERR_BATTLE_NOT_QUEUED = (NetErrorCode)1102; // leave queue: not queued (or not the leader)
+        public const NetErrorCode ERR_BATTLE_ADMIT = (NetErrorCode)1103;      // battle join: no such battle or player in it
     }
 
     public sealed partial class Server
@@ -52,6 +63,7 @@ namespace GameServer
         public readonly ServerSettings Settings;
         public readonly LoginServer Login;
         public readonly WorldServer World;
+        public readonly QQOpenApi QQ = new QQOpenApi();
         public readonly Dictionary<string, Account> Accounts = new Dictionary<string, Account>();
         public readonly Dictionary<uint, Account> AccountsByUid = new Dictionary<uint, Account>();
 
@@ -78,8 +90,9 @@ namespace GameServer
             }
             World.Start(Settings.WorldPort);
             Login.Start(loginPort);
+            QQ.Start(this);
             OnStart();
-            lock (Lock) Log("login server on " + Settings.Host + ":" + Login.Port + ", world server on " + Settings.Host + ":" + World.Port);
+            lock (Lock) Log("login server on " + Settings.Host + ":" + Login.Port + ", world server on " + Settings.Host + ":" + World.Port + ", QQ OpenAPI on " + QQ.BaseUrl);
         }
 
         public void Stop()
@@ -87,6 +100,7 @@ namespace GameServer
             OnStop();
             Login.Stop();
             World.Stop();
+            QQ.Stop();
         }
 
         /// <summary>Hooks for a later part (the battle server) that starts and stops with this one.</summary>

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's player executable (the engine is not available here): it loads the boot scene the
 // game expects (EventSystem, Canvas, Main), runs frames on the real clock until the game quits, and stands in for the
 // screen, mouse and keyboard with typed commands, one a line on standard input:
-//   show | click PATH | type PATH TEXT | key NAME [SECONDS] | wait SECONDS | quit
+//   show | click PATH | type PATH TEXT | key NAME [SECONDS] | wait SECONDS | quit   (PATH#N: the N-th of several)
 // Its first argument reaches the game as System.Environment.GetCommandLineArgs()[1], as Unity hands it on.
 using System;
 using System.Collections.Concurrent;
@@ -54,11 +54,21 @@ namespace UnityPlayer
         /// <summary>Loads the boot scene and runs its first frame.</summary>
         public static void Boot()
         {
+            EngineLoop.SceneLoaded += AddSceneContent;
             new GameObject("EventSystem").AddComponent<EventSystem>();
             new GameObject("Canvas").AddComponent<Canvas>();
             new GameObject("Main").AddComponent<global::Main>();
             sLastFrame = sClock.Elapsed.TotalSeconds;
             Frame();
+        }
+
+        /// <summary>
+        /// Scene bundles are not here, so a loaded scene is the engine's empty one. What every scene of the game
+        /// holds besides its art goes in with it: the navigation info the map scenes carry, here an empty graph.
+        /// </summary>
+        static void AddSceneContent(string scene)
+        {
+            new GameObject("NavigationInfo").AddComponent<CS.NavigationInfoKeeper>().mGraphText = "{\"mGraphs\":[]}";
         }
 
         /// <summary>The frame time the game asks for through Application.targetFrameRate.</summary>
@@ -182,14 +192,22 @@ namespace UnityPlayer
 
         /// <summary>
         /// The object whose path under the Canvas ends with PATH; of several, the last one, which Unity draws on top.
+        /// PATH#N picks the N-th of them (from 1) in the order `show` lists them, for siblings of the same name.
         /// </summary>
         static GameObject FindTarget(string path, Func<GameObject, bool> usable)
         {
+            int n = 0, hash = path.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(path.Substring(hash + 1), out n)) path = path.Substring(0, hash);
             Transform root = CanvasRoot();
             GameObject found = null;
             if (root != null)
                 foreach (KeyValuePair<string, GameObject> entry in Walk(root, ""))
-                    if (("/" + entry.Key).EndsWith("/" + path, StringComparison.Ordinal) && usable(entry.Value)) found = entry.Value;
+                    if (("/" + entry.Key).EndsWith("/" + path, StringComparison.Ordinal) && usable(entry.Value))
+                    {
+                        found = entry.Value;
+                        if (--n == 0) break;
+                    }
+            if (n > 0) found = null;
             if (found == null) Console.WriteLine("no active object at " + path);
             return found;
         }

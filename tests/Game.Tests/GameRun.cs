@@ -26,7 +26,7 @@ namespace Game.Tests
         readonly Context mContext = new Context();
         readonly StringWriter mLog = new StringWriter();
         readonly TextWriter mConsole = Console.Out;
-        readonly MethodInfo mExecute, mRunFor;
+        readonly MethodInfo mExecute, mRunFor, mFrame;
 
         class Context : AssemblyLoadContext
         {
@@ -38,11 +38,9 @@ namespace Game.Tests
             }
         }
 
-        static string FindRoot()
+        static string FindRoot([System.Runtime.CompilerServices.CallerFilePath] string thisFile = "")
         {
-            string dir = BinDirectory;
-            while (!File.Exists(Path.Combine(dir, "Game.slnx"))) dir = Path.GetDirectoryName(dir);
-            return dir;
+            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", ".."));
         }
 
         public readonly Server Server;
@@ -51,7 +49,7 @@ namespace Game.Tests
         /// <summary>A stand-in server on free ports, with the repository's data, logging into the run's log.</summary>
         public static Server StartServer(Action<ServerSettings> configure = null, TextWriter log = null)
         {
-            ServerSettings settings = new ServerSettings { LoginPort = 0, WorldPort = 0, BattlePort = 0, BattleUdpPort = 0,
+            ServerSettings settings = new ServerSettings { LoginPort = 0, WorldPort = 0, BattlePort = 0, BattleUdpPort = 0, QQPort = 0,
                 DataDir = Path.Combine(RepositoryRoot, "Data"), Log = log };
             if (configure != null) configure(settings);
             Server server = new Server(settings);
@@ -81,6 +79,7 @@ namespace Game.Tests
             Type program = Type("UnityPlayer.Program");
             mExecute = program.GetMethod("Execute");
             mRunFor = program.GetMethod("RunFor");
+            mFrame = program.GetMethod("Frame");
             if (setup != null) setup(this);
             program.GetMethod("Boot").Invoke(null, null);
         }
@@ -118,10 +117,13 @@ namespace Game.Tests
 
         public string ServerLog { get { return mServerLog.ToString(); } }
 
-        /// <summary>A typed command of the player (click, type, key, wait, quit); false when it ends the run.</summary>
+        /// <summary>A typed command of the player (click, type, key, wait, quit), then a frame, as the player runs
+        /// them; false when it ends the run.</summary>
         public bool Command(string line)
         {
-            return (bool)mExecute.Invoke(null, new object[] { line });
+            bool go = (bool)mExecute.Invoke(null, new object[] { line });
+            if (go) mFrame.Invoke(null, null);
+            return go;
         }
 
         public void Frames(double seconds)
