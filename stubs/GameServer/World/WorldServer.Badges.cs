@@ -251,19 +251,7 @@ namespace GameServer
             chip.mCount -= data.mExchangeRequires;
             if (chip.mCount == 0) p.Chips.Remove(chip);
             s.Send(new Packet(NetMessage.MSG_CHIP_UPDATE).ChipInstance(chip));
-            if (character)
-            {
-                CharacterInstance c = new CharacterInstance { mKind = unit.mKind, mSkin = unit.mDefaultSkin };
-                for (int i = 0; i < c.mBadges.Length; i++) c.mBadges[i] = Defines.INVALID_ID;
-                p.Characters.Add(c);
-                s.Send(new Packet(NetMessage.MSG_CHARACTER_ADD).CharacterInstance(c));
-            }
-            else
-            {
-                BadgeInstance badge = NewBadge(data.mPrototypeKind);
-                p.Badges.Add(badge);
-                s.Send(new Packet(NetMessage.MSG_BADGE_ADD).BadgeInstance(badge));
-            }
+            GrantReward(p, new Reward(character ? RewardType.RT_CHARACTER : RewardType.RT_BADGE, data.mPrototypeKind), null);
             s.Send(new Packet(NetMessage.MSG_CHIP_EXCHANGE).U32(chip.mID, "chip"));
         }
     }

@@ -58,7 +58,7 @@ namespace GameServer
                 Server.Log(s + " refused: character " + kind + " unknown, owned, not for sale or short of money");
                 return;
             }
-            GrantStoreReward(s.Player, new Reward(RewardType.RT_CHARACTER, kind), null);
+            GrantReward(s.Player, new Reward(RewardType.RT_CHARACTER, kind), null);
             s.Send(new Packet(NetMessage.MSG_CHARACTER_UNLOCK).U32(kind, "kind"));
         }
 
@@ -76,7 +76,7 @@ namespace GameServer
                 Server.Log(s + " refused: character skin " + kind + " unknown, its character not owned, owned, not for sale or short of money");
                 return;
             }
-            GrantStoreReward(p, new Reward(RewardType.RT_CHARACTER_SKIN, kind), null);
+            GrantReward(p, new Reward(RewardType.RT_CHARACTER_SKIN, kind), null);
             s.Send(new Packet(NetMessage.MSG_CHARACTER_SKIN_UNLOCK).U32(kind, "kind"));
         }
 

@@ -59,7 +59,7 @@ namespace GameServer
             }
             long rebate = chest.mRebate * count;
             ModifyMoney(p, CurrencyType.CRT_NORMAL_5, rebate);
-            GrantStoreReward(p, new Reward(RewardType.RT_CHEST, kind, quantity), null);
+            GrantReward(p, new Reward(RewardType.RT_CHEST, kind, quantity), null);
 
             Packet reply = new Packet(NetMessage.MSG_CHEST_PURCHASE).U32(kind, "kind").U16((ushort)quantity, "quantity").I64(rebate, "charged");
             if (chest.mType == (ushort)ChestType.CT_NORMAL)
@@ -109,7 +109,7 @@ namespace GameServer
 
             p.Chests.Remove(owned);
             List<uint> ids = new List<uint>();
-            Reward reward = GrantStoreReward(p, loot.mReward, ids);
+            Reward reward = GrantReward(p, loot.mReward, ids);
             Packet reply = new Packet(NetMessage.MSG_CHEST_OPEN).U32(id, "id").Reward(reward).U16((ushort)ids.Count, "n");
             foreach (uint award in ids) reply.U32(award, "award");
             if (counted)
@@ -120,7 +120,7 @@ namespace GameServer
         /// <summary>Gives a player a Reward and pushes what the client's lists need (the item before any reply that names
         /// it); returns the reward actually given (a character already owned becomes its character chips) and adds the ids
         /// of the new instances (character: its kind) to ids.</summary>
-        public Reward GrantStoreReward(ServerPlayer p, Reward reward, List<uint> ids)
+        public Reward GrantReward(ServerPlayer p, Reward reward, List<uint> ids)
         {
             RewardType type = (RewardType)reward.mType;
             uint kind = reward.mData[0], count = Math.Max(reward.mData[1], 1u);
@@ -151,9 +151,7 @@ namespace GameServer
                     break;
                 case RewardType.RT_CHARACTER:
                     {
-                        UnitData unit = UnitDataManager.Instance.GetData(kind);
-                        CharacterInstance character = new CharacterInstance { mKind = kind, mSkin = unit != null ? unit.mDefaultSkin : Defines.INVALID_KIND };
-                        for (int i = 0; i < character.mBadges.Length; i++) character.mBadges[i] = Defines.INVALID_ID;
+                        CharacterInstance character = NewCharacter(kind);
                         p.Characters.Add(character);
                         ids?.Add(kind);
                         Send(p, new Packet(NetMessage.MSG_CHARACTER_ADD).CharacterInstance(character));
@@ -171,8 +169,7 @@ namespace GameServer
                 case RewardType.RT_BADGE:
                     for (uint i = 0; i < count; i++)
                     {
-                        BadgeInstance badge = new BadgeInstance { mID = Server.NewId() };
-                        badge.mStats = new BadgeStats { mKind = kind, mRank = 1, mLevel = 1 };
+                        BadgeInstance badge = NewBadge(kind);
                         p.Badges.Add(badge);
                         ids?.Add(badge.mID);
                         Send(p, new Packet(NetMessage.MSG_BADGE_ADD).BadgeInstance(badge));

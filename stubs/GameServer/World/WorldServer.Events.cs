@@ -43,7 +43,7 @@ namespace GameServer
         void Give(ServerPlayer p, IEnumerable<Reward> rewards)
         {
             foreach (Reward r in rewards)
-                if (r != null && r.mType != (ushort)RewardType.RT_NONE) GrantStoreReward(p, r, null);
+                if (r != null && r.mType != (ushort)RewardType.RT_NONE) GrantReward(p, r, null);
         }
 
         /// <summary>Sets the anti-addiction offline time (since the last logout; as long as MAX_ANTI_ADDICTION_TIME, it
@@ -283,7 +283,7 @@ namespace GameServer
                 RaffleRewardData drawn = rewards.Last();
                 foreach (RaffleRewardData x in rewards)
                     if ((roll -= x.mChance) < 0) { drawn = x; break; }
-                reward = GrantStoreReward(p, drawn.mReward, null);
+                reward = GrantReward(p, drawn.mReward, null);
             }
             s.Send(RaffleReply(info, true, reward));
         }

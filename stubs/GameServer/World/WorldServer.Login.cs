@@ -130,16 +130,22 @@ namespace GameServer
             info.mLeaderboardInfo.mResetTimeMonthly = Server.NextMonthlyReset();
             info.mMoney[(int)CurrencyType.CRT_SILVER] = Server.Settings.StartSilver;
             uint kind = StartingCharacter();
-            UnitData unit = UnitDataManager.Instance.GetData(kind);
-            CharacterInstance character = new CharacterInstance { mKind = kind, mSkin = unit != null ? unit.mDefaultSkin : Defines.INVALID_KIND };
-            for (int i = 0; i < character.mBadges.Length; i++) character.mBadges[i] = Defines.INVALID_ID;
-            p.Characters.Add(character);
+            p.Characters.Add(NewCharacter(kind));
             info.mCharacter = kind;
             PlayerCreated?.Invoke(s);
 
             s.Send(new Packet(NetMessage.MSG_PLAYER_CREATE).Ec(NetErrorCode.ERR_NULL).PlayerInfo(info));
             ModifyMoney(p, CurrencyType.CRT_GOLD, Server.Settings.StartGold);
             SendPlayerLoad(s);
+        }
+
+        /// <summary>A character of a kind in its default skin, with empty badge slots.</summary>
+        static CharacterInstance NewCharacter(uint kind)
+        {
+            UnitData unit = UnitDataManager.Instance.GetData(kind);
+            CharacterInstance character = new CharacterInstance { mKind = kind, mSkin = unit != null ? unit.mDefaultSkin : Defines.INVALID_KIND };
+            for (int i = 0; i < character.mBadges.Length; i++) character.mBadges[i] = Defines.INVALID_ID;
+            return character;
         }
 
         /// <summary>Defines.DEFAULT_CHARACTER_KIND_1 if it needs no unlock, else the first UnitData row that needs none.</summary>

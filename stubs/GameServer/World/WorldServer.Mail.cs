@@ -21,8 +21,8 @@ namespace GameServer
             s.Player.Mails.Add(m);
         };
 
-        /// <summary>Money (RT_MOENY: currency, amount) through MSG_MONEY_MODIFY, chests (RT_CHEST: kind, count) through
-        /// MSG_CHEST_ADD; then the reply u64 id removes the mail in the client.</summary>
+        /// <summary>Each attachment is given with the pushes the client's lists need; then the reply u64 id removes the
+        /// mail in the client.</summary>
         [Handler(NetMessage.MSG_MAIL_ATTACHMENTS_RECEIVE)]
         void HandleMailAttachmentsReceive(Session s, Reader r)
         {
@@ -31,17 +31,7 @@ namespace GameServer
             MailInstance m = p.Mails.Find(x => x.mID == id);
             if (m == null) return;
             foreach (Reward a in m.mAttachments)
-            {
-                if (a.mType == (ushort)RewardType.RT_MOENY)
-                    ModifyMoney(p, (CurrencyType)a.mData[0], a.mData[1]);
-                else if (a.mType == (ushort)RewardType.RT_CHEST)
-                    for (uint i = 0; i < a.mData[1]; i++)
-                    {
-                        ChestInstance c = new ChestInstance { mID = Server.NewId(), mKind = a.mData[0] };
-                        p.Chests.Add(c);
-                        s.Send(new Packet(NetMessage.MSG_CHEST_ADD).ChestInstance(c));
-                    }
-            }
+                if (a.mType != (ushort)RewardType.RT_NONE) GrantReward(p, a, null);
             p.Mails.Remove(m);
             s.Send(new Packet(NetMessage.MSG_MAIL_ATTACHMENTS_RECEIVE).U64(id, "id"));
         }

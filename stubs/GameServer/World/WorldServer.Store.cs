@@ -37,7 +37,7 @@ namespace GameServer
             }
             p.Info.mGiftPackPurchased = true;
             foreach (Reward reward in pack.mRewards)
-                if (reward.mType != (ushort)RewardType.RT_NONE) GrantStoreReward(p, reward, null);
+                if (reward.mType != (ushort)RewardType.RT_NONE) GrantReward(p, reward, null);
             s.Send(new Packet(NetMessage.MSG_GIFT_PACK_PURCHASE));
         }
 
