@@ -125,9 +125,12 @@ namespace CS
 
     public enum BattleChatChannel
     {
+        /// <summary>
+        /// The team channel is the default one: Utility.GetBattleChatChannelName names channel 0 "Team".
+        /// </summary>
         BCC_NONE = 0,
-        BCC_ALL = 1,
-        BCC_TEAM = 2
+        BCC_TEAM = 0,
+        BCC_ALL = 1
     }
 
     public enum BattleMode

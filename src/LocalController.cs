@@ -1776,7 +1776,9 @@ namespace CS
 					isChanged = true;
 				}
 
-				if (this.mFocusedTeammateDown != newTeammateDown)
+				// Down-teammate focus is committed only on frames divisible by 20, where its
+				// search runs, like the doorway and seat gates below.
+				if (Time.frameCount % 20 == 0 && this.mFocusedTeammateDown != newTeammateDown)
 				{
 					// A down teammate who is also the one being revived keeps the highlight that
 					// the reviving branch above just turned on.

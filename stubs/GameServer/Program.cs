@@ -1,6 +1,7 @@
 // Stand-in for the game's server executables (no server code exists here): hosts the login and world servers of
 // one GameServer.Server until the process is killed.
-//   GameServer [--login-port N] [--world-port N] [--battle-port N] [--capacity N] [--data DIR]
+//   GameServer [--login-port N] [--world-port N] [--battle-port N] [--capacity N] [--data DIR] [--battle-mode MODE]
+//              [--bots N]   (MODE: a BattleMode such as deathmatch or tutorial, BM_ optional: every battle gets it)
 using System;
 using System.Threading;
 
@@ -21,6 +22,8 @@ namespace GameServer
                     case "--battle-port": settings.BattlePort = int.Parse(v); settings.BattleUdpPort = settings.BattlePort + 1; break;
                     case "--capacity": settings.Capacity = int.Parse(v); break;
                     case "--data": settings.DataDir = v; break;
+                    case "--battle-mode": settings.BattleMode = Enum.Parse<CS.BattleMode>(v.StartsWith("BM_", StringComparison.OrdinalIgnoreCase) ? v : "BM_" + v, true); break;
+                    case "--bots": settings.BattleBots = int.Parse(v); break;
                     default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
                 }
             }

@@ -32,6 +32,11 @@ namespace GameServer
         public float BattleQueueTime = 3f;
         public float BattleDuration = 60f;
         public float BattleCloseTime = 30f;
+        /// <summary>The mode every battle is made with whatever was queued for (BM_NONE: the queued one); the way into
+        /// modes the hall does not offer (deathmatch, tutorial).</summary>
+        public BattleMode BattleMode = BattleMode.BM_NONE;
+        /// <summary>Bots a survival or deathmatch battle holds as targets besides its players.</summary>
+        public int BattleBots = 3;
         /// <summary>Where the message log goes (null = nowhere).</summary>
         public TextWriter Log = Console.Out;
     }

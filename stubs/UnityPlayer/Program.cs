@@ -2,6 +2,11 @@
 // game expects (EventSystem, Canvas, Main), runs frames on the real clock until the game quits, and stands in for the
 // screen, mouse and keyboard with typed commands, one a line on standard input:
 //   show | click PATH | type PATH TEXT | key NAME [SECONDS] | wait SECONDS | quit   (PATH#N: the N-th of several)
+//   drag PATH1 PATH2   (the object at PATH1 dragged and dropped on the one at PATH2, e.g. inventory slots)
+//   press X Y [SECONDS] [right] | drag X1 Y1 X2 Y2 [SECONDS]   (the pointer at a screen position, pixels from the
+//   bottom left: pressed there and held SECONDS, or released at once (a tap); drag presses at X1 Y1 and moves to X2 Y2
+//   over SECONDS (default 0.5), then releases. Placeholder screens have no extent, so what is hit is the screen-wide
+//   layer: the backmost active object under the Canvas that takes pointer presses)
 // Its first argument reaches the game as System.Environment.GetCommandLineArgs()[1], as Unity hands it on.
 using System;
 using System.Collections.Concurrent;
@@ -137,6 +142,37 @@ namespace UnityPlayer
                         else Input.PressKey(key);
                         break;
                     }
+                case "press":
+                case "drag":
+                    {
+                        string[] a = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                        if (parts[0] == "drag" && a.Length == 2)
+                        {
+                            GameObject from = FindTarget(a[0], go => EventSystem.IsHit(go)), to = from != null ? FindTarget(a[1], go => EventSystem.IsHit(go)) : null;
+                            if (to != null) EventSystem.Drag(from, to);
+                            break;
+                        }
+                        int n = parts[0] == "press" ? 2 : 4;
+                        if (a.Length < n) { Console.WriteLine(parts[0] + ": needs " + n + " coordinates"); break; }
+                        PointerEventData.InputButton button = a[a.Length - 1] == "right" ? PointerEventData.InputButton.Right : PointerEventData.InputButton.Left;
+                        GameObject target = PointerTarget();
+                        Input.SetMousePosition(new Vector3((float)Seconds(a[0]), (float)Seconds(a[1]), 0f));
+                        Input.SetMouseButton((int)button, true);
+                        if (target != null && EventSystem.PointerEnter(target)) EventSystem.PointerDown(target, button);
+                        double hold = a.Length > n && a[n] != "right" ? Seconds(a[n]) : n == 4 ? 0.5 : 0;
+                        if (n == 4)
+                            for (double start = sClock.Elapsed.TotalSeconds, t = 0; t < 1; t = Math.Min(1, (sClock.Elapsed.TotalSeconds - start) / hold))
+                            {
+                                Thread.Sleep(FrameTime());
+                                Input.SetMousePosition(Vector3.Lerp(new Vector3((float)Seconds(a[0]), (float)Seconds(a[1]), 0f),
+                                    new Vector3((float)Seconds(a[2]), (float)Seconds(a[3]), 0f), (float)t));
+                                Frame();
+                            }
+                        else RunFor(hold);
+                        if (target != null) EventSystem.PointerUp(target);
+                        Input.SetMouseButton((int)button, false);
+                        break;
+                    }
                 case "wait":
                     RunFor(Seconds(arg));
                     break;
@@ -188,6 +224,19 @@ namespace UnityPlayer
                     Console.WriteLine("[button] " + entry.Key);
             }
             Console.WriteLine("--- end ---");
+        }
+
+        /// <summary>The backmost active object under the Canvas with an enabled pointer-press handler, or null.</summary>
+        static GameObject PointerTarget()
+        {
+            Transform root = CanvasRoot();
+            if (root != null)
+                foreach (KeyValuePair<string, GameObject> entry in Walk(root, ""))
+                    foreach (Component c in entry.Value.GetComponents<Component>())
+                        if (c is IPointerDownHandler && (!(c is Behaviour b) || b.isActiveAndEnabled) && EventSystem.IsHit(entry.Value))
+                            return entry.Value;
+            Console.WriteLine("nothing takes pointer presses");
+            return null;
         }
 
         /// <summary>

@@ -12,12 +12,12 @@ namespace GameServer
             p.Begin("Status", u.Id).F32(u.Position.x).F32(u.Position.y).F32(u.Position.z).F32(u.Face).F32(u.Aim).End();
 
         /// <summary>The inventory sections the mask selects, in the order storage, weapon, equipment, equipment
-        /// appearance; each u16 n + n entries (none yet: a unit enters with empty hands and punches).</summary>
+        /// appearance; each u16 n + n entries (ItemRecords.Section).</summary>
         public static Packet Items(this Packet p, BattleUnit u, InventorySlotFlags mask)
         {
             foreach (InventorySlotFlags section in new[] { InventorySlotFlags.ISF_STORAGE, InventorySlotFlags.ISF_WEAPON,
                 InventorySlotFlags.ISF_EQUIPMENT, InventorySlotFlags.ISF_EQUIPMENT_APPEARANCE })
-                if ((mask & section) != 0) p.U16(0);
+                if ((mask & section) != 0) p.Section(u, section);
             return p;
         }
 
@@ -49,7 +49,8 @@ namespace GameServer
             foreach (BattleUnit u in b.Units) p.Unit(u);
             p.U16((ushort)b.Players.Count, "players");
             foreach (BattlePlayer bp in b.Players) p.U32(bp.Id, "player").DUID(bp.DuidMain, bp.DuidSub).PlayerBattleInfo(bp).U32(bp.Unit.Id, "unit");
-            p.U16(0, "bots");
+            p.U16((ushort)b.Bots.Count, "bots");
+            foreach (BattleBot bot in b.Bots) p.BotInfo(bot).U32(bot.Unit.Id, "unit");
             if (b.Mode == BattleMode.BM_ZOMBIE) p.U16(b.MaxWave, "maxWave");
             if (b.Mode == BattleMode.BM_DEATHMATCH) p.U32(b.Goal, "goal").F32(b.RespawnTime, "respawn");
             return p;

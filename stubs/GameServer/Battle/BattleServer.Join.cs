@@ -56,14 +56,15 @@ namespace GameServer
         {
         }
 
-        /// <summary>The battle runs: MSG_BATTLE_LOADED and MSG_BATTLE_BEGIN to the loaded players; it ends after the
-        /// duration of its BattleInfo.</summary>
+        /// <summary>The battle runs: MSG_BATTLE_LOADED and MSG_BATTLE_BEGIN to the loaded players; the mode's course
+        /// starts (BeginModes); it ends after the duration of its BattleInfo.</summary>
         void Begin(ServerBattle b)
         {
             b.SetPhase(BattlePhase.Running);
             b.BeginTime = Server.Now;
             foreach (BattlePlayer p in b.Connected.Where(x => x.Loaded).ToArray()) SendBegin(b, p);
             Server.After(b.Info.mDuration, () => End(b));
+            BeginModes(b);
         }
 
         void SendBegin(ServerBattle b, BattlePlayer p)
@@ -72,6 +73,7 @@ namespace GameServer
             foreach (BattleUnit u in b.Units) loaded.U32(u.Id, "unit").Status(u).Items(u, LOADED_ITEMS);
             Send(p, loaded);
             Send(p, new Packet(NetMessage.MSG_BATTLE_BEGIN));
+            SendWorld(b, p);
         }
     }
 }

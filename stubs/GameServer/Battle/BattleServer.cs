@@ -61,8 +61,9 @@ namespace GameServer
         /// time are left out.</summary>
         public ServerBattle Create(BattleMode mode, IList<IList<ServerPlayer>> teams)
         {
+            if (Server.Settings.BattleMode != BattleMode.BM_NONE) mode = Server.Settings.BattleMode;
             MapData[] maps = MapDataManager.Instance.GetDataList().Values.ToArray();
-            MapData map = maps[mRandom.Next(maps.Length)];
+            MapData map = mode == BattleMode.BM_TUTORIAL ? MapDataManager.Instance.GetData(TUTORIAL_MAP) : maps[mRandom.Next(maps.Length)];
             BattleInfo info = new BattleInfo { mMode = (ushort)mode, mDuration = Server.Settings.BattleDuration, mMap = map.mKind };
             ServerBattle b = new ServerBattle(++mNextBattle, info, map, (ushort)teams.Count);
             for (int t = 0; t < teams.Count; t++)
@@ -83,6 +84,7 @@ namespace GameServer
                     b.Units.Add(unit);
                     b.Players.Add(new BattlePlayer(b, p, b.NewId(), (uint)mRandom.Next(1, int.MaxValue), unit));
                 }
+            Created(b);
             Battles[b.Id] = b;
             Server.Log("battle " + b.Id + " created: " + mode + " on map " + map.mKind + ", " + string.Join(", ", b.Players.Select(p => p.Player.Name)));
             Server.After(CS.Battle.LoadingTime, () => LoadingOver(b));
@@ -106,13 +108,14 @@ namespace GameServer
                 if (p != except) Send(p, pk, udp);
         }
 
-        /// <summary>A unit dies (MSG_UNIT_DIE); its player is out of the fight.</summary>
+        /// <summary>A unit dies (MSG_UNIT_DIE); then the mode's rule (Killed): its player is out of the fight, or it
+        /// comes back.</summary>
         public void Kill(BattleUnit u)
         {
             if (u.Dead) return;
             u.Dead = true;
-            Broadcast(u.Owner.Battle, new Packet(NetMessage.MSG_UNIT_DIE).U32(u.Id, "unit"));
-            Out(u.Owner);
+            Broadcast(u.Battle, new Packet(NetMessage.MSG_UNIT_DIE).U32(u.Id, "unit"));
+            Killed(u);
         }
 
         /// <summary>A player is out of the fight before the end (dead, left, never came): ranked behind the teams still
@@ -122,20 +125,26 @@ namespace GameServer
             ServerBattle b = p.Battle;
             if (p.Out || b.Phase == BattlePhase.Ended) return;
             p.Out = true;
-            p.Score.mRank = (ushort)(b.AliveTeams(p.Unit.Team) + 1);
+            p.Score.mRank = b.Mode == BattleMode.BM_ZOMBIE ? b.Wave : (ushort)(b.AliveTeams(p.Unit.Team) + 1);
             if (b.BeginTime > 0) p.Score.mTimeSurvived = Server.Now - b.BeginTime;
+            EndIfDecided(b);
+        }
+
+        /// <summary>The battle ends when one team (or none) is left.</summary>
+        void EndIfDecided(ServerBattle b)
+        {
             if (b.AliveTeams() <= (b.NumTeams > 1 ? 1 : 0)) End(b);
         }
 
-        /// <summary>MSG_BATTLE_END to the connected players; those still fighting rank 1; every result not sent yet is
-        /// sent; the close follows after the settings' close time.</summary>
+        /// <summary>MSG_BATTLE_END to the connected players; those still fighting take the mode's final rank (survivors 1);
+        /// every result not sent yet is sent; the close follows after the settings' close time.</summary>
         public void End(ServerBattle b)
         {
             if (b.Phase == BattlePhase.Ended) return;
             foreach (BattlePlayer p in b.Alive)
             {
                 p.Out = true;
-                p.Score.mRank = 1;
+                p.Score.mRank = FinalRank(p);
                 if (b.BeginTime > 0) p.Score.mTimeSurvived = Server.Now - b.BeginTime;
             }
             b.SetPhase(BattlePhase.Ended);

@@ -57,7 +57,10 @@ namespace GameServer
         public IEnumerable<BattlePlayer> Alive => Players.Where(p => !p.Out);
         /// <summary>Players with an open battle link.</summary>
         public IEnumerable<BattlePlayer> Connected => Players.Where(p => p.Session != null && !p.Session.Closed);
-        public int AliveTeams(ushort exceptTeam = 0) => Alive.Select(p => p.Unit.Team).Where(t => t != exceptTeam).Distinct().Count();
+        /// <summary>Teams with a player still in the fight or a bot of theirs not dead (teams of bots alone do not
+        /// count).</summary>
+        public int AliveTeams(ushort exceptTeam = 0) => Players.Select(p => p.Unit.Team).Distinct()
+            .Count(t => t != exceptTeam && (Alive.Any(p => p.Unit.Team == t) || Bots.Any(x => x.Unit.Team == t && !x.Unit.Dead)));
     }
 
     public sealed partial class BattlePlayer
@@ -93,6 +96,7 @@ namespace GameServer
             Token = token;
             Unit = unit;
             unit.Owner = this;
+            battle.Loadout(unit);
         }
     }
 

@@ -6,8 +6,9 @@ namespace UnityEngine.EventSystems
 {
     /// <summary>
     /// The component, and (stand-in only) static methods through which the player program and tests act as the mouse:
-    /// they deliver pointer events to an object as Unity's mouse input module does for a pointer over it, left button,
-    /// pointerId -1, position Input.mousePosition, event cameras the worldCamera of the outermost Canvas above it.
+    /// they deliver pointer events to an object as Unity's mouse input module does for a pointer over it, left button
+    /// (pointerId -1) unless a press names another (right -2, middle -3), position Input.mousePosition, event cameras
+    /// the worldCamera of the outermost Canvas above it.
     /// An object is hit only if it is active in the hierarchy and no enabled CanvasGroup above it has blocksRaycasts
     /// off. A GameObject handles an event if it has an enabled component (on an active object) implementing the
     /// handler; all such components on it get the event, and an exception thrown by one is logged.
@@ -21,6 +22,7 @@ namespace UnityEngine.EventSystems
 
         private static GameObject sEnter, sPress, sDrag;
         private static bool sDragging, sEligibleForClick;
+        private static PointerEventData.InputButton sButton;
 
         /// <summary>Pointer onto target, press, release: enter, down, up, click. True if a click was delivered.</summary>
         public static bool Click(GameObject target)
@@ -42,14 +44,18 @@ namespace UnityEngine.EventSystems
         /// <summary>Pointer moves off every object: exit to those it was over.</summary>
         public static void PointerExit() { MoveTo(null, NewData(null)); }
 
-        /// <summary>Press on target: down to the first object from target up that handles it; that object, or else the
-        /// first click handler from target up, is pressed and gets the release. Returns the pressed object.</summary>
-        public static GameObject PointerDown(GameObject target)
+        /// <summary>Press (of the button) on target: down to the first object from target up that handles it; that object,
+        /// or else the first click handler from target up (in a placeholder: else the first pointer-up handler), is
+        /// pressed and gets the release. Returns the pressed object.</summary>
+        public static GameObject PointerDown(GameObject target, PointerEventData.InputButton button = PointerEventData.InputButton.Left)
         {
             if (!IsHit(target)) return null;
+            sButton = button;
             PointerEventData data = NewData(target);
             sPress = ExecuteHierarchy<IPointerDownHandler>(target, data, (h, d) => h.OnPointerDown(d));
             if (sPress == null) sPress = GetHandler<IPointerClickHandler>(target);
+            // A placeholder lacks the Selectable its prefab would give an icon that takes pointer-up only.
+            if (sPress == null && target.IsPlaceholder) sPress = GetHandler<IPointerUpHandler>(target);
             sEligibleForClick = true;
             sDrag = GetHandler<IDragHandler>(target);
             sDragging = false;
@@ -72,6 +78,7 @@ namespace UnityEngine.EventSystems
             else if (drag != null && over != null)
                 ExecuteHierarchy<IDropHandler>(over, data, (h, d) => h.OnDrop(d));
             Execute<IEndDragHandler>(drag, data, (h, d) => h.OnEndDrag(d));
+            sButton = PointerEventData.InputButton.Left;
             return clicked;
         }
 
@@ -138,7 +145,7 @@ namespace UnityEngine.EventSystems
             Camera cam = root != null ? root.worldCamera : null;
             return new PointerEventData(current)
             {
-                button = PointerEventData.InputButton.Left, pointerId = -1, position = Input.mousePosition,
+                button = sButton, pointerId = -1 - (int)sButton, position = Input.mousePosition,
                 enterEventCamera = cam, pressEventCamera = cam
             };
         }
