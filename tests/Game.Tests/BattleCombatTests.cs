@@ -52,12 +52,7 @@ namespace Game.Tests
         /// <summary>Runs frames until the condition on the server's battle holds (15 s at most).</summary>
         static void Until(GameRun run, Func<ServerBattle, bool> condition, string what)
         {
-            DateTime end = DateTime.UtcNow.AddSeconds(15);
-            while (!Locked(run, condition))
-            {
-                if (DateTime.UtcNow > end) Assert.Fail("never: " + what + "\n--- server ---\n" + run.ServerLog);
-                run.Frames(0.1);
-            }
+            run.Until(() => condition(Current(run)), what);
         }
 
         [Fact]

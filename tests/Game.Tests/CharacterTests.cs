@@ -23,12 +23,7 @@ namespace Game.Tests
         /// <summary>Runs frames until the server's state of the player satisfies the condition.</summary>
         static void Until(GameRun run, Func<ServerPlayer, bool> condition)
         {
-            for (DateTime end = DateTime.UtcNow.AddSeconds(10); ; run.Frames(0.1))
-            {
-                lock (run.Server.Lock)
-                    if (condition(run.Server.FindPlayer("Hero"))) return;
-                Assert.True(DateTime.UtcNow < end, "server state never reached\n" + run.ServerLog);
-            }
+            run.Until(() => condition(run.Server.FindPlayer("Hero")), "the server's state of the player");
         }
 
         /// <summary>The status texts of the skin tiles in the order they are listed.</summary>

@@ -14,12 +14,7 @@ namespace Game.Tests
         /// <summary>Runs frames until the server log shows the line (a refusal has no reply to wait for).</summary>
         static void WaitLog(GameRun run, string line)
         {
-            DateTime end = DateTime.UtcNow.AddSeconds(10);
-            while (!run.ServerLog.Contains(line))
-            {
-                Assert.True(DateTime.UtcNow < end, "never logged: " + line + "\n" + run.ServerLog);
-                run.Frames(0.1);
-            }
+            run.Until(() => run.ServerLog.Contains(line), "logged: " + line);
         }
 
         /// <summary>Opens the events window (if not open) on a tab; a frame lets the panel's items take their state.</summary>

@@ -166,6 +166,19 @@ namespace Game.Tests
             return WaitFor("SystemBar(Clone)/Name/Text: " + name);
         }
 
+        /// <summary>Runs frames until the condition holds, read under the server's lock; fails the test with the logs
+        /// if it never does.</summary>
+        public void Until(Func<bool> condition, string what, double seconds = 15)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+            while (true)
+            {
+                lock (Server.Lock) if (condition()) return;
+                if (DateTime.UtcNow > end) Assert.Fail("never: " + what + "\n--- server ---\n" + Tail(ServerLog) + "\n--- log ---\n" + Tail(Log));
+                Frames(0.1);
+            }
+        }
+
         public bool QuitRequested
         {
             get { return (bool)Type("UnityEngine.EngineLoop").GetProperty("QuitRequested").GetValue(null); }
