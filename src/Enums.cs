@@ -125,10 +125,6 @@ namespace CS
 
     public enum BattleChatChannel
     {
-        /// <summary>
-        /// The team channel is the default one: Utility.GetBattleChatChannelName names channel 0 "Team".
-        /// </summary>
-        BCC_NONE = 0,
         BCC_TEAM = 0,
         BCC_ALL = 1
     }

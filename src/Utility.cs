@@ -1164,7 +1164,7 @@ namespace CS
         {
             uint result = TextDefines.TEXT_NONE;
 
-            if (channel == BattleChatChannel.BCC_NONE)
+            if (channel == BattleChatChannel.BCC_TEAM)
             {
                 result = 10195;
             }
