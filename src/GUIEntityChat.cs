@@ -135,7 +135,7 @@ namespace CS
         {
             MessageAppendBegin();
 
-            mMessage.Append(Utility.GetColoredText(Defines.SystemMessageNormal, msg), null);
+            mMessage.Append(Utility.GetColoredText(Defines.SystemMessageNormal, msg));
 
             MessageAppendEnd();
         }
@@ -155,7 +155,7 @@ namespace CS
                 // channel
                 string channel = string.Format(TextDataManager.Instance.GetData(TextDefines.TEXT_CHAT_CHANNEL_FORMAT
                     ), TextDataManager.Instance.GetData(Utility.GetChatChannelName(chat.mChannel)));
-                mMessage.Append(Utility.GetColoredText(Defines.ColorParty, channel), null);
+                mMessage.Append(Utility.GetColoredText(Defines.ColorParty, channel));
 
                 // name
                 string name = string.Format(TextDataManager.Instance.GetData(TextDefines.TEXT_CHAT_NAME_FORMAT),
@@ -170,7 +170,7 @@ namespace CS
                 // unfiltered text stays in the cached chat.
                 string txt = BlockedTextDataManager.Instance.Filter(chat.mMessage);
                 msg += txt;
-                mMessage.Append(Utility.GetColoredText(Defines.ColorParty, msg), null);
+                mMessage.Append(Utility.GetColoredText(Defines.ColorParty, msg));
             }
             else if (chat.mChannel == ChatChannel.CC_WHISPER)
             {
@@ -187,13 +187,13 @@ namespace CS
 
                     // whisper to local
                     string text = TextDataManager.Instance.GetData(TextDefines.TEXT_WHISPER_TO_LOCAL);
-                    mMessage.Append(Utility.GetColoredText(Defines.ColorWhisper, text), null);
+                    mMessage.Append(Utility.GetColoredText(Defines.ColorWhisper, text));
                 }
                 else
                 {
                     // whisper to
                     string text = TextDataManager.Instance.GetData(TextDefines.TEXT_WHISPER_TO);
-                    mMessage.Append(Utility.GetColoredText(Defines.ColorWhisper, text), null);
+                    mMessage.Append(Utility.GetColoredText(Defines.ColorWhisper, text));
 
                     // name
                     string name = string.Format(TextDataManager.Instance.GetData(TextDefines.TEXT_CHAT_NAME_FORMAT),
@@ -205,7 +205,7 @@ namespace CS
                 string msg = TextDataManager.Instance.GetData(TextDefines.TEXT_COLON);
                 string txt = BlockedTextDataManager.Instance.Filter(chat.mMessage);
                 msg += txt;
-                mMessage.Append(Utility.GetColoredText(Defines.ColorWhisper, msg), null);
+                mMessage.Append(Utility.GetColoredText(Defines.ColorWhisper, msg));
             }
 
             MessageAppendEnd();
@@ -366,7 +366,7 @@ namespace CS
         {
             if (!string.IsNullOrEmpty(mMessage.text))
             {
-                mMessage.Append("\n", null);
+                mMessage.Append("\n");
             }
         }
 
@@ -383,7 +383,7 @@ namespace CS
         {
             if (!string.IsNullOrEmpty(mMessage.text))
             {
-                mMessage.Append("\n", null);
+                mMessage.Append("\n");
                 mMessage.Append(text, link);
             }
         }

@@ -40,7 +40,7 @@ namespace CS
 			mLinks.Clear();
 		}
 
-		public void Append(string value, object link)
+		public void Append(string value, object link = null)
 		{
 			if (link != null)
 			{

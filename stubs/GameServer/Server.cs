@@ -139,12 +139,9 @@ namespace GameServer
             return null;
         }
 
-        /// <summary>Next local midnight / first of next month, as unix seconds (leaderboard resets).</summary>
-        public long NextDailyReset()
-        {
-            long zone = Settings.TimeZone * 3600L;
-            return ((Now + zone) / 86400 + 1) * 86400 - zone;
-        }
+        /// <summary>Next local midnight (as the client computes it) / first of next month (the game has no function
+        /// for it), as unix seconds (leaderboard resets).</summary>
+        public long NextDailyReset() => Utility.GetNextDay(Now, Settings.TimeZone);
 
         public long NextMonthlyReset()
         {

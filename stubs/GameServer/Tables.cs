@@ -1,9 +1,12 @@
 // Stand-in for the game servers' data loading (no server code exists here): the client's own XxxDataManager
 // singletons read Data/config/ServerData.txt and Data/database/*.txt, TextData first and then in the order the hall
-// loads them. They are static, so this runs once per process; a missing file leaves its table empty.
+// loads them (the vehicle collision files after VehicleData). They are static, so this runs once per process; a
+// missing file leaves its table empty.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using CS;
 
 namespace GameServer
@@ -12,6 +15,10 @@ namespace GameServer
     {
         static readonly object sLock = new object();
         static bool sLoaded;
+
+        /// <summary>The loot of each LootNodeData row with loot, in the file's order: the client reads only a row's
+        /// kind, the server reads on, (u16 item type, u32 kind, u32 count) for each slot of the node's loot.</summary>
+        public static List<(ItemType Type, uint Kind, uint Count)[]> LootNodes { get; private set; } = new List<(ItemType, uint, uint)[]>();
 
         public static void Load(string dataDir)
         {
@@ -28,7 +35,7 @@ namespace GameServer
                     Read(dataDir, "BlockedTextData", BlockedTextDataManager.Instance.IsLoaded(), s => BlockedTextDataManager.Instance.Load(s));
                     Read(dataDir, "UnitData", UnitDataManager.Instance.IsLoaded(), s => UnitDataManager.Instance.Load(s));
                     Read(dataDir, "MapData", MapDataManager.Instance.IsLoaded(), s => MapDataManager.Instance.Load(s));
-                    Read(dataDir, "LootNodeData", LootNodeDataManager.Instance.IsLoaded(), s => LootNodeDataManager.Instance.Load(s));
+                    Read(dataDir, "LootNodeData", LootNodeDataManager.Instance.IsLoaded(), s => { LootNodeDataManager.Instance.Load(s); LootNodes = LootItems(s); });
                     Read(dataDir, "MeleeData", MeleeDataManager.Instance.IsLoaded(), s => MeleeDataManager.Instance.Load(s));
                     Read(dataDir, "GunData", GunDataManager.Instance.IsLoaded(), s => GunDataManager.Instance.Load(s));
                     Read(dataDir, "GunModifyData", GunModifyDataManager.Instance.IsLoaded(), s => GunModifyDataManager.Instance.Load(s));
@@ -38,6 +45,8 @@ namespace GameServer
                     Read(dataDir, "AttachmentData", AttachmentDataManager.Instance.IsLoaded(), s => AttachmentDataManager.Instance.Load(s));
                     Read(dataDir, "AmmunitionData", AmmunitionDataManager.Instance.IsLoaded(), s => AmmunitionDataManager.Instance.Load(s));
                     Read(dataDir, "VehicleData", VehicleDataManager.Instance.IsLoaded(), s => VehicleDataManager.Instance.Load(s));
+                    foreach (VehicleData v in VehicleDataManager.Instance.GetDataList().Values)   // as StageBattle loads them
+                        Read(dataDir, v.mCollisionFilename, VehicleDataManager.Instance.GetCollisionData(v.mKind) != null, s => VehicleDataManager.Instance.LoadCollisionData(v.mKind, s));
                     Read(dataDir, "CreatureData", CreatureDataManager.Instance.IsLoaded(), s => CreatureDataManager.Instance.Load(s));
                     Read(dataDir, "ExperienceScoreData", LevelDataManager.Instance.IsScoreDataLoaded(), s => LevelDataManager.Instance.LoadScoreData(s));
                     Read(dataDir, "LevelData", LevelDataManager.Instance.IsLoaded(), s => LevelDataManager.Instance.Load(s));
@@ -73,6 +82,14 @@ namespace GameServer
                 }
                 finally { CultureInfo.CurrentCulture = culture; }
             }
+        }
+
+        static List<(ItemType, uint, uint)[]> LootItems(string table)
+        {
+            List<(ItemType, uint, uint)[]> nodes = new List<(ItemType, uint, uint)[]>();
+            foreach (string[] f in table.Split('\r', '\n').Select(r => r.Split(LootNodeDataManager.Separators, StringSplitOptions.RemoveEmptyEntries)).Where(f => f.Length >= 4))
+                nodes.Add(Enumerable.Range(0, (f.Length - 1) / 3).Select(k => ((ItemType)ushort.Parse(f[3 * k + 1]), uint.Parse(f[3 * k + 2]), uint.Parse(f[3 * k + 3]))).ToArray());
+            return nodes;
         }
 
         static void Read(string dataDir, string name, bool loaded, Action<string> load)

@@ -198,7 +198,7 @@ namespace Game.Tests
                 lock (run.Server.Lock)
                 {
                     ServerBattle b = Current(run);
-                    b.ZoneFrom = new Zone { Center = Hero(b).Position + new Vector3(50f, 0f, 0f), Radius = 10f };
+                    b.ZoneFrom = new BattleSurvival.SafeZone { mCenter = Hero(b).Position + new Vector3(50f, 0f, 0f), mRadius = 10f };
                 }
                 Until(run, b => Hero(b).Health <= Hero(b).MaxHealth - 2f, "poison");
                 Assert.Contains("-> MSG_UNITS_POISION damage=1 n=1 unit=", run.ServerLog);

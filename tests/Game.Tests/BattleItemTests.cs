@@ -24,18 +24,13 @@ namespace Game.Tests
             run.EnterHall("Hero");
             run.Command("click ButtonBattle");
             run.WaitFor("BattleScore(Clone)/TitleBG/Title: Alive");
-            for (DateTime end = DateTime.UtcNow.AddSeconds(10); DateTime.UtcNow < end && Loots(run) > 1;) run.Frames(0.1);
+            run.Until(() => run.Server.Battle.Battles.Values.Single().Loots.Count <= 1, "the loot picked up", 10);
             run.Command("key Tab");
             run.WaitFor(Storage + "Name: 5.56mm ammo");
             return run;
         }
 
         static BattleUnit Unit(GameRun run) => run.Server.Battle.Battles.Values.Single().Players[0].Unit;
-
-        static int Loots(GameRun run)
-        {
-            lock (run.Server.Lock) return run.Server.Battle.Battles.Values.Single().Loots.Count;
-        }
 
         /// <summary>What the inventory window lists under a path, in order.</summary>
         static List<string> Listed(string screen, string path) =>

@@ -30,15 +30,10 @@ namespace Game.Tests
         static string[] SkinStatuses(string screen) =>
             screen.Split('\n').Where(l => l.Contains("/ProfileSkinItem(Clone)(Clone)/Status: ")).Select(l => l.Substring(l.LastIndexOf(": ") + 2).Trim()).ToArray();
 
-        /// <summary>Runs frames until the first skin tiles show these statuses; returns the screen.</summary>
-        static string WaitForStatuses(GameRun run, params string[] statuses)
+        /// <summary>Runs frames until the first skin tiles show these statuses.</summary>
+        static void WaitForStatuses(GameRun run, params string[] statuses)
         {
-            for (DateTime end = DateTime.UtcNow.AddSeconds(10); ; run.Frames(0.1))
-            {
-                string screen = run.Show();
-                if (SkinStatuses(screen).Take(statuses.Length).SequenceEqual(statuses)) return screen;
-                Assert.True(DateTime.UtcNow < end, "skin statuses never " + string.Join(", ", statuses) + "\n" + screen + "\n" + run.ServerLog);
-            }
+            run.Until(() => SkinStatuses(run.Show()).Take(statuses.Length).SequenceEqual(statuses), "skin statuses " + string.Join(", ", statuses), 10);
         }
 
         [Fact]

@@ -57,7 +57,7 @@ namespace Game.Tests
             {
                 run.EnterHall();
                 ServerPlayer p = run.Server.FindPlayer("Hero");
-                run.Server.World.QuestBattleRank(p, 1);   // a battle won: "top 10" 1/1, "play 3 battles" 1/3
+                lock (run.Server.Lock) run.Server.World.QuestBattleRank(p, 1);   // a battle won: "top 10" 1/1, "play 3 battles" 1/3
                 run.Command("click FloatBar(Clone)/ButtonQuest");
                 string screen = run.WaitFor("QuestItem(Clone)/ToComplete: Receive");
                 Assert.Contains("QuestItem(Clone)/ProgressBG/Text: 1/3", screen);   // the daily and weekly periods

@@ -17,13 +17,16 @@ namespace Game.Tests
         /// sends requests and keeps what it receives.</summary>
         sealed class Peer : IDisposable
         {
+            readonly GameRun mRun;
             readonly TcpClient mTcp;
             readonly List<(NetMessage Id, byte[] Body)> mReceived = new List<(NetMessage, byte[])>();
             public readonly uint Guid;
 
-            public Peer(Server server, string name)
+            public Peer(GameRun run, string name)
             {
                 const uint Ticket = 7;
+                Server server = run.Server;
+                mRun = run;
                 lock (server.Lock)
                 {
                     Account a = server.GetOrCreateAccount(name);
@@ -53,25 +56,25 @@ namespace Game.Tests
                 mTcp.GetStream().Write(p.Base, 0, p.Size);
             }
 
-            /// <summary>The body of the first message with that id not yet taken (fails after 10 s).</summary>
+            /// <summary>The body of the first message with that id not yet taken (the run's frames go on meanwhile;
+            /// fails after 10 s).</summary>
             public BinaryReader Wait(NetMessage id)
             {
-                DateTime end = DateTime.UtcNow.AddSeconds(10);
-                while (DateTime.UtcNow < end)
+                byte[] body = null;
+                mRun.Until(() =>
                 {
                     lock (mReceived)
                     {
                         int i = mReceived.FindIndex(m => m.Id == id);
                         if (i >= 0)
                         {
-                            byte[] body = mReceived[i].Body;
+                            body = mReceived[i].Body;
                             mReceived.RemoveAt(i);
-                            return new BinaryReader(new MemoryStream(body));
                         }
                     }
-                    Thread.Sleep(20);
-                }
-                throw new Xunit.Sdk.XunitException("peer never received " + id);
+                    return body != null;
+                }, "peer received " + id, 10);
+                return new BinaryReader(new MemoryStream(body));
             }
 
             void Receive()
@@ -241,8 +244,7 @@ namespace Game.Tests
         {
             using (GameRun run = new GameRun())
             {
-                Server server = StartHall(run);
-                Peer bob = new Peer(server, "Bob");
+                Peer bob = new Peer(StartHall(run), "Bob");
                 uint hero = GuidOf(run, "player");
                 AddFriend(run, bob);
                 JoinBobsParty(run, bob);
@@ -347,10 +349,10 @@ namespace Game.Tests
             }
         }
 
-        static Server StartHall(GameRun run)
+        static GameRun StartHall(GameRun run)
         {
             run.EnterHall("Hero");
-            return run.Server;
+            return run;
         }
     }
 }

@@ -307,6 +307,7 @@ namespace GameServer
     public static class BattleCombatRecords
     {
         /// <summary>u32 bot, BotBattleInfo (u32 name text, u32 character, u16 nameplate).</summary>
-        public static Packet BotInfo(this Packet p, BattleBot bot) => p.U32(bot.Id, "bot").U32(bot.Name).U32(bot.Unit.Kind).U16(0);
+        public static Packet BotInfo(this Packet p, BattleBot bot) =>
+            p.U32(bot.Id, "bot").BotBattleInfo(new BotBattleInfo { mName = bot.Name, mCharacter = bot.Unit.Kind });
     }
 }

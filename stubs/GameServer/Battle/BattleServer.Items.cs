@@ -8,7 +8,6 @@
 // OperateHeld / StopOperateHeld from its operate handlers).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using CS;
 using UnityEngine;
@@ -233,20 +232,17 @@ namespace GameServer
             p.Begun = true;
         }
 
-        /// <summary>One loot per LootNodeData row, on an arc behind the position (away from where the vehicle stands),
-        /// nearer for lower kinds. The client reads only a row's kind; the server reads on: (u16 item type, u32 kind,
-        /// u32 count) for each slot of the node's loot.</summary>
+        /// <summary>One loot per LootNodeData row with loot (Tables.LootNodes), on an arc behind the position (away from
+        /// where the vehicle stands), nearer for lower kinds.</summary>
         List<ServerLoot> SpawnLoot(ServerBattle b, Vector3 at)
         {
             List<ServerLoot> spawned = new List<ServerLoot>();
-            string[] rows = File.ReadAllLines(Path.Combine(Server.Settings.DataDir, "database", "LootNodeData.txt"));
-            foreach (string[] f in rows.Select(r => r.Split(LootNodeDataManager.Separators, StringSplitOptions.RemoveEmptyEntries)).Where(f => f.Length >= 4))
+            foreach ((ItemType Type, uint Kind, uint Count)[] items in Tables.LootNodes)
             {
                 int i = spawned.Count;
                 float angle = Mathf.PI * (0.5f + i * 0.25f), radius = 1.2f + 0.3f * i;
                 ServerLoot loot = b.NewLoot(at + new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * radius, i * 40f);
-                for (int k = 1; k + 2 < f.Length; k += 3)
-                    loot.Slots.GetSlot(loot.Slots.GetNumSlots()).SetItem(b.NewItem((ItemType)ushort.Parse(f[k]), uint.Parse(f[k + 1]), uint.Parse(f[k + 2])));
+                foreach (var item in items) loot.Slots.GetSlot(loot.Slots.GetNumSlots()).SetItem(b.NewItem(item.Type, item.Kind, item.Count));
                 spawned.Add(loot);
             }
             return spawned;
@@ -619,7 +615,7 @@ namespace GameServer
 
         /// <summary>MSG_THROW: u32 unit, u32 throwable, ThrowableStatus (position, velocity, rotation w x y z, spin): up
         /// and ahead along the unit's face; it lands where that flight meets the map plane and, after the explode delay,
-        /// explodes there (MSG_THROWABLE_EXPLODE); a frag grenade (subtype 0) hurts the units and creatures within its
+        /// explodes there (MSG_THROWABLE_EXPLODE); a frag grenade hurts the units and creatures within its
         /// range (stat 0) by its damage (stat 1), less with distance.</summary>
         void Toss(BattleUnit u, ItemThrowable t)
         {
@@ -637,7 +633,7 @@ namespace GameServer
             {
                 if (b.Phase != BattlePhase.Running) return;
                 Broadcast(b, new Packet(NetMessage.MSG_THROWABLE_EXPLODE).U32(id, "throwable").F32(land.x).F32(land.y).F32(land.z));
-                if (data.mSubType != 0) return;
+                if (data.mSubType != (ushort)ThrowableType.TT_FRAG_GRENADE) return;
                 Func<Vector3, float> damage = at => data.mStats[1] * (1f - Vector3.Distance(at, land) / data.mStats[0]);
                 foreach (BattleUnit v in b.Units.Where(x => !x.Dead && Vector3.Distance(x.Position, land) <= data.mStats[0]).ToArray())
                     Damage(v, damage(v.Position), u, before => new Packet(NetMessage.MSG_THROWABLE_EXPLOSION_HIT_UNIT).U32(id, "throwable").U32(v.Id, "victim")

@@ -13,15 +13,10 @@ using System.Collections.Generic;
 using System.Linq;
 using CS;
 using UnityEngine;
+using SafeZone = CS.BattleSurvival.SafeZone;
 
 namespace GameServer
 {
-    public struct Zone
-    {
-        public Vector3 Center;
-        public float Radius;
-    }
-
     public sealed class BattleCreature
     {
         public readonly uint Id;
@@ -44,7 +39,7 @@ namespace GameServer
     {
         /// <summary>Survival and tutorial: the zone a phase starts from and the one it shrinks to, the phase (0 = no zone
         /// yet), whether it is shrinking, when its phase began (PhaseClock seconds) and how long the shrink takes.</summary>
-        public Zone ZoneFrom, ZoneTo;
+        public SafeZone ZoneFrom, ZoneTo;
         public int ZonePhase;
         public bool ZoneShrinking;
         public float ZoneSince, ZoneShrinkTime;
@@ -58,13 +53,13 @@ namespace GameServer
         public BattleBot TutorialEnemy;
 
         /// <summary>The zone now: during a shrink, between the two circles by the time gone.</summary>
-        public Zone ZoneNow
+        public SafeZone ZoneNow
         {
             get
             {
                 if (!ZoneShrinking) return ZoneFrom;
                 float t = Mathf.Clamp01((PhaseTime - ZoneSince) / ZoneShrinkTime);
-                return new Zone { Center = Vector3.Lerp(ZoneFrom.Center, ZoneTo.Center, t), Radius = Mathf.Lerp(ZoneFrom.Radius, ZoneTo.Radius, t) };
+                return new SafeZone { mCenter = Vector3.Lerp(ZoneFrom.mCenter, ZoneTo.mCenter, t), mRadius = Mathf.Lerp(ZoneFrom.mRadius, ZoneTo.mRadius, t) };
             }
         }
     }
@@ -111,7 +106,7 @@ namespace GameServer
                 case BattleMode.BM_SURVIVAL_DUO:
                 case BattleMode.BM_SURVIVAL_SQUAD:
                     float r = b.Map.mSize.magnitude * 0.5f;
-                    SpawnZone(b, new Zone { Center = new Vector3(b.Map.mCenter.x, b.Map.mHeight, b.Map.mCenter.y), Radius = r }, b.Info.mDuration / 8f);
+                    SpawnZone(b, new SafeZone { mCenter = new Vector3(b.Map.mCenter.x, b.Map.mHeight, b.Map.mCenter.y), mRadius = r }, b.Info.mDuration / 8f);
                     break;
                 case BattleMode.BM_DEATHMATCH:
                     foreach (BattleUnit u in b.Units) b.TeamScore[u.Team] = 0;
@@ -179,7 +174,7 @@ namespace GameServer
 
         /// <summary>A zone phase: steady at `from` for the steady time, then shrinking to a circle of half the radius
         /// inside it (survival; the tutorial gives its own) for as long; after the last phase it stops.</summary>
-        void SpawnZone(ServerBattle b, Zone from, float steady, Zone? to = null)
+        void SpawnZone(ServerBattle b, SafeZone from, float steady, SafeZone? to = null)
         {
             b.ZoneFrom = from;
             b.ZoneTo = to ?? Inner(from);
@@ -188,10 +183,10 @@ namespace GameServer
             Server.After(steady, () => ShrinkZone(b, steady));
         }
 
-        Zone Inner(Zone z)
+        SafeZone Inner(SafeZone z)
         {
-            float r = z.Radius * 0.5f, angle = (float)mRandom.NextDouble() * 2f * Mathf.PI, off = (float)mRandom.NextDouble() * (z.Radius - r);
-            return new Zone { Center = z.Center + new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * off, Radius = r };
+            float r = z.mRadius * 0.5f, angle = (float)mRandom.NextDouble() * 2f * Mathf.PI, off = (float)mRandom.NextDouble() * (z.mRadius - r);
+            return new SafeZone { mCenter = z.mCenter + new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * off, mRadius = r };
         }
 
         void ShrinkZone(ServerBattle b, float time)
@@ -222,8 +217,8 @@ namespace GameServer
         /// In the tutorial it leaves 1 health.</summary>
         void PoisonOutside(ServerBattle b)
         {
-            Zone z = b.ZoneNow;
-            BattleUnit[] victims = b.Units.Where(u => !u.Dead && Vector3.Distance(u.Position, z.Center) > z.Radius).ToArray();
+            SafeZone z = b.ZoneNow;
+            BattleUnit[] victims = b.Units.Where(u => !u.Dead && Vector3.Distance(u.Position, z.mCenter) > z.mRadius).ToArray();
             if (victims.Length == 0) return;
             float damage = Poison[b.ZonePhase - 1];
             Packet p = new Packet(NetMessage.MSG_UNITS_POISION).F32(damage, "damage").U16((ushort)victims.Length, "n");
@@ -330,7 +325,7 @@ namespace GameServer
             if (b == null || b.Mode != BattleMode.BM_TUTORIAL || b.Phase != BattlePhase.Running) return;
             Vector3 safe = BattleTutorial.SafePosition;
             if (step == (ushort)BattleTutorial.Step.STEP_SAFE_ZONE && b.TutorialStep == 0)
-                SpawnZone(b, new Zone { Center = safe, Radius = Vector3.Distance(p.Unit.Position, safe) + 20f }, 3f, new Zone { Center = safe, Radius = 3f });
+                SpawnZone(b, new SafeZone { mCenter = safe, mRadius = Vector3.Distance(p.Unit.Position, safe) + 20f }, 3f, new SafeZone { mCenter = safe, mRadius = 3f });
             else if (step == (ushort)BattleTutorial.Step.STEP_ENEMY && b.TutorialStep == (ushort)BattleTutorial.Step.STEP_SAFE_ZONE)
                 b.TutorialEnemy = AddBot(b, p.Unit.Kind, (ushort)(p.Unit.Team + 1), p.Unit.Position + new Vector3(0f, 0f, 8f));
             else if (step == (ushort)BattleTutorial.Step.STEP_END && b.TutorialEnemy != null && b.TutorialEnemy.Unit.Dead)
@@ -344,8 +339,8 @@ namespace GameServer
     public static class BattleModeRecords
     {
         /// <summary>SafeZone: vec3 centre, f32 radius.</summary>
-        public static Packet Zone(this Packet p, Zone z) =>
-            p.Begin("Zone", z.Center.x.ToString("0.#") + "," + z.Center.z.ToString("0.#") + " r" + z.Radius.ToString("0.#"))
-                .F32(z.Center.x).F32(z.Center.y).F32(z.Center.z).F32(z.Radius).End();
+        public static Packet Zone(this Packet p, SafeZone z) =>
+            p.Begin("Zone", z.mCenter.x.ToString("0.#") + "," + z.mCenter.z.ToString("0.#") + " r" + z.mRadius.ToString("0.#"))
+                .F32(z.mCenter.x).F32(z.mCenter.y).F32(z.mCenter.z).F32(z.mRadius).End();
     }
 }

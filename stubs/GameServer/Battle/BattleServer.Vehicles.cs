@@ -5,8 +5,6 @@
 // passengers ride at their seats; MSG_UNMOUNT_VEHICLE 135 sets a passenger down at the seat's unmount point. The
 // client's vehicle body is kinematic and only follows these statuses.
 using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
 using System.Linq;
 using CS;
 using UnityEngine;
@@ -55,22 +53,6 @@ namespace GameServer
         const float VEHICLE_DISTANCE = 1.5f;
         const float DRIVE_TICK = 0.1f;
 
-        /// <summary>The vehicle collision files, read from the data as the client's StageBattle loads them.</summary>
-        static VehicleCollisionData Collision(uint kind, string dataDir)
-        {
-            lock (VehicleDataManager.Instance)
-            {
-                VehicleCollisionData data = VehicleDataManager.Instance.GetCollisionData(kind);
-                if (data != null) return data;
-                string file = VehicleDataManager.Instance.GetData(kind).mCollisionFilename;
-                CultureInfo culture = CultureInfo.CurrentCulture;
-                CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;   // parsed with the current culture
-                try { VehicleDataManager.Instance.LoadCollisionData(kind, File.ReadAllText(Path.Combine(dataDir, "database", file + ".txt"))); }
-                finally { CultureInfo.CurrentCulture = culture; }
-                return VehicleDataManager.Instance.GetCollisionData(kind);
-            }
-        }
-
         /// <summary>A vehicle beside the player (the kinds of VehicleData in turn), facing +z, its driver's seat within
         /// mount reach (so F mounts it rather than looting); none in the tutorial.</summary>
         void SpawnVehicle(ServerBattle b, BattlePlayer p)
@@ -78,7 +60,7 @@ namespace GameServer
             VehicleData[] kinds = VehicleDataManager.Instance.GetDataList().Values.ToArray();
             if (kinds.Length == 0 || b.Mode == BattleMode.BM_TUTORIAL) return;
             VehicleData data = kinds[b.Vehicles.Count % kinds.Length];
-            VehicleCollisionData collision = Collision(data.mKind, Server.Settings.DataDir);
+            VehicleCollisionData collision = VehicleDataManager.Instance.GetCollisionData(data.mKind);   // loaded by Tables
             Vector3 at = p.Unit.Position + new Vector3(VEHICLE_DISTANCE, 0f, 0f) - collision.mMountPoints[Defines.VEHICLE_SEAT_DRIVER];
             ServerVehicle v = new ServerVehicle(b.NewId(), data, collision) { Position = new Vector3(at.x, b.Map.mHeight, at.z) };
             b.Vehicles.Add(v);

@@ -1,16 +1,15 @@
 // Stand-in for the game's battle server (no server code exists here): the core that every battle area builds on.
 // TCP (the Host's framing and [Handler] table) and UDP on ports of its own; a UDP packet carries the client's header
-// (u32 battle, u16 duidMain, u32 duidSub, u32 token) and then goes to the same [Handler] method as over TCP, with the
-// sender's TCP session, as the client accepts any battle message on either link (unhandled UDP messages are dropped
-// unlogged). Areas are further files of this
-// partial class (BattleServer.Join.cs, ...). A battle's life: Create (world assignment) -> players join and load ->
-// Begin -> End (duration over, or no one left to fight) -> Close.
+// (u32 battle, u16 duidMain, u32 duidSub, u32 token) and then goes to the same [Handler] method of the Host's table as
+// over TCP, with the sender's TCP session, as the client accepts any battle message on either link (unhandled UDP
+// messages are dropped unlogged). Areas are further files of this partial class (BattleServer.Join.cs, ...). A
+// battle's life: Create (world assignment) -> players join and load -> Begin -> End (duration over, or no one left to
+// fight) -> Close.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 using CS;
 using UnityEngine;
@@ -23,19 +22,11 @@ namespace GameServer
         public int UdpPort { get; private set; }
 
         readonly Dictionary<Session, BattlePlayer> mPlayers = new Dictionary<Session, BattlePlayer>();
-        readonly Dictionary<NetMessage, Action<Session, Reader>> mUdpHandlers = new Dictionary<NetMessage, Action<Session, Reader>>();
         readonly System.Random mRandom = new System.Random();
         Socket mUdp;
         uint mNextBattle;
 
-        public BattleServer(Server server) : base(server, "B")
-        {
-            foreach (MethodInfo m in GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                HandlerAttribute h = m.GetCustomAttribute<HandlerAttribute>();
-                if (h != null) mUdpHandlers[h.Id] = (Action<Session, Reader>)m.CreateDelegate(typeof(Action<Session, Reader>), this);
-            }
-        }
+        public BattleServer(Server server) : base(server, "B") { }
 
         public void Start(int tcpPort, int udpPort)
         {
@@ -124,10 +115,16 @@ namespace GameServer
         {
             ServerBattle b = p.Battle;
             if (p.Out || b.Phase == BattlePhase.Ended) return;
-            p.Out = true;
-            p.Score.mRank = b.Mode == BattleMode.BM_ZOMBIE ? b.Wave : (ushort)(b.AliveTeams(p.Unit.Team) + 1);
-            if (b.BeginTime > 0) p.Score.mTimeSurvived = Server.Now - b.BeginTime;
+            Finish(p, b.Mode == BattleMode.BM_ZOMBIE ? b.Wave : (ushort)(b.AliveTeams(p.Unit.Team) + 1));
             EndIfDecided(b);
+        }
+
+        /// <summary>The player is out of the fight with its rank and the seconds it survived since the begin.</summary>
+        static void Finish(BattlePlayer p, ushort rank)
+        {
+            p.Out = true;
+            p.Score.mRank = rank;
+            if (p.Battle.BeginTime > 0) p.Score.mTimeSurvived = Server.Now - p.Battle.BeginTime;
         }
 
         /// <summary>The battle ends when one team (or none) is left.</summary>
@@ -141,12 +138,7 @@ namespace GameServer
         public void End(ServerBattle b)
         {
             if (b.Phase == BattlePhase.Ended) return;
-            foreach (BattlePlayer p in b.Alive)
-            {
-                p.Out = true;
-                p.Score.mRank = FinalRank(p);
-                if (b.BeginTime > 0) p.Score.mTimeSurvived = Server.Now - b.BeginTime;
-            }
+            foreach (BattlePlayer p in b.Alive) Finish(p, FinalRank(p));
             b.SetPhase(BattlePhase.Ended);
             Broadcast(b, new Packet(NetMessage.MSG_BATTLE_END));
             foreach (BattlePlayer p in b.Players) Result(p);
@@ -234,8 +226,8 @@ namespace GameServer
                 return;
             }
             p.Udp = from;
-            if (!mUdpHandlers.TryGetValue(id, out Action<Session, Reader> run)) return;
-            try { run(p.Session, r); }
+            if (!Handlers.TryGetValue(id, out var h)) return;
+            try { h.Run(p.Session, r); }
             catch (Exception e) { Server.Log(p.Session + " error in " + id + " handler: " + e); }
             // Sent many times a second: logged when its fields differ from the player's last one of the same id.
             if (!p.LastUdp.TryGetValue(id, out string last) || last != r.Fields)

@@ -78,7 +78,8 @@ namespace GameServer
         /// <summary>Open sessions, in connection order.</summary>
         public readonly List<Session> Sessions = new List<Session>();
 
-        readonly Dictionary<NetMessage, (Action<Session, Reader> Run, HandlerAttribute Info)> mHandlers = new Dictionary<NetMessage, (Action<Session, Reader>, HandlerAttribute)>();
+        /// <summary>The [Handler] methods of the concrete server, by message id.</summary>
+        protected readonly Dictionary<NetMessage, (Action<Session, Reader> Run, HandlerAttribute Info)> Handlers = new Dictionary<NetMessage, (Action<Session, Reader>, HandlerAttribute)>();
         TcpListener mListener;
         int mNextSession;
 
@@ -90,7 +91,7 @@ namespace GameServer
             {
                 HandlerAttribute h = m.GetCustomAttribute<HandlerAttribute>();
                 if (h != null)
-                    mHandlers[h.Id] = ((Action<Session, Reader>)m.CreateDelegate(typeof(Action<Session, Reader>), this), h);
+                    Handlers[h.Id] = ((Action<Session, Reader>)m.CreateDelegate(typeof(Action<Session, Reader>), this), h);
             }
             foreach (MethodInfo m in GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 if (m.GetCustomAttribute<SetupAttribute>() != null) m.Invoke(this, null);
@@ -176,7 +177,7 @@ namespace GameServer
                 return;
             }
             (Action<Session, Reader> Run, HandlerAttribute Info) h;
-            if (!mHandlers.TryGetValue(id, out h))
+            if (!Handlers.TryGetValue(id, out h))
             {
                 Server.Log(s + " <- " + id + " (" + (packet.Length - 4) + " B, no handler)");
                 return;
@@ -188,7 +189,7 @@ namespace GameServer
             }
             Server.BeginReceive(s + " <- " + id, r);
             try { h.Run(s, r); }
-            catch (Exception e) { Server.EndReceive(); Server.Log(s + " error in " + id + " handler: " + e); }
+            catch (Exception e) { Server.Log(s + " error in " + id + " handler: " + e); }   // Log writes the received line first
             Server.EndReceive();
         }
 

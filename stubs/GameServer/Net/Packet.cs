@@ -37,13 +37,7 @@ namespace GameServer
         public Packet Str(string v, string name = null) { mPacket.Push(v ?? string.Empty); return Note(name, "\"" + v + "\""); }
 
         /// <summary>astr: u16 length + ASCII (host addresses).</summary>
-        public Packet AStr(string v, string name = null)
-        {
-            byte[] b = Encoding.ASCII.GetBytes(v ?? string.Empty);
-            mPacket.Push((ushort)b.Length);
-            mPacket.Push(b, b.Length);
-            return Note(name, v);
-        }
+        public Packet AStr(string v, string name = null) { mPacket.Push(v ?? string.Empty, "us-ascii"); return Note(name, v); }
 
         /// <summary>wstr[max+1]: a fixed block of max+1 UTF-16 units, zero-padded (text cut at max units).</summary>
         public Packet WStr(string v, int max, string name = null)
@@ -98,7 +92,6 @@ namespace GameServer
         }
 
         public string Fields => mFields.ToString();
-        public long Remaining => mBr.BaseStream.Length - mBr.BaseStream.Position;
 
         public bool Bool(string name = null) { bool v = mBr.ReadBoolean(); Note(name, v); return v; }
         public ushort U16(string name = null) { ushort v = mBr.ReadUInt16(); Note(name, v); return v; }

@@ -16,8 +16,6 @@ namespace GameServer
             return p.End();
         }
 
-        public static Packet Reward(this Packet p, RewardType type, uint data0, uint data1 = 0) => p.Reward(new CS.Reward(type, data0, data1));
-
         public static Packet SkinStats(this Packet p, CS.SkinStats s)
         {
             p.Begin("SkinStats", s.mKind).U32(s.mKind);
@@ -196,8 +194,5 @@ namespace GameServer
         public static Packet BotBattleInfo(this Packet p, CS.BotBattleInfo b) => p.Begin("Bot", b.mName).U32(b.mName).U32(b.mCharacter).U16(b.mNameplate).End();
 
         public static Packet DUID(this Packet p, ushort main, uint sub) => p.Begin("DUID", main + ":" + sub).U16(main).U32(sub).End();
-
-        public static Packet Aura(this Packet p, AuraType type, float maxDuration, float duration, float misc) =>
-            p.Begin("Aura", type).U32((uint)type).F32(maxDuration).F32(duration).F32(misc).End();
     }
 }

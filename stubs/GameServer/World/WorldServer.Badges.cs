@@ -3,7 +3,6 @@
 // reforge and its confirm (191/192), salvage (193) and chip exchange (186), each computed from the player's badges,
 // money and the badge and chip tables. None of these replies carries an error code: a refused request gets no reply
 // (a refused slot of 194 is left out of its reply) and a "refused" line in the log.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using CS;
@@ -33,8 +32,6 @@ namespace GameServer
         /// <summary>Chip kind and count: one badge and one character chip stack enough to exchange, one badge stack short.</summary>
         static readonly (uint kind, uint count)[] StartChips = { (11, 12), (12, 5), (2, 30) };
 
-        readonly Random mBadgeRandom = new Random();
-
         [Setup]
         void SetupBadges() => PlayerCreated += GrantBadges;
 
@@ -62,7 +59,7 @@ namespace GameServer
             b.mStats.mKind = kind;
             b.mStats.mRank = Defines.BADGE_DEFAULT_RANK;
             b.mStats.mLevel = Defines.BADGE_DEFAULT_LEVEL;
-            List<ushort> stats = BadgeStatDataManager.Instance.GetDataList().Keys.OrderBy(k => mBadgeRandom.Next()).ToList();
+            List<ushort> stats = BadgeStatDataManager.Instance.GetDataList().Keys.OrderBy(k => LootRandom.Next()).ToList();
             int n = data != null ? Utility.GetBadgeNumStats((BadgeQuality)data.mQuality) : 0;
             for (int i = 0; i < b.mStats.mStat.Length; i++)
                 b.mStats.mStat[i] = new BadgeStatEntry { mType = i < n && i < stats.Count ? stats[i] : (ushort)BadgeStat.None };
@@ -73,10 +70,8 @@ namespace GameServer
         uint RandomAbility(uint except)
         {
             List<uint> kinds = BadgeAbilityDataManager.Instance.GetDataList().Keys.Where(k => k != except).ToList();
-            return kinds.Count > 0 ? kinds[mBadgeRandom.Next(kinds.Count)] : except;
+            return kinds.Count > 0 ? kinds[LootRandom.Next(kinds.Count)] : except;
         }
-
-        void BadgeRefused(Session s, string why) => Server.Log(s + " refused: " + why);
 
         CharacterInstance WearerOf(ServerPlayer p, uint badge) => p.Characters.Find(c => c.mBadges.Contains(badge));
 
@@ -96,11 +91,11 @@ namespace GameServer
                 BadgeInstance badge = p.GetBadge(id);
                 BadgeData data = badge != null ? BadgeDataManager.Instance.GetData(badge.mStats.mKind) : null;
                 if (character == null || slot >= character.mBadges.Length)
-                    BadgeRefused(s, "no character " + kind + " or slot " + slot);
+                    Refuse(s, "no character " + kind + " or slot " + slot);
                 else if (id != Defines.INVALID_ID && (data == null || data.mSlot != slot))
-                    BadgeRefused(s, "badge " + id + " not owned or not for slot " + slot);
+                    Refuse(s, "badge " + id + " not owned or not for slot " + slot);
                 else if (id != Defines.INVALID_ID && WearerOf(p, id) != null)
-                    BadgeRefused(s, "badge " + id + " is worn by character " + WearerOf(p, id).mKind);
+                    Refuse(s, "badge " + id + " is worn by character " + WearerOf(p, id).mKind);
                 else
                 {
                     character.mBadges[slot] = id;
@@ -130,13 +125,13 @@ namespace GameServer
             long cost = materials.Sum(m => Utility.GetBadgeMaterialCost(m.Key) * m.Value);
             if (badge == null || badge.mStats.mLevel >= Utility.GetBadgeMaxLevel(badge.mStats.mRank))
             {
-                BadgeRefused(s, "badge not owned or at its level cap");
+                Refuse(s, "badge not owned or at its level cap");
                 return;
             }
             if (materials.Count == 0 || materials.Any(m => m.Value <= 0 || Utility.GetBadgeMaterialExperience(m.Key) == 0 || GetMoney(p, m.Key) < m.Value)
                 || GetMoney(p, CurrencyType.CRT_SILVER) < cost)
             {
-                BadgeRefused(s, "materials or silver short");
+                Refuse(s, "materials or silver short");
                 return;
             }
             Charge(p, CurrencyType.CRT_SILVER, cost);
@@ -163,7 +158,7 @@ namespace GameServer
             BadgeData data = badge != null ? BadgeDataManager.Instance.GetData(badge.mStats.mKind) : null;
             if (data == null || badge.mStats.mRank >= data.mMaxRank || badge.mStats.mLevel < Utility.GetBadgeMaxLevel(badge.mStats.mRank))
             {
-                BadgeRefused(s, "badge not owned, at its top rank or below its level cap");
+                Refuse(s, "badge not owned, at its top rank or below its level cap");
                 return;
             }
             BadgeRankUpgradeData upgrade = BadgeRankUpgradeDataManager.Instance.GetData(data.mQuality, data.mSlot, (ushort)(badge.mStats.mRank + 1));
@@ -171,7 +166,7 @@ namespace GameServer
                 .Where(i => upgrade.mCost[i] > 0).Select(i => ((CurrencyType)upgrade.mCostType[i], upgrade.mCost[i])).ToList();
             if (costs == null || costs.Any(c => GetMoney(p, c.type) < c.cost))
             {
-                BadgeRefused(s, "no rank upgrade data or costs short");
+                Refuse(s, "no rank upgrade data or costs short");
                 return;
             }
             foreach (var c in costs) Charge(p, c.type, c.cost);
@@ -186,7 +181,7 @@ namespace GameServer
             BadgeInstance badge = p.GetBadge(r.U32("badge"));
             if (badge == null || !Charge(p, CurrencyType.CRT_GOLD, Defines.BADGE_REFORGE_COST))
             {
-                BadgeRefused(s, "badge not owned or gold short");
+                Refuse(s, "badge not owned or gold short");
                 return;
             }
             uint ability = RandomAbility(badge.mStats.mAbility);
@@ -201,7 +196,7 @@ namespace GameServer
             BadgeInstance badge = p.GetBadge(r.U32("badge"));
             if (badge == null || !p.BadgeReforges.Remove(badge.mID, out uint ability))
             {
-                BadgeRefused(s, "no reforge waiting for this badge");
+                Refuse(s, "no reforge waiting for this badge");
                 return;
             }
             badge.mStats.mAbility = ability;
@@ -218,7 +213,7 @@ namespace GameServer
             BadgeData data = badge != null ? BadgeDataManager.Instance.GetData(badge.mStats.mKind) : null;
             if (data == null || WearerOf(p, badge.mID) != null)
             {
-                BadgeRefused(s, "badge not owned or worn");
+                Refuse(s, "badge not owned or worn");
                 return;
             }
             const CurrencyType material = CurrencyType.CRT_BADGE_LEVEL_UPGRADE_MATERIAL_0;
@@ -245,7 +240,7 @@ namespace GameServer
             if (data == null || chip.mCount < data.mExchangeRequires
                 || (character ? unit == null || p.GetCharacter(unit.mKind) != null : BadgeDataManager.Instance.GetData(data.mPrototypeKind) == null))
             {
-                BadgeRefused(s, "chip not owned, short, or its prototype unknown or owned");
+                Refuse(s, "chip not owned, short, or its prototype unknown or owned");
                 return;
             }
             chip.mCount -= data.mExchangeRequires;

@@ -40,7 +40,7 @@ namespace GameServer
             uint kind = r.U32("kind");
             if (s.Player.GetCharacter(kind) == null)
             {
-                Server.Log(s + " refused: character " + kind + " not owned");
+                Refuse(s, "character " + kind + " not owned");
                 return;
             }
             s.Player.Info.mCharacter = kind;
@@ -55,7 +55,7 @@ namespace GameServer
             CurrencyType? currency = unit != null ? UnlockCurrency(unit.mUnlockType) : null;
             if (currency == null || s.Player.GetCharacter(kind) != null || !Charge(s.Player, currency.Value, unit.mUnlockData))
             {
-                Server.Log(s + " refused: character " + kind + " unknown, owned, not for sale or short of money");
+                Refuse(s, "character " + kind + " unknown, owned, not for sale or short of money");
                 return;
             }
             GrantReward(s.Player, new Reward(RewardType.RT_CHARACTER, kind), null);
@@ -73,7 +73,7 @@ namespace GameServer
             if (currency == null || unit == null || p.GetCharacter(unit.mKind) == null || unit.mDefaultSkin == kind
                 || p.CharacterSkins.Exists(c => c.mKind == kind) || !Charge(p, currency.Value, skin.mUnlockData))
             {
-                Server.Log(s + " refused: character skin " + kind + " unknown, its character not owned, owned, not for sale or short of money");
+                Refuse(s, "character skin " + kind + " unknown, its character not owned, owned, not for sale or short of money");
                 return;
             }
             GrantReward(p, new Reward(RewardType.RT_CHARACTER_SKIN, kind), null);
@@ -92,7 +92,7 @@ namespace GameServer
             if (character == null || (skin != Defines.INVALID_KIND && (data == null || data.mApplicable != kind
                 || (UnitDataManager.Instance.GetData(kind).mDefaultSkin != skin && !p.CharacterSkins.Exists(c => c.mKind == skin)))))
             {
-                Server.Log(s + " refused: character " + kind + " or its skin " + skin + " not owned");
+                Refuse(s, "character " + kind + " or its skin " + skin + " not owned");
                 return;
             }
             character.mSkin = skin;
@@ -122,7 +122,7 @@ namespace GameServer
             }
             if (changed.Count == 0)
             {
-                Server.Log(s + " refused: no talent of its tier within the player's level");
+                Refuse(s, "no talent of its tier within the player's level");
                 return;
             }
             Packet reply = new Packet(NetMessage.MSG_TALENT_UPDATE).U16((ushort)changed.Count, "n");
@@ -145,7 +145,7 @@ namespace GameServer
             if (p.GetCharacter(character) == null || (id != Defines.INVALID_ID && (data == null || data.mApplicableType != type
                 || data.mApplicableKind != item || (skin.mExpireTime != 0 && skin.mExpireTime <= Server.Now))))
             {
-                Server.Log(s + " refused: character not owned, or skin " + id + " not owned, expired or not for that item");
+                Refuse(s, "character not owned, or skin " + id + " not owned, expired or not for that item");
                 return;
             }
             p.SkinApplies.RemoveAll(a => a.mCharacter == character && p.Skins.Exists(x => x.mID == a.mSkin
@@ -168,7 +168,7 @@ namespace GameServer
             }
             if (n == 0 || skins.Contains(null) || skins.Distinct().Count() != n)
             {
-                Server.Log(s + " refused: a skin not owned, rented or applied");
+                Refuse(s, "a skin not owned, rented or applied");
                 return;
             }
             Dictionary<CurrencyType, long> gain = new Dictionary<CurrencyType, long>();
@@ -200,14 +200,14 @@ namespace GameServer
             int locks = data == null ? 0 : Enumerable.Range(0, locked.Length).Count(i => locked[i] && attributes[i].mType != 0);
             if (data == null || locks >= attributes.Count(a => a.mType != 0))
             {
-                Server.Log(s + " refused: skin " + id + " not owned or nothing left to reforge");
+                Refuse(s, "skin " + id + " not owned or nothing left to reforge");
                 return;
             }
             CurrencyType material = Defines.SkinSalvageCurrency[data.mQuality];
             long gold = (long)Defines.SkinReforgeLockPrice[data.mQuality, Math.Min(locks, Defines.MAX_SKIN_ATTRIBUTES - 1)];
             if (GetMoney(p, material) < 1 || GetMoney(p, CurrencyType.CRT_GOLD) < gold)
             {
-                Server.Log(s + " refused: short of " + material + " or " + gold + " gold");
+                Refuse(s, "short of " + material + " or " + gold + " gold");
                 return;
             }
             ModifyMoney(p, material, -1);

@@ -11,9 +11,6 @@ namespace GameServer
 {
     public sealed partial class WorldServer
     {
-        /// <summary>Draws chest loot and skin attributes (a test may put in one that draws as it needs).</summary>
-        public Random LootRandom = new Random();
-
         [Handler(NetMessage.MSG_CHEST_PURCHASE)]
         void HandleChestPurchase(Session s, Reader r)
         {
@@ -24,7 +21,7 @@ namespace GameServer
             ChestData chest = ChestDataManager.Instance.GetData(kind);
             if (chest == null || !chest.mPurchasable || batch >= (ushort)ChestPurchaseBatch.CPB_COUNT)
             {
-                Server.Log(s + " refused: no such chest for sale");
+                Refuse(s, "no such chest for sale");
                 return;
             }
             long now = Server.Now;
@@ -49,12 +46,12 @@ namespace GameServer
             }
             else
             {
-                Server.Log(s + " refused: chest type " + chest.mType + " is not sold");
+                Refuse(s, "chest type " + chest.mType + " is not sold");
                 return;
             }
             if (!Charge(p, currency, price))
             {
-                Server.Log(s + " refused: " + price + " " + currency + " needed");
+                Refuse(s, price + " " + currency + " needed");
                 return;
             }
             long rebate = chest.mRebate * count;
@@ -88,24 +85,21 @@ namespace GameServer
             ChestData chest = owned != null ? ChestDataManager.Instance.GetData(owned.mKind) : null;
             if (chest == null)
             {
-                Server.Log(s + " refused: no chest " + id);
+                Refuse(s, "no chest " + id);
                 return;
             }
             // A counted premium chest: every CHEST_PREMIUM_OPEN_GUARANTEE_TIMES-th open draws among the guaranteed loots.
             ushort openIndex = Utility.GetPremiumChestOpenIndex(chest.mKind);
-            bool counted = chest.mType == Defines.CHEST_PREMIUM && openIndex < Defines.CHEST_PREMIUM_OPEN_COUNT;
+            bool counted = chest.mType == (ushort)ChestType.CT_PREMIUM && openIndex < Defines.CHEST_PREMIUM_OPEN_COUNT;
             bool guaranteed = counted && (p.Info.mChestPremiumOpenTimes[openIndex] + 1) % Defines.CHEST_PREMIUM_OPEN_GUARANTEE_TIMES == 0;
             List<ChestLootData> loots = chest.mLoots.Where(l => l.mChance > 0f && l.mReward.mType != (ushort)RewardType.RT_NONE).ToList();
             if (guaranteed && loots.Any(l => l.mGuarantee)) loots = loots.Where(l => l.mGuarantee).ToList();
             if (loots.Count == 0)
             {
-                Server.Log(s + " refused: chest " + chest.mKind + " has no loot");
+                Refuse(s, "chest " + chest.mKind + " has no loot");
                 return;
             }
-            double roll = LootRandom.NextDouble() * loots.Sum(l => (double)l.mChance);
-            ChestLootData loot = loots.Last();
-            foreach (ChestLootData l in loots)
-                if ((roll -= l.mChance) < 0) { loot = l; break; }
+            ChestLootData loot = Draw(loots, l => l.mChance);
 
             p.Chests.Remove(owned);
             List<uint> ids = new List<uint>();
@@ -117,11 +111,18 @@ namespace GameServer
             s.Send(reply);
         }
 
+        /// <summary>Gives a player each reward of a list (GrantReward).</summary>
+        void Give(ServerPlayer p, IEnumerable<Reward> rewards)
+        {
+            foreach (Reward r in rewards) GrantReward(p, r, null);
+        }
+
         /// <summary>Gives a player a Reward and pushes what the client's lists need (the item before any reply that names
-        /// it); returns the reward actually given (a character already owned becomes its character chips) and adds the ids
-        /// of the new instances (character: its kind) to ids.</summary>
+        /// it); returns the reward actually given (a character already owned becomes its character chips; none or
+        /// RT_NONE gives nothing) and adds the ids of the new instances (character: its kind) to ids.</summary>
         public Reward GrantReward(ServerPlayer p, Reward reward, List<uint> ids)
         {
+            if (reward == null || reward.mType == (ushort)RewardType.RT_NONE) return reward;
             RewardType type = (RewardType)reward.mType;
             uint kind = reward.mData[0], count = Math.Max(reward.mData[1], 1u);
             if (type == RewardType.RT_CHARACTER && p.GetCharacter(kind) != null)
@@ -208,10 +209,7 @@ namespace GameServer
             foreach (AttributeRandomData attribute in group.Values.OrderBy(a => a.mAttributeType).Take(stats.mAttribute.Length))
             {
                 if (attribute.mChances.Count == 0) continue;
-                double roll = LootRandom.NextDouble() * attribute.mChances.Sum(c => (double)c.mChance);
-                AttributeChanceData chance = attribute.mChances.Last();
-                foreach (AttributeChanceData c in attribute.mChances)
-                    if ((roll -= c.mChance) < 0) { chance = c; break; }
+                AttributeChanceData chance = Draw(attribute.mChances, c => c.mChance);
                 double value = chance.mMin + LootRandom.NextDouble() * (chance.mMax - chance.mMin);
                 if (chance.mUnit > 0) value = Math.Round(value / chance.mUnit) * chance.mUnit;
                 stats.mAttribute[slot].mType = attribute.mAttributeType;

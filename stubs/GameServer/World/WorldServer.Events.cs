@@ -38,14 +38,6 @@ namespace GameServer
             return e != null && Server.Now >= e.mBeginTime && Server.Now <= e.mEndTime ? e : null;
         }
 
-        void Refuse(Session s, string why) => Server.Log(s + " refused: " + why);
-
-        void Give(ServerPlayer p, IEnumerable<Reward> rewards)
-        {
-            foreach (Reward r in rewards)
-                if (r != null && r.mType != (ushort)RewardType.RT_NONE) GrantReward(p, r, null);
-        }
-
         /// <summary>Sets the anti-addiction offline time (since the last logout; as long as MAX_ANTI_ADDICTION_TIME, it
         /// clears the online time), counts a new login day, grants the raffle's free draw of the day, keeps the logout
         /// time the client counts today's online time from.</summary>
@@ -144,19 +136,18 @@ namespace GameServer
             Send(p, new Packet(added ? NetMessage.MSG_QUEST_ADD : NetMessage.MSG_QUEST_UPDATE).QuestInstance(q));
 
         /// <summary>A battle the player finished at `rank` (1 = won): every battle-rank quest whose objective rank it
-        /// reaches moves one step towards its goal. For the battle area to call with each result.</summary>
+        /// reaches moves one step towards its goal. The battle area calls it with each result (under the lock).</summary>
         public void QuestBattleRank(ServerPlayer p, uint rank)
         {
-            lock (Server.Lock)
-                foreach (QuestData d in QuestDataManager.Instance.GetDataList().Values)
-                {
-                    if (d.mObjective.mType != (ushort)QuestObjectiveType.QOT_BATTLE_RANK || rank == 0 || rank > d.mObjective.mData) continue;
-                    bool added = !p.Quests.Exists(x => x.mKind == d.mKind);
-                    QuestInstance q = Quest(p, d);
-                    if (q.mCompleted || q.mProgression >= d.mObjective.mGoal) continue;
-                    q.mProgression++;
-                    SendQuest(p, q, added);
-                }
+            foreach (QuestData d in QuestDataManager.Instance.GetDataList().Values)
+            {
+                if (d.mObjective.mType != (ushort)QuestObjectiveType.QOT_BATTLE_RANK || rank == 0 || rank > d.mObjective.mData) continue;
+                bool added = !p.Quests.Exists(x => x.mKind == d.mKind);
+                QuestInstance q = Quest(p, d);
+                if (q.mCompleted || q.mProgression >= d.mObjective.mGoal) continue;
+                q.mProgression++;
+                SendQuest(p, q, added);
+            }
         }
 
         [Handler(NetMessage.MSG_QUEST_COMPLETE)]
@@ -279,11 +270,7 @@ namespace GameServer
             }
             else
             {
-                double roll = Random.Shared.NextDouble() * rewards.Sum(x => (double)x.mChance);
-                RaffleRewardData drawn = rewards.Last();
-                foreach (RaffleRewardData x in rewards)
-                    if ((roll -= x.mChance) < 0) { drawn = x; break; }
-                reward = GrantReward(p, drawn.mReward, null);
+                reward = GrantReward(p, Draw(rewards, x => x.mChance).mReward, null);
             }
             s.Send(RaffleReply(info, true, reward));
         }

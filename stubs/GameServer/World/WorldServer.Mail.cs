@@ -30,8 +30,7 @@ namespace GameServer
             ulong id = r.U64("id");
             MailInstance m = p.Mails.Find(x => x.mID == id);
             if (m == null) return;
-            foreach (Reward a in m.mAttachments)
-                if (a.mType != (ushort)RewardType.RT_NONE) GrantReward(p, a, null);
+            Give(p, m.mAttachments);
             p.Mails.Remove(m);
             s.Send(new Packet(NetMessage.MSG_MAIL_ATTACHMENTS_RECEIVE).U64(id, "id"));
         }

@@ -15,7 +15,7 @@ namespace GameServer
             ServerPlayer p = s.Player;
             if (option >= Defines.CurrencyExchangePrice.Length || !Charge(p, CurrencyType.CRT_GOLD, Defines.CurrencyExchangePrice[option]))
             {
-                Server.Log(s + " refused: exchange option " + option);
+                Refuse(s, "exchange option " + option);
                 return;
             }
             ModifyMoney(p, CurrencyType.CRT_SILVER, Defines.CurrencyExchangeCurrency[option] + Defines.CurrencyExchangeBonus[option]);
@@ -27,17 +27,15 @@ namespace GameServer
         {
             ServerPlayer p = s.Player;
             GiftPackData pack = GiftPackDataManager.Instance.GetData(Defines.GIFT_PACK_AVAILABLE_KIND);
-            // On sale while the ET_GIFT_PACK event runs (both ends included), once per player.
-            EventData sale = EventDataManager.Instance.GetData((ushort)EventType.ET_GIFT_PACK);
-            bool open = sale != null && Server.Now >= sale.mBeginTime && Server.Now <= sale.mEndTime;
+            // On sale while the ET_GIFT_PACK event runs, once per player.
+            bool open = OpenEvent(EventType.ET_GIFT_PACK) != null;
             if (pack == null || !open || p.Info.mGiftPackPurchased || !Charge(p, CurrencyType.CRT_GOLD, pack.mCost))
             {
-                Server.Log(s + " refused: gift pack " + (pack == null || !open ? "not on sale" : p.Info.mGiftPackPurchased ? "already bought" : "costs " + pack.mCost + " gold"));
+                Refuse(s, "gift pack " + (pack == null || !open ? "not on sale" : p.Info.mGiftPackPurchased ? "already bought" : "costs " + pack.mCost + " gold"));
                 return;
             }
             p.Info.mGiftPackPurchased = true;
-            foreach (Reward reward in pack.mRewards)
-                if (reward.mType != (ushort)RewardType.RT_NONE) GrantReward(p, reward, null);
+            Give(p, pack.mRewards);
             s.Send(new Packet(NetMessage.MSG_GIFT_PACK_PURCHASE));
         }
 

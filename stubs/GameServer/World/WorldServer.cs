@@ -13,6 +13,10 @@ namespace GameServer
     {
         public WorldServer(Server server) : base(server, "W") { }
 
+        /// <summary>Every random draw of the world's areas: chest loot, skin attributes, badges, the raffle (a test may
+        /// put in one that draws as it needs).</summary>
+        public Random LootRandom = new Random();
+
         /// <summary>A player was just made by MSG_PLAYER_CREATE, before its reply and load (grant starting things here).</summary>
         public event Action<Session> PlayerCreated;
         /// <summary>A created player's load: after the standard lists, before MSG_PLAYER_LOADED (push more state here).</summary>
@@ -62,6 +66,18 @@ namespace GameServer
             }
             while (i < items.Count);
         }
+
+        /// <summary>One of the entries, drawn by its chance.</summary>
+        T Draw<T>(IList<T> entries, Func<T, double> chance)
+        {
+            double roll = LootRandom.NextDouble() * entries.Sum(chance);
+            foreach (T e in entries)
+                if ((roll -= chance(e)) < 0) return e;
+            return entries[entries.Count - 1];
+        }
+
+        /// <summary>A request that gets no reply is logged as refused, and why.</summary>
+        void Refuse(Session s, string why) => Server.Log(s + " refused: " + why);
 
         // ---- Money: gold (CRT_GOLD) is on the account, the other currencies in PlayerInfo.mMoney[type]. ----
 

@@ -1,26 +1,12 @@
-// Stand-in for the HighlightingSystem plug-in's Highlighter (nothing is drawn here): keeps whether the constant highlight is on.
+// Stand-in for the HighlightingSystem plug-in's Highlighter (nothing is drawn here, so its calls do nothing).
 using UnityEngine;
 
 namespace HighlightingSystem
 {
     public class Highlighter : MonoBehaviour
     {
-        private bool constantOn;
-        private bool materialsReinitialised;
-
-        public void ConstantOnImmediate()
-        {
-            constantOn = true;
-        }
-
-        public void ConstantOffImmediate()
-        {
-            constantOn = false;
-        }
-
-        public void ReinitMaterials(bool force)
-        {
-            materialsReinitialised = true;
-        }
+        public void ConstantOnImmediate() { }
+        public void ConstantOffImmediate() { }
+        public void ReinitMaterials(bool force) { }
     }
 }

@@ -199,10 +199,6 @@ namespace UnityEngine
         public static string UnEscapeURL(string s) { return System.Net.WebUtility.UrlDecode(s); }
     }
 
-    public class WWWForm
-    {
-        internal readonly List<KeyValuePair<string, string>> mFields = new List<KeyValuePair<string, string>>();
-        public void AddField(string fieldName, string value) { mFields.Add(new KeyValuePair<string, string>(fieldName, value)); }
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-    }
+    // The game posts no form fields.
+    public class WWWForm { }
 }

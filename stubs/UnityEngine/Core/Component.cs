@@ -14,7 +14,6 @@ namespace UnityEngine
         public GameObject gameObject => mGameObject;
         public Transform transform => mGameObject.mTransform;
         public string tag { get => mGameObject.mTag; set => mGameObject.mTag = value; }
-        public bool CompareTag(string tag) { return mGameObject.mTag == tag; }
 
         public Component GetComponent(Type type) { return mGameObject.GetComponent(type); }
         public T GetComponent<T>() { return mGameObject.GetComponent<T>(); }

@@ -41,10 +41,9 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        Vector3[] mPositions = new Vector3[0];
         public void SetColors(Color start, Color end) { }
         public void SetWidth(float start, float end) { }
-        public void SetPositions(Vector3[] positions) { mPositions = (Vector3[])positions.Clone(); }
+        public void SetPositions(Vector3[] positions) { }
     }
 
     public class ParticleRenderer : Renderer { }
@@ -151,7 +150,6 @@ namespace UnityEngine
         public static implicit operator LayerMask(int intVal) { return new LayerMask { mMask = intVal }; }
 
         public static int NameToLayer(string layerName) { return layerName == null ? -1 : Array.IndexOf(sNames, layerName); }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? sNames[layer] ?? "" : ""; }
 
         public static int GetMask(params string[] layerNames)
         {

@@ -16,7 +16,6 @@ namespace UnityEngine
     /// Time, Input, Screen, Application, PlayerPrefs' cache, caches and this loop, for the next run in one process.
     /// NewScene(name): what a scene load does: destroys the roots not kept by DontDestroyOnLoad, creates "Main Camera"
     /// (tag MainCamera, Camera, AudioListener) and "Directional Light" (Light), then raises SceneLoaded(name).
-    /// GetRootObjects(): the scene's root objects in order.
     /// </summary>
     public static class EngineLoop
     {
@@ -29,8 +28,6 @@ namespace UnityEngine
 
         /// <summary>Raised after NewScene has made the new scene, with its name (e.g. so a map's objects can be added).</summary>
         public static event Action<string> SceneLoaded;
-
-        public static GameObject[] GetRootObjects() { return sRoots.ToArray(); }
 
         public static void RunFrame(float deltaTime)
         {
@@ -104,6 +101,8 @@ namespace UnityEngine
             sBehaviours.Clear();
             sCoroutines.Clear();
             sPendingDestroy.Clear();
+            Physics.sColliders.Clear();
+            Physics.sBodies.Clear();
             AsyncOperation.sPending.Clear();
             Resources.sCache.Clear();
             QuitRequested = false;
@@ -126,7 +125,6 @@ namespace UnityEngine
         public static float deltaTime => sInFixed ? fixedDeltaTime : sDelta;
         public static float unscaledDeltaTime => sDelta;
         public static float time => (float)(sInFixed ? sFixedTime : sTime);
-        public static float fixedTime => (float)sFixedTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; internal set; }
         public static float realtimeSinceStartup => (float)sClock.Elapsed.TotalSeconds;

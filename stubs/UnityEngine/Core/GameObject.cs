@@ -34,7 +34,6 @@ namespace UnityEngine
         public bool activeSelf => mActiveSelf;
         public bool activeInHierarchy => mActiveSelf && ((object)mTransform.mParent == null || mTransform.mParent.mGameObject.activeInHierarchy);
         public string tag { get => mTag; set => mTag = value; }
-        public bool CompareTag(string tag) { return mTag == tag; }
         public int layer { get => mLayer; set => mLayer = value; }
 
         internal bool InScene => (object)mTransform.mParent != null ? mTransform.mParent.mGameObject.InScene : mSceneRoot;

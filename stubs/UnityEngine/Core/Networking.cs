@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Networking's UnityWebRequest and download handlers (engine not available here): bundle
 // requests give a folder bundle after a frame; Get/Post make a real HTTP request in the background.
 using System;
+using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
 
@@ -23,10 +24,9 @@ namespace UnityEngine.Networking
     {
         static readonly HttpClient sClient = new HttpClient();
         readonly string mMethod;
-        readonly WWWForm mForm;
         AsyncOperation mOp;
 
-        UnityWebRequest(string url, string method, WWWForm form) { this.url = url; mMethod = method; mForm = form; }
+        UnityWebRequest(string url, string method) { this.url = url; mMethod = method; }
 
         public string url { get; }
         public DownloadHandler downloadHandler { get; set; }
@@ -34,24 +34,22 @@ namespace UnityEngine.Networking
         public float downloadProgress => isDone ? 1f : 0f;
         public string error { get; private set; }
         public bool isNetworkError { get; private set; }
-        public bool isHttpError => responseCode >= 400;
-        public long responseCode { get; private set; }
 
-        public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, "GET", null) { downloadHandler = new DownloadHandler() }; }
-        public static UnityWebRequest Post(string uri, WWWForm formData) { return new UnityWebRequest(uri, "POST", formData ?? new WWWForm()) { downloadHandler = new DownloadHandler() }; }
+        public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandler() }; }
+        public static UnityWebRequest Post(string uri, WWWForm formData) { return new UnityWebRequest(uri, "POST") { downloadHandler = new DownloadHandler() }; }
 
         // "file://<path>/Data/<bundle>": done a frame after Send, without error, for any bundle name.
         public static UnityWebRequest GetAssetBundle(string uri)
         {
             string path = uri.StartsWith("file://") ? uri.Substring(7) : uri;
-            return new UnityWebRequest(uri, "BUNDLE", null) { downloadHandler = new DownloadHandlerAssetBundle { mBundle = new AssetBundle(path) } };
+            return new UnityWebRequest(uri, "BUNDLE") { downloadHandler = new DownloadHandlerAssetBundle { mBundle = new AssetBundle(path) } };
         }
 
         public AsyncOperation Send()
         {
             if (mOp != null) return mOp;
-            if (mMethod == "BUNDLE") { responseCode = 200; return mOp = new AsyncOperation(() => true); }
-            Task<HttpResponseMessage> task = mMethod == "GET" ? sClient.GetAsync(url) : sClient.PostAsync(url, new FormUrlEncodedContent(mForm.mFields));
+            if (mMethod == "BUNDLE") return mOp = new AsyncOperation(() => true);
+            Task<HttpResponseMessage> task = mMethod == "GET" ? sClient.GetAsync(url) : sClient.PostAsync(url, new FormUrlEncodedContent(new Dictionary<string, string>()));
             Task<string> body = task.ContinueWith(t => t.Result.Content.ReadAsStringAsync().Result);
             return mOp = new AsyncOperation(() =>
             {
@@ -64,9 +62,9 @@ namespace UnityEngine.Networking
                 }
                 else
                 {
-                    responseCode = (long)task.Result.StatusCode;
+                    int code = (int)task.Result.StatusCode;
                     if (downloadHandler != null) downloadHandler.mText = body.Result;
-                    if (isHttpError) error = "HTTP/1.1 " + responseCode + " " + task.Result.ReasonPhrase;
+                    if (code >= 400) error = "HTTP/1.1 " + code + " " + task.Result.ReasonPhrase;
                 }
                 return true;
             });

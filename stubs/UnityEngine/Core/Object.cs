@@ -21,7 +21,6 @@ namespace UnityEngine
             set { if (this is Component c && (object)c.mGameObject != null) c.mGameObject.mName = value; else mName = value; }
         }
 
-        public int GetInstanceID() { return mId; }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
         public override bool Equals(object other) { return other is Object o ? this == o : other == null && mDestroyed; }
         public override int GetHashCode() { return mId; }
@@ -104,12 +103,7 @@ namespace UnityEngine
             go.mPlaceholder = src.IsPlaceholder;
             foreach (Component c in copies) Remap(c, map);
             go.mSceneRoot = true;
-            if ((object)parent != null)
-            {
-                go.mTransform.mParent = parent;
-                parent.mChildren.Add(go.mTransform);
-                if (worldStays) { go.mTransform.position = src.mTransform.position; go.mTransform.rotation = src.mTransform.rotation; }
-            }
+            if ((object)parent != null) go.mTransform.SetParent(parent, worldStays);
             else EngineLoop.sRoots.Add(go);
             if (position.HasValue) { go.mTransform.position = position.Value; go.mTransform.rotation = rotation; }
             go.SyncTree();

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Input, KeyCode, Touch, Screen, Resolution, Application, RuntimePlatform, Debug, LogType and
+// Stand-in for UnityEngine.Input, KeyCode, Touch, Screen, Resolution, Application, RuntimePlatform, Debug and
 // PlayerPrefs (engine not available here): input is set by the player program; nothing is shown or opened.
 using System;
 using System.Collections.Generic;
@@ -40,8 +40,6 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) { return sDown.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return sUp.Contains(key); }
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
         public static Vector3 mousePosition => sMouse;
         public static int touchCount => 0;
         public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
@@ -80,8 +78,7 @@ namespace UnityEngine
         public static int height { get; private set; } = 720;
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
         public static Resolution[] resolutions => new[] { new Resolution { width = 1280, height = 720, refreshRate = 60 } };
-        public static bool fullScreen { get; set; }
-        public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
+        public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; }
     }
 
     public enum RuntimePlatform
@@ -90,14 +87,8 @@ namespace UnityEngine
         LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17,
     }
 
-    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
-
     public static class Application
     {
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-        /// <summary>Raised for every Debug message, as in Unity (tests can count errors through it).</summary>
-        public static event LogCallback logMessageReceived;
-
         /// <summary>Stand-in only: every url given to OpenURL, in order (nothing is opened).</summary>
         public static readonly List<string> OpenedURLs = new List<string>();
 
@@ -105,39 +96,30 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
         public static int targetFrameRate { get; set; } = -1;
-        public static string dataPath => Environment.CurrentDirectory.Replace("\\", "/");
-        public static string streamingAssetsPath => dataPath + "/StreamingAssets";
+        public static string streamingAssetsPath => Environment.CurrentDirectory.Replace("\\", "/") + "/StreamingAssets";
 
         public static void OpenURL(string url) { OpenedURLs.Add(url); Debug.Log("OpenURL: " + url); }
         public static void Quit() { EngineLoop.QuitRequested = true; }
-
-        internal static void Raise(string condition, string stackTrace, LogType type) { logMessageReceived?.Invoke(condition, stackTrace, type); }
     }
 
     public static class Debug
     {
         static readonly object sLock = new object();
 
-        static void Write(LogType type, string text, string stackTrace)
-        {
-            string prefix = type == LogType.Log ? "" : type == LogType.Warning ? "[Warning] " : "[Error] ";
-            lock (sLock) Console.WriteLine(prefix + text);
-            Application.Raise(text, stackTrace, type);
-        }
+        static void Write(string prefix, string text) { lock (sLock) Console.WriteLine(prefix + text); }
 
         static string Text(object message) { return message == null ? "Null" : message.ToString(); }
 
-        public static void Log(object message) { Write(LogType.Log, Text(message), ""); }
-        public static void LogWarning(object message) { Write(LogType.Warning, Text(message), ""); }
-        public static void LogError(object message) { Write(LogType.Error, Text(message), ""); }
+        public static void Log(object message) { Write("", Text(message)); }
+        public static void LogWarning(object message) { Write("[Warning] ", Text(message)); }
+        public static void LogError(object message) { Write("[Error] ", Text(message)); }
         public static void LogException(Exception exception)
         {
             // The game's frames only: those of the reflection call into a message method are left out.
             List<string> frames = new List<string>();
             foreach (string line in (exception.StackTrace ?? "").Split('\n'))
                 if (!line.Contains(" System.Reflection.") && !line.Contains("InvokeStub_") && !line.Contains("UnityEngine.MonoBehaviour.Call")) frames.Add(line.TrimEnd());
-            string trace = string.Join("\n", frames);
-            Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message + "\n" + trace, trace);
+            Write("[Error] ", exception.GetType().Name + ": " + exception.Message + "\n" + string.Join("\n", frames));
         }
     }
 

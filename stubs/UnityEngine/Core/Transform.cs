@@ -63,9 +63,6 @@ namespace UnityEngine
             return new Vector3(Div(p.x, mLocalScale.x), Div(p.y, mLocalScale.y), Div(p.z, mLocalScale.z));
         }
 
-        public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
-        public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
-
         public void LookAt(Vector3 worldPosition)
         {
             Vector3 d = worldPosition - position;
@@ -87,8 +84,6 @@ namespace UnityEngine
         // ---- Hierarchy ----
         public Transform parent { get => mParent; set => SetParent(value, true); }
         public Transform root => (object)mParent == null ? this : mParent.root;
-        public int childCount => mChildren.Count;
-        public Transform GetChild(int index) { return mChildren[index]; }
         public IEnumerator GetEnumerator() { return mChildren.ToArray().GetEnumerator(); }
 
         public void SetParent(Transform p) { SetParent(p, true); }

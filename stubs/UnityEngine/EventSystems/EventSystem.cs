@@ -41,9 +41,6 @@ namespace UnityEngine.EventSystems
             return hit;
         }
 
-        /// <summary>Pointer moves off every object: exit to those it was over.</summary>
-        public static void PointerExit() { MoveTo(null, NewData(null)); }
-
         /// <summary>Press (of the button) on target: down to the first object from target up that handles it; that object,
         /// or else the first click handler from target up (in a placeholder: else the first pointer-up handler), is
         /// pressed and gets the release. Returns the pressed object.</summary>

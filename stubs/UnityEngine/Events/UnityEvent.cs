@@ -17,28 +17,24 @@ namespace UnityEngine.Events
         public void RemoveAllListeners() { mCalls.Clear(); }
 
         protected void Add(Delegate call) { mCalls.Add(call); }
-        protected void Remove(Delegate call) { mCalls.Remove(call); }
         protected Delegate[] Calls() { return mCalls.ToArray(); }
     }
 
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { Add(call); }
-        public void RemoveListener(UnityAction call) { Remove(call); }
         public void Invoke() { foreach (UnityAction call in Calls()) call(); }
     }
 
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { Remove(call); }
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in Calls()) call(arg0); }
     }
 
     public class UnityEvent<T0, T1> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1> call) { Add(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { Remove(call); }
         public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> call in Calls()) call(arg0, arg1); }
     }
 }

@@ -11,10 +11,6 @@ namespace UnityEngine
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
 
         public Vector2 size { get => new Vector2(width, height); set { width = value.x; height = value.y; } }
-        public float xMin => x;
-        public float yMin => y;
-        public float xMax => x + width;
-        public float yMax => y + height;
     }
 
     // Axis-aligned box kept as centre and extents (half size), as Unity keeps it.

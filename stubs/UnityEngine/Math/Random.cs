@@ -1,11 +1,9 @@
-// Stand-in for UnityEngine.Random (engine not available here): System.Random underneath, seedable with InitState.
+// Stand-in for UnityEngine.Random (engine not available here): System.Random underneath.
 namespace UnityEngine
 {
     public static class Random
     {
-        static System.Random sRandom = new System.Random();
-
-        public static void InitState(int seed) { sRandom = new System.Random(seed); }
+        static readonly System.Random sRandom = new System.Random();
 
         // A value in [0, 1], both ends included.
         public static float value => sRandom.Next(0, 0x1000001) / (float)0x1000000;

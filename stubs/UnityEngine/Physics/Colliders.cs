@@ -13,6 +13,10 @@ namespace UnityEngine
 
     public abstract class Collider : Component
     {
+        internal Collider() { Physics.sColliders.Add(this); }
+        internal override void ResetCopy() { Physics.sColliders.Add(this); }
+        internal override void DestroyComponent() { Physics.sColliders.Remove(this); base.DestroyComponent(); }
+
         public bool enabled { get; set; } = true;
         public PhysicMaterial material { get; set; }
 

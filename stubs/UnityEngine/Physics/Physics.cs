@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Physics, RaycastHit and QueryTriggerInteraction (engine not available here): queries over the
-// live enabled colliders, and the fixed-step move of rigid bodies.
+// live enabled colliders, and the fixed-step move of rigid bodies. Colliders and bodies are kept in registries from
+// when they are made (AddComponent, Instantiate) until destroyed.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -18,11 +19,16 @@ namespace UnityEngine
 
     public static class Physics
     {
-        // Colliders on an active object, enabled, and on a layer in the mask. No collider here is a trigger.
+        internal static readonly List<Collider> sColliders = new List<Collider>();
+        internal static readonly List<Rigidbody> sBodies = new List<Rigidbody>();
+
+        static bool InScene(Component c) { return c.mGameObject.activeInHierarchy && c.mGameObject.InScene; }
+
+        // Colliders in the scene on an active object, enabled, and on a layer in the mask. No collider here is a trigger.
         static IEnumerable<Collider> Live(int layerMask)
         {
-            foreach (Collider c in Object.FindObjectsOfType<Collider>())
-                if (c.enabled && c.gameObject.activeInHierarchy && ((1 << c.gameObject.layer) & layerMask) != 0)
+            foreach (Collider c in sColliders)
+                if (c.enabled && InScene(c) && ((1 << c.mGameObject.mLayer) & layerMask) != 0)
                     yield return c;
         }
 
@@ -53,9 +59,9 @@ namespace UnityEngine
         // except along frozen axes. Velocity is kept as it is (no gravity, no drag, no collision response).
         internal static void Simulate(float dt)
         {
-            foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
+            foreach (Rigidbody body in sBodies)
             {
-                if (body.isKinematic)
+                if (body.isKinematic || !InScene(body))
                     continue;
                 RigidbodyConstraints k = body.constraints;
                 Vector3 v = body.velocity;

@@ -11,6 +11,10 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
+        internal Rigidbody() { Physics.sBodies.Add(this); }
+        internal override void ResetCopy() { Physics.sBodies.Add(this); }
+        internal override void DestroyComponent() { Physics.sBodies.Remove(this); base.DestroyComponent(); }
+
         public Vector3 velocity { get; set; }
         // Radians per second, world axes.
         public Vector3 angularVelocity { get; set; }

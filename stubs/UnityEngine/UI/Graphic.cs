@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.UI.Graphic, MaskableGraphic, Image, RawImage, Text, Shadow, VertexHelper (engine not available here): nothing renders.
-using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -82,14 +81,12 @@ namespace UnityEngine.UI
     /// <summary>A mesh effect: nothing renders, so it is only a component that can be enabled.</summary>
     public class Shadow : UIBehaviour { }
 
+    // Nothing renders: only the vertex count is kept, for the callers that index their triangles by it.
     public class VertexHelper
     {
-        private readonly List<UIVertex> mVertices = new List<UIVertex>();
-        private readonly List<int> mIndices = new List<int>();
-
-        public int currentVertCount { get { return mVertices.Count; } }
-        public void Clear() { mVertices.Clear(); mIndices.Clear(); }
-        public void AddVert(UIVertex v) { mVertices.Add(v); }
-        public void AddTriangle(int idx0, int idx1, int idx2) { mIndices.Add(idx0); mIndices.Add(idx1); mIndices.Add(idx2); }
+        public int currentVertCount { get; private set; }
+        public void Clear() { currentVertCount = 0; }
+        public void AddVert(UIVertex v) { currentVertCount++; }
+        public void AddTriangle(int idx0, int idx1, int idx2) { }
     }
 }

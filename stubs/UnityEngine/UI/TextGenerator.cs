@@ -52,8 +52,7 @@ namespace UnityEngine
             mCharacters.Clear();
             mLines.Clear();
             float[] w = Widths(s);
-            int total;
-            Measure(s, out total);
+            int total = s.Split('\n').Length;
             int column = (int)anchor % 3, row = (int)anchor / 3;
             float y = top - (height - total * LineHeight) * row / 2f;
             for (int start = 0; start <= s.Length; y -= LineHeight)
