@@ -267,6 +267,7 @@ namespace Game.Tests
             {
                 Until(run, b => b.Creatures.Count == 2, "the first wave");
                 Assert.Contains("-> MSG_ZOMBIE_WAVE_COUNTDOWN wave=0", run.ServerLog);
+                run.Frames(0.5);   // the client takes in the creatures the server made before it aims at them
                 run.Command("press 900 360");
                 Until(run, b => b.Creatures.Any(c => c.Health < c.Data.mMaxHealth), "a creature hit");
                 Assert.Contains("-> MSG_BULLET_HIT_CREATURE shooter=", run.ServerLog);
