@@ -42,6 +42,19 @@ namespace Game.Tests
         static bool Active(GameRun run, string name) =>
             run.Type("UnityEngine.GameObject").GetMethod("Find").Invoke(null, new object[] { name }) != null;
 
+        /// <summary>A bot on the player's team, beside the player, once the client has taken it in.</summary>
+        static BattleBot AddTeammate(GameRun run, uint kind, float distance)
+        {
+            BattleBot mate;
+            lock (run.Server.Lock)
+            {
+                ServerBattle b = Current(run);
+                mate = run.Server.Battle.AddBot(b, kind, Hero(b).Team, Hero(b).Position + new Vector3(distance, 0f, 0f));
+            }
+            run.Frames(0.5);
+            return mate;
+        }
+
         /// <summary>Damage from nowhere (MSG_UNIT_FALL), by the server's rules.</summary>
         static void Hurt(GameRun run, BattleUnit u, float damage)
         {
@@ -126,13 +139,7 @@ namespace Game.Tests
         {
             using (GameRun run = Battle("BM_SURVIVAL_SQUAD", s => s.BattleBots = 0))
             {
-                BattleBot mate;
-                lock (run.Server.Lock)
-                {
-                    ServerBattle b = Current(run);
-                    mate = run.Server.Battle.AddBot(b, 1, Hero(b).Team, Hero(b).Position + new Vector3(1f, 0f, 0f));
-                }
-                run.Frames(0.5);
+                BattleBot mate = AddTeammate(run, 1, 1f);
                 Hurt(run, mate.Unit, 500f);
                 Assert.True(mate.Unit.Down);
                 run.Frames(0.5);
@@ -213,13 +220,7 @@ namespace Game.Tests
         {
             using (GameRun run = Battle("BM_SURVIVAL_SQUAD", s => s.BattleBots = 0))
             {
-                BattleBot mate;
-                lock (run.Server.Lock)
-                {
-                    ServerBattle b = Current(run);
-                    mate = run.Server.Battle.AddBot(b, 2, Hero(b).Team, Hero(b).Position + new Vector3(5f, 0f, 0f));
-                }
-                run.Frames(0.5);
+                BattleBot mate = AddTeammate(run, 2, 5f);
                 BattleUnit hero = Locked(run, Hero);
                 Hurt(run, hero, 500f);
                 Hurt(run, hero, 500f);
