@@ -144,12 +144,19 @@ namespace Game.Tests
         /// <summary>Runs frames until `show` lists the text; fails the test with the run's log if it never does.</summary>
         public string WaitFor(string text, double seconds = 15)
         {
+            return WaitFor(screen => screen.Contains(text), text, seconds);
+        }
+
+        /// <summary>Runs frames until what `show` prints meets the condition (e.g. a text is gone); fails the test with
+        /// the run's log if it never does.</summary>
+        public string WaitFor(Func<string, bool> condition, string what, double seconds = 15)
+        {
             DateTime end = DateTime.UtcNow.AddSeconds(seconds);
             string screen;
-            while (!(screen = Show()).Contains(text))
+            while (!condition(screen = Show()))
             {
                 if (DateTime.UtcNow > end || QuitRequested)
-                    Assert.Fail("never shown: " + text + "\n" + Tail(screen + "\n--- log ---\n" + Log) + "\n--- server ---\n" + Tail(ServerLog));
+                    Assert.Fail("never shown: " + what + "\n" + Tail(screen + "\n--- log ---\n" + Log) + "\n--- server ---\n" + Tail(ServerLog));
                 Frames(0.1);
             }
             return screen;

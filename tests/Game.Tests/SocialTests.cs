@@ -94,6 +94,13 @@ namespace Game.Tests
             }
 
             public void Dispose() => mTcp.Close();
+
+            /// <summary>Drops the link at once (a reset), as a client that crashed.</summary>
+            public void Reset()
+            {
+                mTcp.LingerState = new LingerOption(true, 0);
+                mTcp.Close();
+            }
         }
 
         static uint GuidOf(GameRun run, string account)
@@ -236,6 +243,26 @@ namespace Game.Tests
                     Assert.DoesNotContain("PartyMember(Clone)", run.Show());
                     lock (run.Server.Lock) Assert.Null(PlayerOf(run, "Bob").Party);
                 }
+            }
+        }
+
+        /// <summary>The player leaves while the leader's link has just been reset: the send to the leader fails and its
+        /// link closes after the leave, not inside it (a close inside it walked an emptied party).</summary>
+        [Fact]
+        public void LeavingWhenTheLeadersLinkIsGoneEndsThePartyForBoth()
+        {
+            using (GameRun run = new GameRun())
+            using (Peer bob = new Peer(StartHall(run), "Bob"))
+            {
+                JoinBobsParty(run, bob);
+                lock (run.Server.Lock)
+                {
+                    bob.Reset();
+                    Thread.Sleep(300);   // the reset reaches the server's socket; its receive thread waits for the lock
+                    run.Server.World.LeaveParty(PlayerOf(run, "player"));
+                }
+                run.Until(() => PlayerOf(run, "Bob").Session == null && PlayerOf(run, "Bob").Party == null, "Bob's link closed, out of the party");
+                run.WaitFor(screen => !screen.Contains("PartyMember(Clone)"), "the party gone");
             }
         }
 

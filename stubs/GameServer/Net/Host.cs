@@ -49,13 +49,15 @@ namespace GameServer
 
         public override string ToString() => Host.Link + Id + (Account != null ? "(" + Account.Name + ")" : "");
 
-        /// <summary>Sends one message (dropped when the link is closed). Call under the server lock.</summary>
+        /// <summary>Sends one message (dropped when the link is closed). Call under the server lock. A failed send
+        /// only shuts the link down: its receive thread closes it once the lock is free, so no close handler runs
+        /// inside a caller that is walking a list of players.</summary>
         public void Send(Packet p)
         {
             if (Closed) return;
             Host.Server.Log(this + " -> " + p.Id + " " + p.Fields);
             try { Socket.Send(p.ToBytes()); }
-            catch (Exception) { Close(); }
+            catch (Exception) { try { Socket.Shutdown(SocketShutdown.Both); } catch (Exception) { } }
         }
 
         /// <summary>Closes the link; the host's close handling runs once. Call under the server lock.</summary>
