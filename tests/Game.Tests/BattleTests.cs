@@ -32,7 +32,7 @@ namespace Game.Tests
                 run.Command("click ButtonBattle");
                 run.WaitFor("BattleQueue(Clone)/Panel/Title: Queueing for Solo");
                 run.WaitFor("BattleScore(Clone)/TitleBG/Title: Alive");
-                string result = run.WaitFor("BattleResult(Clone)/Score: Rank 1 of 1");
+                string result = run.WaitFor("BattleResult(Clone)/Score: Rank 1 of 4");
                 long money = long.Parse(Regex.Match(result, @"Reward/Money: ([\d,]+)").Groups[1].Value.Replace(",", ""));
                 Assert.True(money > 0);
                 Assert.Contains("Reward/Score_0/Point: " + (money / 2).ToString("N0"), result);
@@ -102,7 +102,8 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>The last fighter's death ends the battle: the result replaces the postmortem screen.</summary>
+        /// <summary>The last fighter's death ends the battle: the result, behind the 3 bots still standing, replaces the
+        /// postmortem screen.</summary>
         [Fact]
         public void DeathOfTheLastFighterEndsTheBattleWithItsResult()
         {
@@ -113,9 +114,47 @@ namespace Game.Tests
                 run.WaitFor("BattleScore(Clone)/TitleBG/Title: Alive");
                 lock (run.Server.Lock)
                     run.Server.Battle.Kill(run.Server.Battle.Battles[1].Units[0]);
-                string screen = run.WaitFor("BattleResult(Clone)/Score: Rank 1 of 1");
+                string screen = run.WaitFor("BattleResult(Clone)/Score: Rank 4 of 4");
                 Assert.DoesNotContain("Postmortem(Clone)", screen);
                 Assert.Contains("MSG_UNIT_DIE", run.ServerLog);
+            }
+        }
+
+        /// <summary>A solo battle left at once: the 3 bots are still in it, so the player is last of 4 (no win).</summary>
+        [Fact]
+        public void LeavingASoloBattleAtOnceRanksThePlayerBehindTheBots()
+        {
+            using (GameRun run = Run(duration: 60f))
+            {
+                run.EnterHall("Hero");
+                run.Command("click ButtonBattle");
+                run.WaitFor("BattleScore(Clone)/TitleBG/Title: Alive");
+                run.Command("key Escape");
+                run.Command("click Messagebox(Clone)/Panel/ButtonOK");
+                run.WaitFor("BattleBar(Clone)/ButtonBattle");
+                run.Until(() => run.Server.FindPlayer("Hero").Battle == null, "the result sent");
+                lock (run.Server.Lock)
+                {
+                    Assert.Equal(4, run.Server.Battle.Battles[1].Players[0].Score.mRank);
+                    Assert.Equal(4, run.Server.Battle.Battles[1].NumTeams);
+                    Assert.Equal(0u, run.Server.FindPlayer("Hero").Info.mWinsSolo);
+                }
+            }
+        }
+
+        /// <summary>The player kills every bot: one team is left, so the battle ends at once with the player first.</summary>
+        [Fact]
+        public void KillingEveryBotWinsTheBattleAtOnce()
+        {
+            using (GameRun run = Run(duration: 60f))
+            {
+                run.EnterHall("Hero");
+                run.Command("click ButtonBattle");
+                run.WaitFor("BattleScore(Clone)/TitleBG/Title: Alive");
+                lock (run.Server.Lock)
+                    foreach (BattleBot bot in run.Server.Battle.Battles[1].Bots) run.Server.Battle.Kill(bot.Unit);
+                run.WaitFor("BattleResult(Clone)/Score: Rank 1 of 4");
+                lock (run.Server.Lock) Assert.Equal(1u, run.Server.FindPlayer("Hero").Info.mWinsSolo);
             }
         }
     }

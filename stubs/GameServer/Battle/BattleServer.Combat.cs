@@ -7,7 +7,7 @@
 // Damage lowers the health the server holds; at 0 a unit is knocked down while a teammate still stands (not in
 // deathmatch), else it dies; a downed unit bleeds out unless a teammate revives it (MSG_REVIVE_BEGIN 128, _CANCEL 130;
 // _END after the revive time). Bots are units of the server's own that stand still; a team's bots keep it in the fight,
-// teams of bots alone do not count for the end. The dead may watch a living teammate (MSG_SPECTATE 144).
+// and a team of bots alone is a team like any other for the ranks and the end. The dead may watch a living teammate (MSG_SPECTATE 144).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -95,6 +95,7 @@ namespace GameServer
                     AddBot(b, kinds[i % kinds.Length], (ushort)(b.NumTeams + 1 + (b.Mode == BattleMode.BM_DEATHMATCH ? 0 : i)),
                         new Vector3(b.Map.mCenter.x + 12f * Mathf.Cos(angle), b.Map.mHeight, b.Map.mCenter.y + 12f * Mathf.Sin(angle)));
                 }
+            b.NumTeams = (ushort)b.Units.Select(u => u.Team).Distinct().Count();
         }
 
         /// <summary>The battle begins: the survival zone, deathmatch's scores, zombie's first wave; the tick.</summary>

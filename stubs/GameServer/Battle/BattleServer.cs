@@ -127,10 +127,10 @@ namespace GameServer
             if (p.Battle.BeginTime > 0) p.Score.mTimeSurvived = Server.Now - p.Battle.BeginTime;
         }
 
-        /// <summary>The battle ends when one team (or none) is left.</summary>
+        /// <summary>The battle ends when one team (or none) is left, or no team of players.</summary>
         void EndIfDecided(ServerBattle b)
         {
-            if (b.AliveTeams() <= (b.NumTeams > 1 ? 1 : 0)) End(b);
+            if (b.AliveTeams() <= (b.NumTeams > 1 ? 1 : 0) || b.AlivePlayerTeams == 0) End(b);
         }
 
         /// <summary>MSG_BATTLE_END to the connected players; those still fighting take the mode's final rank (survivors 1);

@@ -19,7 +19,8 @@ namespace GameServer
         public readonly MapData Map;
         public readonly List<BattlePlayer> Players = new List<BattlePlayer>();
         public readonly List<BattleUnit> Units = new List<BattleUnit>();
-        public readonly ushort NumTeams;
+        /// <summary>Teams the battle began with: the players' teams, and the bots' that Created adds.</summary>
+        public ushort NumTeams;
         public BattlePhase Phase { get; private set; }
         /// <summary>Unix time of MSG_BATTLE_BEGIN (0 before).</summary>
         public long BeginTime;
@@ -57,10 +58,12 @@ namespace GameServer
         public IEnumerable<BattlePlayer> Alive => Players.Where(p => !p.Out);
         /// <summary>Players with an open battle link.</summary>
         public IEnumerable<BattlePlayer> Connected => Players.Where(p => p.Session != null && !p.Session.Closed);
-        /// <summary>Teams with a player still in the fight or a bot of theirs not dead (teams of bots alone do not
-        /// count).</summary>
-        public int AliveTeams(ushort exceptTeam = 0) => Players.Select(p => p.Unit.Team).Distinct()
-            .Count(t => t != exceptTeam && (Alive.Any(p => p.Unit.Team == t) || Bots.Any(x => x.Unit.Team == t && !x.Unit.Dead)));
+        /// <summary>Teams with a player still in the fight or a bot of theirs not dead (teams of bots alone count too).</summary>
+        public int AliveTeams(ushort exceptTeam = 0) => Units.Select(u => u.Team).Distinct().Count(t => t != exceptTeam && TeamAlive(t));
+        /// <summary>Teams holding a player that are still in the fight.</summary>
+        public int AlivePlayerTeams => Players.Select(p => p.Unit.Team).Distinct().Count(TeamAlive);
+
+        bool TeamAlive(ushort t) => Alive.Any(p => p.Unit.Team == t) || Bots.Any(x => x.Unit.Team == t && !x.Unit.Dead);
     }
 
     public sealed partial class BattlePlayer
