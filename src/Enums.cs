@@ -250,7 +250,7 @@ namespace CS
         /// </summary>
         CRT_NONE = 0,
         CRT_SILVER = 0,
-        CRT_NORMAL_1 = 1,
+        CRT_NORMAL_1 = 0,
         CRT_KEY_1 = 1,
         CRT_MATERIAL_1 = 1,
         CRT_REFORGE_MATERIAL_0 = 1,

@@ -149,13 +149,15 @@ namespace Game.Tests
         {
             using (GameRun run = new GameRun())
             {
+                run.Server.World.PlayerCreated += s => s.Player.Info.mLevel = 5;
                 run.EnterHall("Hero");
                 Click(run, "GroupButton/ButtonCustomize");
                 Click(run, "Profile(Clone)/Button_Talent");
-                run.WaitFor("Talent(Clone)/Group_0/Item_1/Name: Quick healer");
+                string screen = run.WaitFor("Talent(Clone)/Group_0/Item_1/Name: Quick healer");
+                Assert.Contains("Talent(Clone)/Group_0/Level: Level 5", screen);
                 Click(run, "Talent(Clone)/Group_0/Item_1");
                 Until(run, p => p.Info.mTalents[0] == 2);
-                // Tier 1 needs level 10; the new player is level 1.
+                // Tier 1 needs level 10, as its label says; the player is level 5.
                 Click(run, "Talent(Clone)/Group_1/Item_0");
                 run.WaitFor("SystemMessage(Clone)/Text: Your level is too low for this talent.");
                 run.Frames(0.3);
