@@ -184,8 +184,9 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>The QQ build on Qzone: a yellow VIP (reported to the world server after login) receives the beginner
-        /// gift once and the daily gift by level; the Qzone notice and the chat-group button open their pages.</summary>
+        /// <summary>The QQ build on Qzone, signed in as the QQ profile table's yellow VIP (10001, level 3): it receives
+        /// the beginner gift once and the daily gift by level, each noticed as silver; the Qzone notice and the
+        /// chat-group button open their pages.</summary>
         [Fact]
         public void QQYellowVipReceivesItsRewardsOnce()
         {
@@ -206,22 +207,15 @@ namespace Game.Tests
                 Assert.Contains("OpenURL: http://bbs.forum.example/", run.Log);
                 Assert.Contains("OpenURL: https://chat-group.example/join?k=group1", run.Log);
                 ServerPlayer p = run.Server.FindPlayer("Hero");
-                lock (run.Server.Lock)
-                {
-                    p.Account.Info.mQQYellowVipInfo.mVip = true;
-                    p.Account.Info.mQQYellowVipInfo.mLevel = 3;
-                    run.Server.World.Send(p, new Packet(CS.NetMessage.MSG_ACCOUNT_GET).AccountInfo(p.Account.Info));
-                }
-                run.Frames(0.5);
                 run.Command("click FloatBar(Clone)/ButtonQQYellowVip");
                 run.WaitFor("ItemDaily/RewardItem(Clone)/Count: 88");
                 run.Command("click ItemBeginner/ButtonReceive");
-                run.WaitFor("Money_0/Text: 10,288");
+                run.WaitFor(s => s.Contains("Money_0/Text: 10,288") && s.Contains("RewardItem2(Clone)/Count: 288")
+                    && s.Contains("RewardItem2(Clone)/Name: Silver"), "the beginner gift, noticed as silver");
                 run.Command("click RewardNotify(Clone)/Panel/ButtonOK");
                 run.Command("click ItemDaily/ButtonReceive");
-                string screen = run.WaitFor("Money_0/Text: 10,376");
-                Assert.DoesNotContain("ItemBeginner/ButtonReceive", screen);
-                Assert.DoesNotContain("ItemDaily/ButtonReceive", screen);
+                run.WaitFor(s => s.Contains("Money_0/Text: 10,376") && s.Contains("RewardItem2(Clone)/Name: Silver")
+                    && !s.Contains("ItemBeginner/ButtonReceive") && !s.Contains("ItemDaily/ButtonReceive"), "both gifts received, once");
 
                 run.Call("CS.GUIEntityQQYellowVip", "RequestReceiveBeginnerReward");
                 WaitLog(run, "refused: yellow VIP beginner reward already received");

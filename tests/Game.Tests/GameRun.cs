@@ -14,7 +14,7 @@ namespace Game.Tests
     /// One run of the game as the player program starts it (stubs/UnityPlayer: boot scene, frames on the real clock,
     /// typed commands), in a load context of its own so that every run starts from fresh statics. Runs share the
     /// console and the current directory, so they go one at a time. With a server, the run's directory is a copy of
-    /// Data/ (linked) whose ServerData points at that server's login port.
+    /// Data/ (linked) whose ServerData points at that server's login port, and holds the web box stand-in (linked).
     /// </summary>
     public sealed class GameRun : IDisposable
     {
@@ -93,6 +93,7 @@ namespace Game.Tests
                 if (Path.GetFileName(bundle) != "config")
                     Directory.CreateSymbolicLink(Path.Combine(dir, "Data", Path.GetFileName(bundle)), bundle);
             File.WriteAllText(Path.Combine(dir, "Data", "config", "ServerData.txt"), "1\t127.0.0.1\t" + loginPort + "\n");
+            File.CreateSymbolicLink(Path.Combine(dir, "WebBox.exe"), Path.Combine(RepositoryRoot, "WebBox.exe"));
             return dir;
         }
 

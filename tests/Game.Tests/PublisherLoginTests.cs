@@ -16,6 +16,7 @@ namespace Game.Tests
             environment.GetType().GetMethod("SetArguments").Invoke(environment, new object[] { arguments });
         }
 
+        /// <summary>Signed in as the QQ profile table's under-age account.</summary>
         [Fact]
         public void QQGameLoginRequestsTheProfileAndLogsInWithTheQQId()
         {
@@ -25,10 +26,15 @@ namespace Game.Tests
                 r.SetStatic("CS.QQGameOpenAPI", "API_BASE_URLS", new[] { r.Server.QQ.BaseUrl });
             }))
             {
-                Launch(run, "ID=10001&Key=k1");
+                Launch(run, "ID=10003&Key=k1");
                 run.WaitFor("ButtonCreate");
-                Assert.Contains("qqgame_get_user_info.php?openid=10001&openkey=k1", run.ServerLog);
-                Assert.Equal("qqgame", run.Server.Accounts["10001"].Info.mChannel);
+                Assert.Contains("qqgame_get_user_info.php?openid=10003&openkey=k1", run.ServerLog);
+                Assert.Equal("qqgame", run.Server.Accounts["10003"].Info.mChannel);
+                // The profile table's under-age account (fcm 1) gets the anti-addiction notice in the hall.
+                run.Command("type InputField Hero");
+                run.Command("click ButtonCreate");
+                string screen = run.WaitFor("AntiAddiction(Clone)/Panel/Title: Verify your identity");
+                Assert.Contains("AntiAddiction(Clone)/Panel/ButtonOK/Text: Verify", screen);
             }
         }
 

@@ -134,8 +134,10 @@ namespace Game.Tests
                 run.Command("click GroupButton/ButtonStore");
                 run.WaitFor("RechargeItem(Clone)/Currency: 60");
                 run.Command("click RechargeItem(Clone)#1");   // the payment page of the publisher: no billing here
-                run.Frames(1);
+                string page = System.IO.Path.Combine(System.Environment.CurrentDirectory, "WebBox.log");
+                run.Until(() => System.IO.File.Exists(page) && System.IO.File.ReadAllText(page).Contains("&param=pay|G1|"), "the page in the web box");
                 Assert.Contains("Store(Clone)/Background/Money_Premium/Text: 100", run.Show());
+                lock (run.Server.Lock) Assert.Equal(100, Hero(run).Account.Info.mMoney);
 
                 run.Server.World.CreditRecharge(Hero(run), 60);
                 string screen = run.WaitFor("Recharge received.");

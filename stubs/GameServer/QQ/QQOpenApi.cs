@@ -1,7 +1,8 @@
 // Stand-in for the QQ Game OpenAPI web service (an outside service, not rebuilt here): a small HTTP listener that
 // answers GET <base>qqgame_get_user_info.php?openid=..&openkey=..[&pid=..] with the JSON profile the client reads
-// (QQGameOpenAPI / GUIEntityLoginQQGame), computed from the request: ret 0 with the openid as nickname, no anti-addiction
-// limit (fcm 0) and no blue or yellow VIP when openid and openkey are given; ret 1 otherwise. Base address:
+// (QQGameOpenAPI / GUIEntityLoginQQGame), computed from the request: ret 0 when openid and openkey are given, with the
+// profile that the accounts table (QQ/QQAccounts.txt, read at start) keeps for the openid, or for an openid not in it
+// a plain adult account (the openid as nickname, fcm 0, no blue or yellow VIP); ret 1 otherwise. Base address:
 // BaseUrl (the game's QQGameOpenAPI.API_BASE_URLS must point there).
 using System;
 using System.Collections.Generic;
@@ -17,8 +18,13 @@ namespace GameServer
 {
     public sealed class QQOpenApi
     {
+        /// <summary>The accounts table, copied beside the server's assembly.</summary>
+        public static readonly string AccountsFile = Path.Combine(AppContext.BaseDirectory, "QQ", "QQAccounts.txt");
+
         Server mServer;
         TcpListener mListener;
+        /// <summary>The table's rows by openid: openid, nickname, fcm, 4 blue VIP fields, 4 yellow VIP fields.</summary>
+        readonly Dictionary<string, string[]> mAccounts = new Dictionary<string, string[]>();
 
         public int Port { get; private set; }
         public string BaseUrl => "http://" + mServer.Settings.Host + ":" + Port + "/fcgi/api/";
@@ -26,6 +32,8 @@ namespace GameServer
         public void Start(Server server)
         {
             mServer = server;
+            foreach (string line in File.ReadAllLines(AccountsFile))
+                if (line.Length > 0 && line[0] != '#') mAccounts[line.Split('\t')[0]] = line.Split('\t');
             IPAddress ip;
             mListener = new TcpListener(IPAddress.TryParse(server.Settings.Host, out ip) ? ip : IPAddress.Any, server.Settings.QQPort);
             mListener.Start();
@@ -77,15 +85,18 @@ namespace GameServer
             }
         }
 
-        static Dictionary<string, object> Profile(string openId, string openKey)
+        /// <summary>Blue VIP flags as JSON booleans, yellow ones and the levels as numbers, fcm as a string.</summary>
+        Dictionary<string, object> Profile(string openId, string openKey)
         {
             if (string.IsNullOrEmpty(openId) || string.IsNullOrEmpty(openKey))
                 return new Dictionary<string, object> { ["ret"] = 1, ["msg"] = "openid and openkey are required" };
+            if (!mAccounts.TryGetValue(openId, out string[] a))
+                a = new[] { openId, openId, "0", "false", "false", "0", "false", "0", "0", "0", "0" };
             return new Dictionary<string, object>
             {
-                ["ret"] = 0, ["msg"] = "", ["nickname"] = openId, ["fcm"] = "0",
-                ["is_blue_vip"] = false, ["is_blue_year_vip"] = false, ["blue_vip_level"] = 0, ["is_super_blue_vip"] = false,
-                ["is_yellow_vip"] = 0, ["is_yellow_year_vip"] = 0, ["yellow_vip_level"] = 0, ["is_yellow_high_vip"] = 0,
+                ["ret"] = 0, ["msg"] = "", ["nickname"] = a[1], ["fcm"] = a[2],
+                ["is_blue_vip"] = bool.Parse(a[3]), ["is_blue_year_vip"] = bool.Parse(a[4]), ["blue_vip_level"] = int.Parse(a[5]), ["is_super_blue_vip"] = bool.Parse(a[6]),
+                ["is_yellow_vip"] = int.Parse(a[7]), ["is_yellow_year_vip"] = int.Parse(a[8]), ["yellow_vip_level"] = int.Parse(a[9]), ["is_yellow_high_vip"] = int.Parse(a[10]),
             };
         }
     }
