@@ -67,8 +67,7 @@ namespace Game.Tests
 
                 // The server refuses it too.
                 run.Call("CS.GUIEntityBadgeSelect", "RequestSelectBadge", 1u, (ushort)0, worn);
-                run.Frames(0.5);
-                Assert.Contains("refused: badge " + worn + " is worn by character 2", run.ServerLog);
+                run.Until(() => run.ServerLog.Contains("refused: badge " + worn + " is worn by character 2"), "the refusal");
                 Assert.Equal(Defines.INVALID_ID, OnServer(run, p => p.GetCharacter(1).mBadges[0]));
             }
         }
@@ -111,7 +110,7 @@ namespace Game.Tests
                 screen = run.WaitFor("BadgeRankUpgrade(Clone)/Panel/BadgeGroup_Next/Level: Lv. 10/<color=#FEF105FF>20</color>");
                 Assert.Contains("BadgeRankUpgradeCost(Clone)/Cost: 5,000", screen);
                 run.Command("click Panel/ButtonOK");
-                run.WaitFor("MoneyBar(Clone)/Money_0/Text: 5,000");
+                run.WaitFor(s => s.Contains("MoneyBar(Clone)/Money_0/Text: 5,000") && s.Contains("BadgeRankUpgradeResult(Clone)"), "the money taken and the result");
                 run.Command("click BadgeRankUpgradeResult(Clone)");
                 screen = run.WaitFor(Select + "Level: Lv. 10");
                 Assert.Contains("10%", Text(screen, Select + "StatGroup/Ability/Ability"));   // the ability's rank-2 value

@@ -75,18 +75,15 @@ namespace Game.Tests
             {
                 Vector3 start = Locked(run, b => Hero(b).Position);
                 run.Command("press 300 500 1");
-                run.Frames(0.3);
+                run.Until(() => run.ServerLog.Contains("<- MSG_MOVE_STOP x="), "the stop");
                 Vector3 moved = Locked(run, b => Hero(b).Position);
                 Assert.InRange(Vector3.Distance(start, moved), 4f, 12f);
                 Assert.Contains("<- MSG_MOVE angle=", run.ServerLog);
-                Assert.Contains("<- MSG_MOVE_STOP x=", run.ServerLog);
 
                 run.Command("click AutoMove(Clone)/Background/Button");
-                run.Frames(1);
-                Vector3 auto = Locked(run, b => Hero(b).Position);
-                Assert.True(Vector3.Distance(moved, auto) > 4f);
+                Until(run, b => Vector3.Distance(moved, Hero(b).Position) > 4f, "the auto move");
                 run.Command("click AutoMoveNotice(Clone)/Button");
-                run.Frames(0.5);
+                run.Until(() => run.ServerLog.Split("<- MSG_MOVE_STOP").Length > 2, "the auto move's stop");
                 Vector3 stopped = Locked(run, b => Hero(b).Position);
                 run.Frames(0.5);
                 Assert.Equal(stopped, Locked(run, b => Hero(b).Position));
@@ -106,8 +103,7 @@ namespace Game.Tests
                 Assert.Contains("-> MSG_BULLET_HIT_UNIT shooter=", run.ServerLog);
                 run.WaitFor("NameBoard(Clone)/EffectGroup/CombatText(Clone): " + GunDataManager.Instance.GetData(ServerBattle.LOADOUT_GUN).mDamage);
                 run.Command("press 900 360 right");
-                run.Frames(0.3);
-                Assert.Contains("-> MSG_SPECIAL_OPERATE unit=", run.ServerLog);
+                run.Until(() => run.ServerLog.Contains("-> MSG_SPECIAL_OPERATE unit="), "the special operate echoed");
             }
         }
 
@@ -144,8 +140,7 @@ namespace Game.Tests
                 Assert.True(mate.Unit.Down);
                 run.Frames(0.5);
                 run.Command("key F 1");
-                Until(run, b => mate.Unit.Reviver == null, "the revive cancelled");
-                Assert.Contains("-> MSG_REVIVE_CANCEL", run.ServerLog);
+                Until(run, b => mate.Unit.Reviver == null && run.ServerLog.Contains("-> MSG_REVIVE_CANCEL"), "the revive cancelled");
                 run.Frames(0.5);
                 run.Command("key F " + (Defines.REVIVE_TIME + 0.5f));
                 Until(run, b => !mate.Unit.Down, "the revive");
@@ -228,9 +223,8 @@ namespace Game.Tests
                 run.WaitFor("Postmortem(Clone)");
                 run.Command("click ButtonSpectate");
                 run.Command("press 900 360");
-                run.Frames(0.3);
+                run.Until(() => run.ServerLog.Contains("-> MSG_SPECTATE DUID{1:1} unit=" + mate.Unit.Id), "the spectate confirmed");
                 Assert.Contains("<- MSG_SPECTATE unit=" + mate.Unit.Id, run.ServerLog);
-                Assert.Contains("-> MSG_SPECTATE DUID{1:1} unit=" + mate.Unit.Id, run.ServerLog);
             }
         }
 
@@ -254,8 +248,7 @@ namespace Game.Tests
                 run.WaitFor("Respawn(Clone)");
                 Until(run, b => !Hero(b).Dead, "the respawn");
                 Assert.Contains("-> MSG_UNIT_RESPAWN unit=", run.ServerLog);
-                run.Frames(0.5);
-                Assert.DoesNotContain("Respawn(Clone)", run.Show());
+                run.WaitFor(s => !s.Contains("Respawn(Clone)"), "the respawn window gone");
             }
         }
 

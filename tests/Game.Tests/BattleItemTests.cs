@@ -26,7 +26,8 @@ namespace Game.Tests
             run.WaitFor("BattleScore(Clone)/TitleBG/Title: Alive");
             run.Until(() => run.Server.Battle.Battles.Values.Single().Loots.Count <= 1, "the loot picked up", 10);
             run.Command("key Tab");
-            run.WaitFor(Storage + "Name: 5.56mm ammo");
+            run.WaitFor(s => s.Contains(Storage + "Name: 5.56mm ammo") && Listed(s, "InventoryLootSlotItem(Clone)/Name: ").SequenceEqual(new[] { "Frag grenade" }),
+                "the picked loot taken in");
             return run;
         }
 
@@ -65,8 +66,7 @@ namespace Game.Tests
                 Type slotType = run.Type("CS.ItemSlotType");
                 controller.GetType().GetMethod("Loot", new[] { typeof(uint), typeof(ushort), slotType, typeof(ushort), typeof(ushort) })
                     .Invoke(controller, new object[] { grenade, (ushort)0, Enum.ToObject(slotType, (int)ItemSlotType.IST_WEAPON), (ushort)0, (ushort)2 });
-                run.Frames(0.5);
-                Assert.Contains("<- MSG_LOOT loot=" + grenade, run.ServerLog);
+                run.Until(() => run.ServerLog.Contains("<- MSG_LOOT loot=" + grenade), "the loot request handled");
                 Assert.DoesNotContain("-> MSG_LOOT unit=1 loot=" + grenade, run.ServerLog);
                 Assert.Contains("InventoryLootSlot(Clone)/Name: Frag grenade", run.Show());
             }
@@ -82,8 +82,8 @@ namespace Game.Tests
                 run.Command("click InventoryLootSlot(Clone)");
                 run.WaitFor(Storage + "Name: Frag grenade");
                 run.Command("drag InventoryWeaponSlot(Clone)#1 InventoryWeaponSlot(Clone)#2");
-                run.Frames(0.5);
-                Assert.Equal(new[] { "Name: M4 rifle", "Name: UMP submachine gun" }, Listed(run.Show(), Weapons).Where(s => s.StartsWith("Name")));
+                run.WaitFor(shown => Listed(shown, Weapons).Where(s => s.StartsWith("Name")).SequenceEqual(new[] { "Name: M4 rifle", "Name: UMP submachine gun" }),
+                    "the weapons swapped");
                 run.Command("key Escape");
                 run.Command("key G");
                 string screen = run.WaitFor("InventoryLootSlot(Clone)/Name: UMP submachine gun");
@@ -133,7 +133,7 @@ namespace Game.Tests
                 run.Command("press 900 360");
                 run.Command("wait 4.5");
                 run.Command("key Tab");
-                Assert.Single(Listed(run.WaitFor(Storage + "Name: Frag grenade"), Storage + "Name: Bandage"));
+                run.WaitFor(s => s.Contains(Storage + "Name: Frag grenade") && Listed(s, Storage + "Name: Bandage").Count == 1, "one bandage used");
                 Assert.Contains("-> MSG_USE unit=1", run.ServerLog);
                 run.Command("key Escape");
                 run.Command("key Alpha5");
@@ -141,9 +141,8 @@ namespace Game.Tests
                 run.Command("press 900 360");
                 run.Frames(1);
                 run.Command("key Tab");
-                Assert.DoesNotContain("Frag grenade", run.WaitFor(Storage + "Name: Bandage"));
-                run.Frames(4.5);
-                Assert.Contains("-> MSG_THROWABLE_EXPLODE", run.ServerLog);
+                run.WaitFor(s => s.Contains(Storage + "Name: Bandage") && !s.Contains("Frag grenade"), "the grenade thrown");
+                run.Until(() => run.ServerLog.Contains("-> MSG_THROWABLE_EXPLODE"), "the explosion");
             }
         }
 
@@ -158,11 +157,12 @@ namespace Game.Tests
                 float start;
                 lock (run.Server.Lock) start = run.Server.Battle.Battles.Values.Single().Vehicles.Single().Position.z;
                 run.Command("key F");
-                run.Frames(1);
+                run.WaitFor("VehicleNameBoard(Clone)/HealthBar/HealthText");
                 lock (run.Server.Lock) Assert.NotNull(Unit(run).Mount);
                 run.Command("key W 1.5");
                 run.Frames(3);
                 run.Command("key F");
+                run.WaitFor(s => !s.Contains("VehicleNameBoard(Clone)"), "off the vehicle");
                 run.Frames(1);
                 lock (run.Server.Lock)
                 {

@@ -74,7 +74,7 @@ namespace Game.Tests
                 run.WaitFor("Messagebox(Clone)/Panel/Message: Leave this battle?");
                 run.Command("click Messagebox(Clone)/Panel/ButtonOK");
                 run.WaitFor("BattleBar(Clone)/ButtonBattle");
-                run.Frames(0.5);
+                run.Until(() => run.Server.FindPlayer("Hero").Battle == null, "the server took the leave");
                 lock (run.Server.Lock)
                 {
                     Assert.Null(run.Server.FindPlayer("Hero").Battle);

@@ -239,8 +239,7 @@ namespace Game.Tests
                         Assert.True(leave.ReadBoolean());
                         Assert.Equal(bob.Guid, leave.ReadUInt32());
                     }
-                    run.Frames(0.5);
-                    Assert.DoesNotContain("PartyMember(Clone)", run.Show());
+                    run.WaitFor(screen => !screen.Contains("PartyMember(Clone)"), "the party gone");
                     lock (run.Server.Lock) Assert.Null(PlayerOf(run, "Bob").Party);
                 }
             }
@@ -296,7 +295,7 @@ namespace Game.Tests
                 run.WaitFor("psst back");
 
                 bob.Dispose();
-                run.Frames(0.5);
+                run.Until(() => !PlayerOf(run, "Bob").Online, "Bob offline");
                 run.Command("type Chat(Clone)/Panel/InputPanel/InputField still there?");
                 run.WaitFor("That player is offline.");
             }
@@ -371,7 +370,7 @@ namespace Game.Tests
                 bob.Send(NetMessage.MSG_LEADERBOARD_REWARD_RECEIVE, (ushort)LeaderboardType.LT_WINS_SOLO_DAILY);
                 bob.Send(NetMessage.MSG_LEADERBOARD_REWARD_RECEIVE, (ushort)LeaderboardType.LT_WINS_SOLO_DAILY);
                 bob.Wait(NetMessage.MSG_LEADERBOARD_REWARD_RECEIVE);
-                run.Frames(0.5);
+                run.Until(() => run.ServerLog.Split("(Bob) <- MSG_LEADERBOARD_REWARD_RECEIVE").Length > 2, "Bob's second request handled");
                 lock (run.Server.Lock) Assert.Equal(Server.START_SILVER + 10000, PlayerOf(run, "Bob").Info.mMoney[(int)CurrencyType.CRT_SILVER]);
             }
         }

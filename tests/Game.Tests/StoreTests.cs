@@ -45,7 +45,7 @@ namespace Game.Tests
                 screen = run.WaitFor("Chest(Clone)/Background/Money_Premium/Text: 100");
                 // The first premium purchase of a kind gives one chest more; its rebate is paid in CRT_NORMAL_5.
                 run.WaitFor("Count: x11");
-                Assert.Contains("Chest purchased. Points+600", run.Show());
+                run.WaitFor("Chest purchased. Points+600");
 
                 run.Command("click ChestStoreItem(Clone)#2");
                 run.Command("click ChestPurchase(Clone)/Panel/BatchGroup_1/Toggle");
