@@ -20,6 +20,26 @@ namespace Game.Tests
             run.Call("CS.GUIEntityBattleBar", "RequestBattle", Enum.Parse(run.Type("CS.BattleMode"), mode));
         }
 
+        /// <summary>A solo battle of 60 s from the hall's battle button, running.</summary>
+        static GameRun SoloBattle()
+        {
+            GameRun run = Run(duration: 60f);
+            run.EnterHall("Hero");
+            run.Command("click ButtonBattle");
+            run.WaitFor("BattleScore(Clone)/TitleBG/Title: Alive");
+            return run;
+        }
+
+        /// <summary>Escape asks 10096; OK drops the battle link: back in the hall once the server has taken the leave.</summary>
+        static void Leave(GameRun run)
+        {
+            run.Command("key Escape");
+            run.WaitFor("Messagebox(Clone)/Panel/Message: Leave this battle?");
+            run.Command("click Messagebox(Clone)/Panel/ButtonOK");
+            run.WaitFor("BattleBar(Clone)/ButtonBattle");
+            run.Until(() => run.Server.FindPlayer("Hero").Battle == null, "the server took the leave");
+        }
+
         [Fact]
         public void SoloQueueBattleResultAndBackToTheHallWithTheReward()
         {
@@ -70,11 +90,7 @@ namespace Game.Tests
                 run.EnterHall("Hero");
                 RequestBattle(run, "BM_ZOMBIE");
                 run.WaitFor("BattleScore(Clone)/TitleBG/Title: Wave");
-                run.Command("key Escape");
-                run.WaitFor("Messagebox(Clone)/Panel/Message: Leave this battle?");
-                run.Command("click Messagebox(Clone)/Panel/ButtonOK");
-                run.WaitFor("BattleBar(Clone)/ButtonBattle");
-                run.Until(() => run.Server.FindPlayer("Hero").Battle == null, "the server took the leave");
+                Leave(run);
                 lock (run.Server.Lock)
                 {
                     Assert.Null(run.Server.FindPlayer("Hero").Battle);
@@ -107,11 +123,8 @@ namespace Game.Tests
         [Fact]
         public void DeathOfTheLastFighterEndsTheBattleWithItsResult()
         {
-            using (GameRun run = Run(duration: 60f))
+            using (GameRun run = SoloBattle())
             {
-                run.EnterHall("Hero");
-                run.Command("click ButtonBattle");
-                run.WaitFor("BattleScore(Clone)/TitleBG/Title: Alive");
                 lock (run.Server.Lock)
                     run.Server.Battle.Kill(run.Server.Battle.Battles[1].Units[0]);
                 string screen = run.WaitFor("BattleResult(Clone)/Score: Rank 4 of 4");
@@ -124,15 +137,9 @@ namespace Game.Tests
         [Fact]
         public void LeavingASoloBattleAtOnceRanksThePlayerBehindTheBots()
         {
-            using (GameRun run = Run(duration: 60f))
+            using (GameRun run = SoloBattle())
             {
-                run.EnterHall("Hero");
-                run.Command("click ButtonBattle");
-                run.WaitFor("BattleScore(Clone)/TitleBG/Title: Alive");
-                run.Command("key Escape");
-                run.Command("click Messagebox(Clone)/Panel/ButtonOK");
-                run.WaitFor("BattleBar(Clone)/ButtonBattle");
-                run.Until(() => run.Server.FindPlayer("Hero").Battle == null, "the result sent");
+                Leave(run);
                 lock (run.Server.Lock)
                 {
                     Assert.Equal(4, run.Server.Battle.Battles[1].Players[0].Score.mRank);
@@ -146,11 +153,8 @@ namespace Game.Tests
         [Fact]
         public void KillingEveryBotWinsTheBattleAtOnce()
         {
-            using (GameRun run = Run(duration: 60f))
+            using (GameRun run = SoloBattle())
             {
-                run.EnterHall("Hero");
-                run.Command("click ButtonBattle");
-                run.WaitFor("BattleScore(Clone)/TitleBG/Title: Alive");
                 lock (run.Server.Lock)
                     foreach (BattleBot bot in run.Server.Battle.Battles[1].Bots) run.Server.Battle.Kill(bot.Unit);
                 run.WaitFor("BattleResult(Clone)/Score: Rank 1 of 4");

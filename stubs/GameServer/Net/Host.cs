@@ -57,7 +57,12 @@ namespace GameServer
             if (Closed) return;
             Host.Server.Log(this + " -> " + p.Id + " " + p.Fields);
             try { Socket.Send(p.ToBytes()); }
-            catch (Exception) { try { Socket.Shutdown(SocketShutdown.Both); } catch (Exception) { } }
+            catch (Exception) { Shutdown(); }
+        }
+
+        void Shutdown()
+        {
+            try { Socket.Shutdown(SocketShutdown.Both); } catch (Exception) { }
         }
 
         /// <summary>Closes the link; the host's close handling runs once. Call under the server lock.</summary>
@@ -65,7 +70,7 @@ namespace GameServer
         {
             if (Closed) return;
             Closed = true;
-            try { Socket.Shutdown(SocketShutdown.Both); } catch (Exception) { }
+            Shutdown();
             Socket.Close();
             Host.Server.Log(this + " closed");
             Host.Closed(this);

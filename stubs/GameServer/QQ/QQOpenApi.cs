@@ -7,6 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -32,8 +33,8 @@ namespace GameServer
         public void Start(Server server)
         {
             mServer = server;
-            foreach (string line in File.ReadAllLines(AccountsFile))
-                if (line.Length > 0 && line[0] != '#') mAccounts[line.Split('\t')[0]] = line.Split('\t');
+            foreach (string[] fields in File.ReadAllLines(AccountsFile).Where(l => l.Length > 0 && l[0] != '#').Select(l => l.Split('\t')))
+                mAccounts[fields[0]] = fields;
             IPAddress ip;
             mListener = new TcpListener(IPAddress.TryParse(server.Settings.Host, out ip) ? ip : IPAddress.Any, server.Settings.QQPort);
             mListener.Start();
