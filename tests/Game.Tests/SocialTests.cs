@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -372,6 +373,43 @@ namespace Game.Tests
                 bob.Wait(NetMessage.MSG_LEADERBOARD_REWARD_RECEIVE);
                 run.Until(() => run.ServerLog.Split("(Bob) <- MSG_LEADERBOARD_REWARD_RECEIVE").Length > 2, "Bob's second request handled");
                 lock (run.Server.Lock) Assert.Equal(Server.START_SILVER + 10000, PlayerOf(run, "Bob").Info.mMoney[(int)CurrencyType.CRT_SILVER]);
+            }
+        }
+
+        /// <summary>The Info board ranks by wealth, per skin kind the best copy's worth: a second, equal copy adds
+        /// nothing; salvaging the only copy of a kind takes its worth off, pushed to the player.</summary>
+        [Fact]
+        public void WealthBoardSumsTheBestSkinOfEachKind()
+        {
+            using (GameRun run = new GameRun())
+            {
+                run.Server.World.LootRandom = new StoreTests.FixedRoll(0.5);   // both players draw the same skins
+                run.EnterHall("Hero");
+                using (Peer bob = new Peer(run, "Bob"))
+                {
+                    uint hero, salvaged;
+                    lock (run.Server.Lock)
+                    {
+                        ServerPlayer p = PlayerOf(run, "player");
+                        hero = (uint)p.Skins.Sum(x => new Skin(x).GetValue());   // the start skins are of different kinds
+                        run.Server.World.GrantReward(p, new Reward(RewardType.RT_SKIN, p.Skins[0].mStats.mKind, 1), null);
+                        salvaged = PlayerOf(run, "Bob").Skins[0].mID;
+                    }
+                    bob.Send(NetMessage.MSG_SKIN_SALVAGE, (ushort)1, salvaged);
+                    uint poorer = bob.Wait(NetMessage.MSG_WEALTH_UPDATE).ReadUInt32();
+                    lock (run.Server.Lock) Assert.Equal((uint)PlayerOf(run, "Bob").Skins.Sum(x => new Skin(x).GetValue()), poorer);
+                    Assert.True(poorer < hero);
+
+                    run.Command("click GroupButton/ButtonLeaderboard");
+                    run.WaitFor("List/Page: 1/20");
+                    run.Command("click Tabs/Tab_0");
+                    string screen = run.WaitFor("List/Item_0/Data_2: " + run.Call("CS.Utility", "GetTenThousandText", (float)hero));
+                    Assert.Contains("List/Item_0/Name: Hero", screen);
+                    Assert.Contains("List/Item_1/Name: Bob", screen);
+                    Assert.Contains("List/Item_1/Data_2: " + run.Call("CS.Utility", "GetTenThousandText", (float)poorer), screen);
+                    Assert.Contains("List/Item_10/Rank: 1", screen);
+                    Assert.Contains("List/Item_10/Data_2: " + run.Call("CS.Utility", "GetTenThousandText", (float)hero), screen);
+                }
             }
         }
 

@@ -9,7 +9,7 @@ namespace Game.Tests
     public class StoreTests
     {
         /// <summary>Draws every loot and attribute at the same point of its range.</summary>
-        sealed class FixedRoll : Random
+        internal sealed class FixedRoll : Random
         {
             readonly double mRoll;
             public FixedRoll(double roll) { mRoll = roll; }

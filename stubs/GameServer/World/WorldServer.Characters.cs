@@ -3,6 +3,7 @@
 // apply to a character's item, salvage (the reforge material of each skin's quality, Defines.SkinSalvageCurrency) and
 // reforge (one material of the quality and the gold of Defines.SkinReforgeLockPrice; unlocked attributes redrawn from
 // AttributeRandomData). A new player starts with a few item skins and reforge materials so these screens have content.
+// A player's wealth follows its skins: the best copy of each kind owned, by Skin.GetValue().
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,6 +27,7 @@ namespace GameServer
                 RollStoreSkinAttributes(skin.mStats);
                 s.Player.Skins.Add(skin);
             }
+            s.Player.Info.mWealth = Wealth(s.Player);
             for (CurrencyType t = CurrencyType.CRT_REFORGE_MATERIAL_0; t <= CurrencyType.CRT_REFORGE_MATERIAL_3; t++)
                 s.Player.Info.mMoney[(int)t] += StartReforgeMaterials;
         };
@@ -184,6 +186,7 @@ namespace GameServer
             reply.U16((ushort)gain.Count, "m");
             foreach (var y in gain) reply.U16((ushort)y.Key, "type").U64((ulong)y.Value, "amount");
             s.Send(reply);
+            UpdateWealth(p);
         }
 
         /// <summary>Redraws the attributes not locked (the lock flags of present attributes count for the price).</summary>
@@ -217,6 +220,20 @@ namespace GameServer
             for (int i = 0; i < attributes.Length; i++)
                 if (!locked[i] && attributes[i].mType != 0) attributes[i] = drawn.mAttribute.FirstOrDefault(a => a.mType == attributes[i].mType) ?? attributes[i];
             s.Send(new Packet(NetMessage.MSG_SKIN_REFORGE).SkinInstance(skin));
+            UpdateWealth(p);
+        }
+
+        /// <summary>The sum, over the skin kinds owned, of the most valuable copy's worth (GUIEntityChestOpen2 marks a
+        /// won skin "Wealth up" when it beats every copy of its kind).</summary>
+        static uint Wealth(ServerPlayer p) => (uint)p.Skins.GroupBy(x => x.mStats.mKind).Sum(g => g.Max(x => new Skin(x).GetValue()));
+
+        /// <summary>Keeps Info.mWealth after a change of the player's skins and pushes MSG_WEALTH_UPDATE (u32) if it moved.</summary>
+        void UpdateWealth(ServerPlayer p)
+        {
+            uint wealth = Wealth(p);
+            if (wealth == p.Info.mWealth) return;
+            p.Info.mWealth = wealth;
+            Send(p, new Packet(NetMessage.MSG_WEALTH_UPDATE).U32(wealth, "wealth"));
         }
     }
 }

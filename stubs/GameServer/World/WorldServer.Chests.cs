@@ -149,6 +149,7 @@ namespace GameServer
                         ids?.Add(skin.mID);
                         Send(p, new Packet(NetMessage.MSG_SKIN_ADD).SkinInstance(skin));
                     }
+                    UpdateWealth(p);
                     break;
                 case RewardType.RT_CHARACTER:
                     {
