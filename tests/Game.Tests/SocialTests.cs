@@ -377,7 +377,7 @@ namespace Game.Tests
         }
 
         /// <summary>The Info board ranks by wealth, per skin kind the best copy's worth: a second, equal copy adds
-        /// nothing; salvaging the only copy of a kind takes its worth off, pushed to the player.</summary>
+        /// nothing; salvaging the only copy of a kind takes its worth off and a reforge changes it, pushed to the player.</summary>
         [Fact]
         public void WealthBoardSumsTheBestSkinOfEachKind()
         {
@@ -387,7 +387,7 @@ namespace Game.Tests
                 run.EnterHall("Hero");
                 using (Peer bob = new Peer(run, "Bob"))
                 {
-                    uint hero, salvaged;
+                    uint hero, salvaged, kept;
                     lock (run.Server.Lock)
                     {
                         ServerPlayer p = PlayerOf(run, "player");
@@ -399,6 +399,12 @@ namespace Game.Tests
                     uint poorer = bob.Wait(NetMessage.MSG_WEALTH_UPDATE).ReadUInt32();
                     lock (run.Server.Lock) Assert.Equal((uint)PlayerOf(run, "Bob").Skins.Sum(x => new Skin(x).GetValue()), poorer);
                     Assert.True(poorer < hero);
+                    // A reforge at the bottom of the ranges (no lock: material only) lowers the worth of Bob's copy.
+                    lock (run.Server.Lock) { run.Server.World.LootRandom = new StoreTests.FixedRoll(0); kept = PlayerOf(run, "Bob").Skins[0].mID; }
+                    bob.Send(NetMessage.MSG_SKIN_REFORGE, kept, (ushort)0, (ushort)0, (ushort)0, (ushort)0);
+                    uint reforged = bob.Wait(NetMessage.MSG_WEALTH_UPDATE).ReadUInt32();
+                    lock (run.Server.Lock) Assert.Equal((uint)PlayerOf(run, "Bob").Skins.Sum(x => new Skin(x).GetValue()), reforged);
+                    Assert.True(reforged < poorer);
 
                     run.Command("click GroupButton/ButtonLeaderboard");
                     run.WaitFor("List/Page: 1/20");
@@ -406,7 +412,7 @@ namespace Game.Tests
                     string screen = run.WaitFor("List/Item_0/Data_2: " + run.Call("CS.Utility", "GetTenThousandText", (float)hero));
                     Assert.Contains("List/Item_0/Name: Hero", screen);
                     Assert.Contains("List/Item_1/Name: Bob", screen);
-                    Assert.Contains("List/Item_1/Data_2: " + run.Call("CS.Utility", "GetTenThousandText", (float)poorer), screen);
+                    Assert.Contains("List/Item_1/Data_2: " + run.Call("CS.Utility", "GetTenThousandText", (float)reforged), screen);
                     Assert.Contains("List/Item_10/Rank: 1", screen);
                     Assert.Contains("List/Item_10/Data_2: " + run.Call("CS.Utility", "GetTenThousandText", (float)hero), screen);
                 }
