@@ -84,6 +84,7 @@ namespace Game.Tests
                 Until(run, b => Vector3.Distance(moved, Hero(b).Position) > 4f, "the auto move");
                 run.Command("click AutoMoveNotice(Clone)/Button");
                 run.Until(() => run.ServerLog.Split("<- MSG_MOVE_STOP").Length > 2, "the auto move's stop");
+                run.Frames(0.3);   // a status sent (UDP) before the stop may be taken after it; the next ones hold the stop's place
                 Vector3 stopped = Locked(run, b => Hero(b).Position);
                 run.Frames(0.5);
                 Assert.Equal(stopped, Locked(run, b => Hero(b).Position));
