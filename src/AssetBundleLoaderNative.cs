@@ -125,6 +125,7 @@ namespace CS
             // "UI/Main" becomes streamingAssetsPath/ui/main.
             string path = Path.Combine(UnityEngine.Application.streamingAssetsPath, mName.ToLower());
             mWorker = AssetBundle.LoadFromFileAsync(path);
+            mLoadingStuckTime = 0;
             mLoadingState = LoadingState.LS_LOADING;
         }
 
@@ -188,6 +189,10 @@ namespace CS
         {
             // Logs the count before it is incremented, so the first failure logs 0.
             Debug.Log(string.Format("AssetBundle loading failed({0} times): {1}.", mRetryTimes, mName));
+            if ( mWorker != null && !mWorker.isDone )
+            {
+                mWorker.completed += OnAbandonedRequestCompleted;
+            }
             mRetryTimes += 1;
             if ( mRetryTimes < RetryTimes )
             {
@@ -196,6 +201,15 @@ namespace CS
             else
             {
                 mLoadingState = LoadingState.LS_LOADED_FAILED;
+            }
+        }
+
+        private static void OnAbandonedRequestCompleted(AsyncOperation operation)
+        {
+            AssetBundle bundle = ((AssetBundleCreateRequest)operation).assetBundle;
+            if ( bundle != null )
+            {
+                bundle.Unload(true);
             }
         }
     }

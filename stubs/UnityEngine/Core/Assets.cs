@@ -19,6 +19,14 @@ namespace UnityEngine
 
         public bool isDone => mDone;
         public float progress => mDone ? 1f : 0f;
+        Action<AsyncOperation> mCompleted;
+
+        // Called when the operation is done; a handler added after that is called at once.
+        public event Action<AsyncOperation> completed
+        {
+            add { if (mDone) value(this); else mCompleted += value; }
+            remove { mCompleted -= value; }
+        }
 
         internal static void TickAll()
         {
@@ -26,7 +34,9 @@ namespace UnityEngine
             {
                 try { op.mDone = op.mStep(); }
                 catch (Exception e) { Debug.LogException(e); op.mDone = true; }
-                if (op.mDone) sPending.Remove(op);
+                if (!op.mDone) continue;
+                sPending.Remove(op);
+                op.mCompleted?.Invoke(op);
             }
         }
     }
