@@ -150,6 +150,8 @@ namespace CS
             // Starts the request without blocking. Update polls it afterwards.
             mWorker.Send();
 
+            mLoadingStuckProgress = 0;
+            mLoadingStuckTime = 0;
             mLoadingState = LoadingState.LS_LOADING;
         }
 
