@@ -65,7 +65,7 @@ namespace CS
 					// must have exactly that many after the description column.
 					for(UInt16 j = 0; j < data.mData.Length; ++j)
 					{
-						data.mData[j] = Single.Parse(items[i++]);
+						data.mData[j] = Single.Parse(items[i++], System.Globalization.CultureInfo.InvariantCulture);
 					}
 
 					AddData(data);
