@@ -1393,8 +1393,8 @@ namespace CS
 
 		public virtual void HandleVehicleDamaged(Unit attacker, Vehicle victim, float damage)
 		{
-            // Only a vehicle that is no longer alive records its destroyer. Every later hit on a
-            // wreck calls this again and overwrites the destroyer.
+            // Only a vehicle that is no longer alive records its destroyer. Callers skip hits on
+            // a wreck, so the destroyer is set once.
             if (!victim.IsAlive())
 			{
                 victim.SetDestroyer(attacker);
@@ -2299,7 +2299,7 @@ namespace CS
             Unit shooter = GetUnit(shooterID);
             Vehicle victim = GetVehicle(victimID);
 
-            if (shooter != null && victim != null)
+            if (shooter != null && victim != null && victim.IsAlive())
             {
                 victim.TakeDamage(damage);
                 HandleVehicleDamaged(shooter, victim, damage);
@@ -2459,7 +2459,7 @@ namespace CS
             Bullet bullet = GetBullet(bulletID);
             Vehicle victim = GetVehicle(victimID);
 
-            if (bullet != null && victim != null)
+            if (bullet != null && victim != null && victim.IsAlive())
             {
                 victim.TakeDamage(damage);
                 HandleVehicleDamaged(bullet.GetShooter(), victim, damage);
@@ -2611,7 +2611,7 @@ namespace CS
             Throwable throwable = GetThrowable(throwableID);
             Vehicle victim = GetVehicle(victimID);
 
-            if (throwable != null && victim != null)
+            if (throwable != null && victim != null && victim.IsAlive())
             {
                 victim.TakeDamage(damage);
                 HandleVehicleDamaged(throwable.GetThrower(), victim, damage);
@@ -2702,7 +2702,7 @@ namespace CS
 
             Throwable throwable = GetThrowable(throwableID);
             Vehicle victim = GetVehicle(victimID);
-            if (throwable != null && victim != null)
+            if (throwable != null && victim != null && victim.IsAlive())
             {
                 victim.TakeDamage(damage);
                 HandleVehicleDamaged(throwable.GetThrower(), victim, damage);
@@ -3104,7 +3104,7 @@ namespace CS
             Vehicle vehicle = GetVehicle(vehicleID);
             Vehicle victim = GetVehicle(victimID);
 
-            if (vehicle != null && victim != null)
+            if (vehicle != null && victim != null && victim.IsAlive())
             {
                 victim.TakeDamage(damage);
                 HandleVehicleDamaged(vehicle.GetDestroyer(), victim, damage);
