@@ -41,12 +41,13 @@ namespace CS
 		}
 
 		/// <summary>
-		/// The score-loaded flag is never set here, so IsScoreDataLoaded stays false after this
-		/// call.
+		/// Sets the score-loaded flag from the result of loading the score table, so
+		/// IsScoreDataLoaded reflects this call.
 		/// </summary>
 		public Boolean LoadScoreData(String stream)
 		{
-			return mScoreDataMgr.Load(stream);
+			mScoreDataLoaded = mScoreDataMgr.Load(stream);
+			return mScoreDataLoaded;
 		}
 
 		public ScoreDataManager GetScoreDataManager()
