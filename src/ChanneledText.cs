@@ -31,16 +31,18 @@ namespace CS
                 String[] pair = field.Split(PairSeparator, StringSplitOptions.None);
                 if (pair.Length == 1)
                 {
-                    // A second default field, or the same channel repeated, throws because
-                    // Dictionary.Add rejects duplicate keys.
-                    pairs.Add(String.Empty, pair[0]);
+                    // A second default field, or the same channel repeated, is ignored; the
+                    // first entry for a key is kept.
+                    if (!pairs.ContainsKey(String.Empty))
+                        pairs.Add(String.Empty, pair[0]);
                 }
                 else if (pair.Length == 2)
                 {
                     String[] channels = pair[0].Split(ChannelSeparator, StringSplitOptions.RemoveEmptyEntries);
                     foreach (String channel in channels)
                     {
-                        pairs.Add(channel, pair[1]);
+                        if (!pairs.ContainsKey(channel))
+                            pairs.Add(channel, pair[1]);
                     }
                 }
             }
