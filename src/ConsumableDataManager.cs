@@ -51,8 +51,8 @@ namespace CS
 					// before this table.
 					data.mName = TextDataManager.Instance.GetData(nameID, true);
 					data.mSubType = ushort.Parse(tokens[idx++]);
-					data.mEquipTime = float.Parse(tokens[idx++]);
-					data.mCastTime = float.Parse(tokens[idx++]);
+					data.mEquipTime = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mCastTime = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
 					// The stat block consumes as many columns as StatData.Read takes and advances
 					// idx past them.
 					data.mStat.Read(tokens, ref idx);
