@@ -202,11 +202,11 @@ public class Creature
 
     public void TakeDamage (float damage)
     {
-        // Health is clamped at zero; damage on an already dead creature calls SetDeath and
-        // HandleDeath again.
+        // Health is clamped at zero; only a living creature goes through SetDeath and
+        // HandleDeath.
         mHealth = Mathf.Max (0.0f, mHealth - damage);
 
-        if (mHealth <= 0.0f)
+        if (mHealth <= 0.0f && IsAlive ())
         {
             SetDeath ();
 
@@ -414,6 +414,9 @@ public class Creature
     /// </summary>
     protected void UpdateMove (float deltaTime)
     {
+        if (mGameObject == null)
+            return;
+
         Vector3 velocity = mRigidbody.velocity;
         // Nonzero velocity means the rigidbody moved last step; that position is adopted with
         // height forced to the map level.
