@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.IO;
+using System.Globalization;
 
 namespace CS
 {
@@ -16,8 +17,8 @@ namespace CS
         /// Consumes exactly three lines from the reader, each with at least three numbers split by
         /// the given separators. A missing line gives null, and the Split on it throws. The caller
         /// relies on exactly three lines being consumed so that the next record starts on the right
-        /// line. float.Parse uses the current culture, so a culture that writes decimal commas
-        /// would misread "1.5". Rotation is stored as read, as three separate values, without
+        /// line. Numbers are parsed with the invariant culture, so decimal points are expected
+        /// whatever the system culture. Rotation is stored as read, as three separate values, without
         /// conversion to a quaternion.
         /// </summary>
         public void Read(StringReader reader, char[] separator)
@@ -27,23 +28,23 @@ namespace CS
 
             line = reader.ReadLine();
             fields = line.Split(separator);
-            float positionX = float.Parse(fields[0]);
-            float positionY = float.Parse(fields[1]);
-            float positionZ = float.Parse(fields[2]);
+            float positionX = float.Parse(fields[0], CultureInfo.InvariantCulture);
+            float positionY = float.Parse(fields[1], CultureInfo.InvariantCulture);
+            float positionZ = float.Parse(fields[2], CultureInfo.InvariantCulture);
             mPosition = new Vector3(positionX,positionY,positionZ);
 
             line = reader.ReadLine();
             fields = line.Split(separator);
-            float rotationX = float.Parse(fields[0]);
-            float rotationY = float.Parse(fields[1]);
-            float rotationZ = float.Parse(fields[2]);
+            float rotationX = float.Parse(fields[0], CultureInfo.InvariantCulture);
+            float rotationY = float.Parse(fields[1], CultureInfo.InvariantCulture);
+            float rotationZ = float.Parse(fields[2], CultureInfo.InvariantCulture);
             mRotation = new Vector3(rotationX,rotationY,rotationZ);
 
             line = reader.ReadLine();
             fields = line.Split(separator);
-            float sizeX = float.Parse(fields[0]);
-            float sizeY = float.Parse(fields[1]);
-            float sizeZ = float.Parse(fields[2]);
+            float sizeX = float.Parse(fields[0], CultureInfo.InvariantCulture);
+            float sizeY = float.Parse(fields[1], CultureInfo.InvariantCulture);
+            float sizeZ = float.Parse(fields[2], CultureInfo.InvariantCulture);
             mSize = new Vector3(sizeX,sizeY,sizeZ);
         }
     }
@@ -63,7 +64,7 @@ namespace CS
         public void Read(string[] fields, ref int f)
         {
             mType = ushort.Parse(fields[f++]);
-            mValue = float.Parse(fields[f++]);
+            mValue = float.Parse(fields[f++], CultureInfo.InvariantCulture);
         }
     }
 
