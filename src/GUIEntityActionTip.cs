@@ -148,8 +148,8 @@ namespace CS
         }
 
         /// <summary>
-        /// Priority is reviving, then downed teammate, then doorway, then seat; only the first
-        /// non-null target fills the texts.
+        /// Priority is reviving, then downed teammate, then doorway, then seat, then loot; only the
+        /// first non-null target fills the texts.
         /// </summary>
         protected void Refresh()
         {
@@ -169,14 +169,18 @@ namespace CS
             {
                 RefreshSeat();
             }
+            else if (mLoot != null)
+            {
+                RefreshLoot();
+            }
 
             // Sizes are recomputed after the texts change, because widths come from the texts'
             // preferred sizes.
             AdjustWidgets();
 
-           bool show  =false;
-            // The window is only ever deactivated here, and only while no loot is focused.
-            if (mWindow.activeSelf != show && mLoot == null)
+           bool show  =mTeammateReviving != null || mTeammateDown != null || mDoorway != null || mSeat.Key != null || mLoot != null;
+            // The window is shown while any target is focused, and hidden otherwise.
+            if (mWindow.activeSelf != show)
             {
                 mWindow.SetActive(show);
             }

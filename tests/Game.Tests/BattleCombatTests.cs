@@ -129,8 +129,8 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>A teammate brought to 0 is knocked down while the player stands; F held by it revives it after the
-        /// revive time; letting go earlier cancels.</summary>
+        /// <summary>A teammate brought to 0 is knocked down while the player stands, and the action tip names it; F held
+        /// by it revives it after the revive time; letting go earlier cancels.</summary>
         [Fact]
         public void HoldingFByADownedTeammateRevivesIt()
         {
@@ -139,6 +139,7 @@ namespace Game.Tests
                 BattleBot mate = AddTeammate(run, 1, 1f);
                 Hurt(run, mate.Unit, 500f);
                 Assert.True(mate.Unit.Down);
+                run.WaitFor("ActionTip(Clone)/Name/Text: Teammate down");
                 run.Frames(0.5);
                 run.Command("key F 1");
                 Until(run, b => mate.Unit.Reviver == null && run.ServerLog.Contains("-> MSG_REVIVE_CANCEL"), "the revive cancelled");
