@@ -228,7 +228,7 @@ protected IEnumerable StatePlayUpgrade()
     {
         experience = (long)(dataLevel.mExperience * progress);
         mExperience.text = experience.ToString("N0") + "/" + dataLevel.mExperience.ToString("N0");
-        mExperienceBar.rectTransform.sizeDelta = new Vector2(mExperienceBarWidth * progress, mExperienceBar.rectTransform.sizeDelta.y);
+        mExperienceBar.rectTransform.sizeDelta = new Vector2(mExperienceBarWidth * Mathf.Clamp01(progress), mExperienceBar.rectTransform.sizeDelta.y);
 
         // progress is clamped to destProgress below, so it lands exactly on the target, and this
         // test ends each level.
