@@ -274,7 +274,7 @@ namespace CS
 			// The door screen is told to toggle before the stored value changes; it gets no on/off
 			// value, so it must follow the button state itself.
 			GUIEntityActionDoor entity = GUISystem.Instance.GetEntity<GUIEntityActionDoor>();
-			if (entity != null)
+			if (entity != null && sAutoOpenDoor != on)
 				entity.ToggleAutoOpenDoor();
 
 			sAutoOpenDoor = on;
