@@ -47,15 +47,19 @@ namespace CS
 			else
 			{
 				// The first two lookups use the same name, so both usually return the same object.
-				gobj1 = GameObject.Find("CS_Effect_Vehicle_Burning");
+				if (gobj1 == null)
+					gobj1 = GameObject.Find("CS_Effect_Vehicle_Burning");
+				if (gobj2 == null)
+					gobj2 = GameObject.Find("CS_Effect_Vehicle_Burning");
+				if (gobj3 == null)
+					gobj3 = GameObject.Find("CS_Lobby_2");
+
 				if (gobj1 != null)
 					gobj1.SetActive(!active);
 
-				gobj2 = GameObject.Find("CS_Effect_Vehicle_Burning");
 				if (gobj2 != null)
 					gobj2.SetActive(!active);
 
-				gobj3 = GameObject.Find("CS_Lobby_2");
 				if (gobj3 != null)
 					gobj3.SetActive(!active);
 			}
