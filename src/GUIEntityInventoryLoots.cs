@@ -278,9 +278,9 @@ namespace CS
         }
 
         /// <summary>
-        /// The first call binds the controller and builds the list. Later calls only act once
-        /// lootsnearby holds a cached list, and they compare it with the current nearby loots to
-        /// decide whether to rebuild.
+        /// The first call binds the controller and builds the list. While lootsnearby holds no
+        /// cached list, later calls build it once the unit is not mounted; otherwise they compare
+        /// it with the current nearby loots to decide whether to rebuild.
         /// </summary>
         public void SetLocal(LocalController controller)
         {
@@ -289,6 +289,13 @@ namespace CS
                 mLocal = controller;
                 SetupDragSlot();
                 RefreshLoots();
+            }
+            else if (lootsnearby == null)
+            {
+                if (!mLocal.GetUnit().IsMounted())
+                {
+                    RefreshLoots();
+                }
             }
             //当local已经设置 每帧对掉落物进行检查 如果有增加或者减少 则刷新loots显示
             else if (lootsnearby != null)
