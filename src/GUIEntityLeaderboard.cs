@@ -887,7 +887,7 @@ public class GUIEntityLeaderboard : GUIEntity, GUIEntity.IModal, GUIEntity.IPopu
 	{
 		for (ushort i = 0; i < (ushort)Tab.Count; i++)
 		{
-			bool hasReceivable;
+			bool hasReceivable = false;
 			if (i == (ushort)Tab.Info)
 			{
 				continue;
@@ -915,6 +915,11 @@ public class GUIEntityLeaderboard : GUIEntity, GUIEntity.IModal, GUIEntity.IPopu
 					LocalPlayer.Instance.LeaderboardReceivable((ushort)LeaderboardType.LT_WINS_SQUAD_MONTHLY) ||
 					LocalPlayer.Instance.LeaderboardReceivable((ushort)LeaderboardType.LT_MOST_KILLS_SQUAD_DAILY) ||
 					LocalPlayer.Instance.LeaderboardReceivable((ushort)LeaderboardType.LT_MOST_KILLS_SQUAD_MONTHLY);
+			}
+
+			if (mNotifications[i] != null)
+			{
+				mNotifications[i].gameObject.SetActive(hasReceivable);
 			}
 		}
 	}
