@@ -132,17 +132,18 @@ namespace CS
 
 				Vector2 point;
 				RectTransform rootTransform = mWindow.transform.parent as RectTransform;
-				Vector2 screenPoint = localController.GetCameraController().GetCamera().WorldToScreenPoint( mUnit.GetVisual().GetEntity().GetPosition() + Offset );
+				Vector3 screenPoint = localController.GetCameraController().GetCamera().WorldToScreenPoint( mUnit.GetVisual().GetEntity().GetPosition() + Offset );
+				bool isInFrontOfCamera = screenPoint.z > 0.0f;
 
-				// The position is only updated when the conversion succeeds, so on failure the
-				// board keeps its last position.
-				if ( RectTransformUtility.ScreenPointToLocalPointInRectangle( rootTransform, screenPoint, GUISystem.Instance.GetGUIRoot().worldCamera, out point ) )
+				// The position is only updated when the point is in front of the camera and the
+				// conversion succeeds, so otherwise the board keeps its last position.
+				if ( isInFrontOfCamera && RectTransformUtility.ScreenPointToLocalPointInRectangle( rootTransform, screenPoint, GUISystem.Instance.GetGUIRoot().worldCamera, out point ) )
 				{
 					RectTransform transform = mWindow.transform as RectTransform;
 					transform.localPosition = point;
 				}
 
-				bool isHierarchyVisible = !mUnit.IsDead() && mUnit.IsHierarchyVisible();
+				bool isHierarchyVisible = isInFrontOfCamera && !mUnit.IsDead() && mUnit.IsHierarchyVisible();
 				if ( mGroup.activeSelf != isHierarchyVisible )
 					mGroup.SetActive( isHierarchyVisible );
 
