@@ -21,6 +21,8 @@ namespace CS
 			// Setup controls
 			mTitle = mWindow.transform.Find("Title").GetComponent<Text>();
 			mMessage = mWindow.transform.Find("Notification").GetComponent<Text>();
+			mStopWatchRunner = new TweenRunner<EaseTween>();
+			mStopWatchRunner.Init(mTitle);
 			Button buttonOK = mWindow.transform.Find("ButtonOK").GetComponent<Button>();
 			Utility.AssembleStandardButton(buttonOK, TextDataManager.Instance.GetData(TextDefines.TEXT_ACCEPT));
 			buttonOK.onClick.AddListener(HandleButtonOKClicked);
@@ -91,9 +93,6 @@ namespace CS
 				mMessage.text = message;
 
 				// Auto completion
-				TweenRunner<EaseTween> runner = new TweenRunner<EaseTween>();
-				runner.Init(mTitle);
-
 				EaseTween stopWatch = new EaseTween();
 				stopWatch.duration = ShowTime;
 				stopWatch.ease = Ease.Linear;
@@ -102,7 +101,8 @@ namespace CS
 				{
 					Show(false);
 				});
-				runner.StartTween(stopWatch);
+				// Starting the timer stops the one of an earlier notification.
+				mStopWatchRunner.StartTween(stopWatch);
 			}
 		}
 
@@ -122,6 +122,7 @@ namespace CS
 		protected Text mMessage;
 
 		protected Notification mNotification;
+		private TweenRunner<EaseTween> mStopWatchRunner;
 
 
 		/// <summary>
