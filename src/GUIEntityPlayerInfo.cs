@@ -256,8 +256,8 @@ namespace CS
                     SetTabHighlighting((Tab)i, i == (int)mTab);
                 }
 
-                mPanelProfile.Show(true);
-                mPanelBattleStats.Show(true);
+                mPanelProfile.Show(mTab == Tab.Profile);
+                mPanelBattleStats.Show(mTab == Tab.BattleStats);
             }
         }
 

@@ -49,7 +49,10 @@ namespace Game.Tests
                 Assert.Contains("PanelProfile/LevelGroup/StatGroup/Stat: Lv. 1", info);
                 Assert.Contains("LadderGroup/RankSoloGroup/Rank/Name: Bronze I", info);
                 Click(run, "TabGroup/TabBattleStats");
-                Assert.Contains("PanelBattleStats/SurviveStatsGroup/Stats/Stat_4/Title: Healing", run.Show());
+                string stats = run.Show();
+                Assert.Contains("PanelBattleStats/SurviveStatsGroup/Stats/Stat_4/Title: Healing", stats);
+                Assert.DoesNotContain("PanelProfile/", stats);
+                Click(run, "TabGroup/TabProfile");
                 Click(run, "LadderGroup/ButtonInfo");
                 run.WaitFor("Ladder(Clone)/Panel/Rank_2/DescGroup/Title: Silver");
                 Click(run, "Ladder(Clone)/Panel/Background/ButtonClose");
