@@ -36,10 +36,16 @@ namespace CS
                 {
                     mSlot = slot;
                     mItem = item;
-                    // Find returns the first child named WeaponBarEntry. Every entry of a slot
-                    // that holds several items binds to that same child, so they share one icon
-                    // and its texts.
-                    mGroup = slot.GetWindow().transform.Find("WeaponBarEntry").gameObject;
+                    // Find returns the first child named WeaponBarEntry. The first entry of a slot
+                    // uses that child, and each later entry uses its own copy of it, so every
+                    // entry has its own icon and texts.
+                    GameObject template = slot.GetWindow().transform.Find("WeaponBarEntry").gameObject;
+                    mGroup = template;
+                    if (slot.mEntries.Count > 0)
+                    {
+                        mGroup = UnityEngine.Object.Instantiate(template) as GameObject;
+                        mGroup.transform.SetParent(template.transform.parent, false);
+                    }
                     mIcon = mGroup.transform.Find("Icon").GetComponent<Image>();
                     mCount = mGroup.transform.Find("Count").GetComponent<Text>();
                     mAmmoGroup = mGroup.transform.Find("AmmoGroup").gameObject;
