@@ -42,7 +42,7 @@ namespace CS
 					var nameID = uint.Parse(tokens[idx++]);
 					data.mName = TextDataManager.Instance.GetData(nameID, true);
 					data.mSubType = ushort.Parse(tokens[idx++]);
-					data.mEquipTime = float.Parse(tokens[idx++]);
+					data.mEquipTime = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
 					data.mAmmunition = uint.Parse(tokens[idx++]);
 					// The attachment count column sets how many attachment ids follow, so the line
 					// length varies per gun.
@@ -56,30 +56,30 @@ namespace CS
 					// attachment list; it throws at the end of the line if no token remains.
 					while (string.IsNullOrEmpty(tokens[idx])) { idx += 1; }
 					data.mMagazineSize = uint.Parse(tokens[idx++]);
-					data.mReloadTime = float.Parse(tokens[idx++]);
+					data.mReloadTime = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
 					data.mFireMode = ushort.Parse(tokens[idx++]);
 					data.mShotSize = uint.Parse(tokens[idx++]);
-					data.mFireRecoveryTime = float.Parse(tokens[idx++]);
-					data.mDriftMin = float.Parse(tokens[idx++]);
-					data.mDriftMax = float.Parse(tokens[idx++]);
-					data.mDriftRecoverySpeed = float.Parse(tokens[idx++]);
-					data.mFireDrift = float.Parse(tokens[idx++]);
-					data.mEffectiveRange = float.Parse(tokens[idx++]);
-					data.mRange = float.Parse(tokens[idx++]);
-					data.mBulletSpeed = float.Parse(tokens[idx++]);
-					data.mExplodeRange = float.Parse(tokens[idx++]);
-					data.mDamage = float.Parse(tokens[idx++]);
-					data.mCriticalChance = float.Parse(tokens[idx++]);
-					data.mArmorPenetration = float.Parse(tokens[idx++]);
+					data.mFireRecoveryTime = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mDriftMin = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mDriftMax = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mDriftRecoverySpeed = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mFireDrift = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mEffectiveRange = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mRange = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mBulletSpeed = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mExplodeRange = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mDamage = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mCriticalChance = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mArmorPenetration = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
 					data.mBulletPredict = (ushort.Parse(tokens[idx++]) != 0);
-					data.mMissileStartDistance = float.Parse(tokens[idx++]);
-					data.mMissileUpdateDistance = float.Parse(tokens[idx++]);
+					data.mMissileStartDistance = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mMissileUpdateDistance = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
 					data.mSpecialFunction = ushort.Parse(tokens[idx++]);
 					// Special function data is read for the fixed array length in GunData,
 					// regardless of the special function type.
 					for (ushort i = 0; i < data.mSpecialFunctionData.Length; ++i)
 					{
-						data.mSpecialFunctionData[i] = float.Parse(tokens[idx++]);
+						data.mSpecialFunctionData[i] = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
 					}
 					data.mDefaultSkin = uint.Parse(tokens[idx++]);
 					data.mEquipSound = tokens[idx++];
