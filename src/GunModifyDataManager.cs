@@ -45,23 +45,23 @@ namespace CS
 					
 					data.mKind = uint.Parse(tokens[idx++]);
 					data.mMagazineSize = uint.Parse(tokens[idx++]);
-					data.mReloadTime = float.Parse(tokens[idx++]);
+					data.mReloadTime = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
 					data.mShotSize = uint.Parse(tokens[idx++]);
-					data.mFireRecoveryTime = float.Parse(tokens[idx++]);
-					data.mDriftMin = float.Parse(tokens[idx++]);
-					data.mDriftMax = float.Parse(tokens[idx++]);
-					data.mDriftRecoverySpeed = float.Parse(tokens[idx++]);
-					data.mFireDrift = float.Parse(tokens[idx++]);
-					data.mEffectiveRange = float.Parse(tokens[idx++]);
-					data.mRange = float.Parse(tokens[idx++]);
-					data.mBulletSpeed = float.Parse(tokens[idx++]);
-					data.mDamage = float.Parse(tokens[idx++]);
-					data.mCriticalChance = float.Parse(tokens[idx++]);
-					data.mArmorPenetration = float.Parse(tokens[idx++]);
+					data.mFireRecoveryTime = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mDriftMin = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mDriftMax = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mDriftRecoverySpeed = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mFireDrift = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mEffectiveRange = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mRange = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mBulletSpeed = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mDamage = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mCriticalChance = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mArmorPenetration = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
 					// Reads exactly as many floats as the special function data array holds.
 					for (ushort i = 0; i < data.mSpecialFunctionData.Length; ++i)
 					{
-						data.mSpecialFunctionData[i] = float.Parse(tokens[idx++]);
+						data.mSpecialFunctionData[i] = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
 					}
 					
 					AddData(data);
