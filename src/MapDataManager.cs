@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -48,23 +49,23 @@ namespace CS
                     int index = 0;
                     MapData data = new MapData();
                     data.mKind = uint.Parse(vals[index++]);
-                    float centerX = float.Parse(vals[index++]);
-                    float centerZ = float.Parse(vals[index++]);
+                    float centerX = float.Parse(vals[index++], CultureInfo.InvariantCulture);
+                    float centerZ = float.Parse(vals[index++], CultureInfo.InvariantCulture);
                     data.mCenter = new Vector2(centerX, centerZ);
-                    float sizeX = float.Parse(vals[index++]);
-                    float sizeZ = float.Parse(vals[index++]);
+                    float sizeX = float.Parse(vals[index++], CultureInfo.InvariantCulture);
+                    float sizeZ = float.Parse(vals[index++], CultureInfo.InvariantCulture);
                     data.mSize = new Vector2(sizeX, sizeZ);
-                    data.mHeight = float.Parse(vals[index++]);
+                    data.mHeight = float.Parse(vals[index++], CultureInfo.InvariantCulture);
                     // This column is skipped on purpose. Removing the increment would shift every
                     // later field by one.
                     index++;
                     data.mSceneName = vals[index++];
-                    data.mCameraYaw = float.Parse(vals[index++]);
-                    float minimapCenterX = float.Parse(vals[index++]);
-                    float minimapCenterY = float.Parse(vals[index++]);
+                    data.mCameraYaw = float.Parse(vals[index++], CultureInfo.InvariantCulture);
+                    float minimapCenterX = float.Parse(vals[index++], CultureInfo.InvariantCulture);
+                    float minimapCenterY = float.Parse(vals[index++], CultureInfo.InvariantCulture);
                     data.mMinimapCenter = new Vector2(minimapCenterX, minimapCenterY);
-                    float minimapSizeX = float.Parse(vals[index++]);
-                    float minimapSizeY = float.Parse(vals[index++]);
+                    float minimapSizeX = float.Parse(vals[index++], CultureInfo.InvariantCulture);
+                    float minimapSizeY = float.Parse(vals[index++], CultureInfo.InvariantCulture);
                     data.mMinimapSize = new Vector2(minimapSizeX, minimapSizeY);
                     data.mMinimap = vals[index++];
 
