@@ -35,11 +35,11 @@ namespace CS.Navigation
                 }
             }
 
-			// Pushing y to float.MinValue and float.MaxValue makes the bounds span all heights, so
+			// Pushing y to half of float.MinValue and float.MaxValue makes the bounds span all heights, so
 			// tests against the 3D bounds depend only on x and z. mVertices[0] throws when there
 			// are no vertices.
-			mBound.Encapsulate(MathHelper.Vector2To3(mVertices[0], float.MinValue));
-			mBound.Encapsulate(MathHelper.Vector2To3(mVertices[0], float.MaxValue));
+			mBound.Encapsulate(MathHelper.Vector2To3(mVertices[0], float.MinValue * 0.5f));
+			mBound.Encapsulate(MathHelper.Vector2To3(mVertices[0], float.MaxValue * 0.5f));
 			
 			//copy indices
 			mIndices = new int[indices.Length];
@@ -105,8 +105,8 @@ namespace CS.Navigation
                 }
             }
 
-            mBound.Encapsulate(MathHelper.Vector2To3(mVertices[0], float.MinValue));
-            mBound.Encapsulate(MathHelper.Vector2To3(mVertices[0], float.MaxValue));
+            mBound.Encapsulate(MathHelper.Vector2To3(mVertices[0], float.MinValue * 0.5f));
+            mBound.Encapsulate(MathHelper.Vector2To3(mVertices[0], float.MaxValue * 0.5f));
 
             //copy indices
             mIndices = new int[graphInfo.mIndices.Length];
