@@ -194,10 +194,6 @@ namespace OccludedSystem
             // The OR keeps any depth or motion flags other code already set on the camera.
             cam.depthTextureMode |= DepthTextureMode.Depth;
             cam.AddCommandBuffer(queue, renderBuffer);
-
-            // Setting enabled to false here immediately invokes OnDisable, which undoes the
-            // registration and command buffer setup above.
-            enabled = false;
         }
 
         protected virtual void OnDisable()
