@@ -41,7 +41,7 @@ namespace CS {
                     data = CharacterSkinDataManager.Instance.GetData(unitData.mDefaultSkin);
                 }
             }
-            return data.mKind;
+            return data != null ? data.mKind : Defines.INVALID_KIND;
         }
 
         public void AddSkin(uint skin) {
