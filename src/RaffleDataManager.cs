@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -46,7 +47,7 @@ namespace CS
                     for (ushort i = 0; i < Defines.RAFFLE_MAX_REWARDS; ++i)
                     {
                         RaffleRewardData reward = new RaffleRewardData();
-                        reward.mChance = float.Parse(vals[index++]);
+                        reward.mChance = float.Parse(vals[index++], CultureInfo.InvariantCulture);
                         reward.mReward.Read(vals, ref index);
                         data.mRewards[i] = reward;
                     }
