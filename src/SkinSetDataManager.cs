@@ -48,7 +48,7 @@ namespace CS
                     data.mType = ushort.Parse(vals[index++]);
                     for (ushort i = 0; i < data.mData.Length; ++i)
                     {
-                        data.mData[i] = float.Parse(vals[index++]);
+                        data.mData[i] = float.Parse(vals[index++], System.Globalization.CultureInfo.InvariantCulture);
                     }
 
                     AddEffectData(kind, data);
