@@ -150,11 +150,14 @@ namespace CS {
                             lock (mLock) {
                                 mBuffer.Push(mTempBuffer, r);
                             }
+                        } else {
+                            Close();
                         }
                     }
                 }
             } catch (Exception e) {
-                Debug.LogWarning("Disconnect from " + mSocket.RemoteEndPoint + ".");
+                Socket sk = mSocket;
+                Debug.LogWarning("Disconnect from " + (sk != null ? sk.RemoteEndPoint.ToString() : "closed socket") + ".");
                 LogException(e);
                 Close();
             }
@@ -162,7 +165,7 @@ namespace CS {
 
         /// <summary>
         /// OnReceive runs before Pop, so a handler that throws leaves the packet in the buffer and
-        /// the catch then closes the connection.
+        /// the catch then closes the connection and drops what is still buffered.
         /// </summary>
         protected void DispatchRecvBuffer() {
             try {
@@ -179,9 +182,11 @@ namespace CS {
                     }
                 }
             } catch (Exception e) {
-                Debug.LogWarning("Disconnect from " + mSocket.RemoteEndPoint + ".");
+                Socket sk = mSocket;
+                Debug.LogWarning("Disconnect from " + (sk != null ? sk.RemoteEndPoint.ToString() : "closed socket") + ".");
                 LogException(e);
                 Close();
+                mBuffer.Pop(mBuffer.Size);
                 OnDisconnect();
             }
         }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Net.Sockets;
 using CS;
 using GameServer;
@@ -82,6 +83,19 @@ namespace Game.Tests
                 other.Close();
                 string screen = run.WaitFor("ButtonCreate");
                 Assert.DoesNotContain("queue", screen);
+            }
+        }
+
+        /// <summary>The world server closing the link (the game's receive gives 0 bytes) takes the game back to the login
+        /// screen with text 10108 at once, before a ping could fail.</summary>
+        [Fact]
+        public void TheServerClosingTheLinkReturnsToTheLoginScreenAtOnce()
+        {
+            using (GameRun run = new GameRun())
+            {
+                run.EnterHall("Hero");
+                lock (run.Server.Lock) run.Server.World.Sessions.Single().Close();
+                Assert.Contains("ButtonLogin", run.WaitFor("Message: Lost connection to the server.", 1.5));
             }
         }
 
