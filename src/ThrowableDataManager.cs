@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.IO;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace CS
 {
@@ -44,20 +45,20 @@ namespace CS
                     uint nameKind = uint.Parse(fields[f++]);
                     data.mName = TextDataManager.Instance.GetData(nameKind);
                     data.mSubType = ushort.Parse(fields[f++]);
-                    data.mEquipTime = float.Parse(fields[f++]);
-                    data.mMass = float.Parse(fields[f++]);
-                    float sizeX = float.Parse(fields[f++]);
-                    float sizeY = float.Parse(fields[f++]);
-                    float sizeZ = float.Parse(fields[f++]);
+                    data.mEquipTime = float.Parse(fields[f++], CultureInfo.InvariantCulture);
+                    data.mMass = float.Parse(fields[f++], CultureInfo.InvariantCulture);
+                    float sizeX = float.Parse(fields[f++], CultureInfo.InvariantCulture);
+                    float sizeY = float.Parse(fields[f++], CultureInfo.InvariantCulture);
+                    float sizeZ = float.Parse(fields[f++], CultureInfo.InvariantCulture);
                     data.mSize = new Vector3(sizeX, sizeY, sizeZ);
-                    data.mThrowPrepareTime = float.Parse(fields[f++]);
-                    data.mThrowTossTime = float.Parse(fields[f++]);
-                    data.mThrowCompleteTime = float.Parse(fields[f++]);
-                    data.mExplodeDelay = float.Parse(fields[f++]);
+                    data.mThrowPrepareTime = float.Parse(fields[f++], CultureInfo.InvariantCulture);
+                    data.mThrowTossTime = float.Parse(fields[f++], CultureInfo.InvariantCulture);
+                    data.mThrowCompleteTime = float.Parse(fields[f++], CultureInfo.InvariantCulture);
+                    data.mExplodeDelay = float.Parse(fields[f++], CultureInfo.InvariantCulture);
                     // The number of stat columns is fixed by Defines.THROWABLE_STATS, and every
                     // later field shifts with it.
                     for (ushort i = 0; i < data.mStats.Length; ++i)
-                        data.mStats[i] = float.Parse(fields[f++]);
+                        data.mStats[i] = float.Parse(fields[f++], CultureInfo.InvariantCulture);
                     data.mDefaultSkin = uint.Parse(fields[f++]);
                     data.mEquipSound = fields[f++];
                     data.mThrowPrepareSound = fields[f++];
