@@ -21,7 +21,7 @@ namespace CS {
             set {
                 mTooltipName = value;
                 // Setting the name is the only place the tooltip is resolved; the pointer and
-                // refresh handlers assume it has been set.
+                // refresh handlers do nothing until it resolves.
                 mTooltip = TooltipManager.Instance.GetTooltip(mTooltipName);
             }
         }
@@ -52,7 +52,7 @@ namespace CS {
 
         public void OnPointerEnter(PointerEventData eventData) {
             // OnShow fills and sizes the window first, so the size measured below is current.
-            if(!mTooltip.OnShow(this)) {
+            if(mTooltip == null || !mTooltip.OnShow(this)) {
                 return;
             }
             var tooltip = mTooltip.GetTooltip();
@@ -102,7 +102,7 @@ namespace CS {
         }
 
         public void OnPointerExit(PointerEventData eventData) {
-            if(!mTooltip.OnHide(this)) {
+            if(mTooltip == null || !mTooltip.OnHide(this)) {
                 return;
             }
             HideTooltip();
@@ -124,6 +124,9 @@ namespace CS {
         /// data changed.
         /// </summary>
         public void Refresh() {
+            if(mTooltip == null) {
+                return;
+            }
             var tooltip = mTooltip.GetTooltip();
             if(tooltip != null && tooltip.activeSelf && mTooltip.GetTrigger() == this) {
                 mTooltip.OnShow(this);
