@@ -32,7 +32,12 @@ namespace CS {
                     ipe = new IPEndPoint(ip, port);
                 } else {
                     IPHostEntry iphe = Dns.GetHostEntry(address);
-                    ipe = new IPEndPoint(iphe.AddressList[0], port);
+                    foreach (IPAddress a in iphe.AddressList) {
+                        if (a.AddressFamily == AddressFamily.InterNetwork) {
+                            ipe = new IPEndPoint(a, port);
+                            break;
+                        }
+                    }
                 }
 
                 mSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
@@ -94,11 +99,12 @@ namespace CS {
         /// may not span or straddle datagrams in a way that breaks the framing.
         /// </summary>
         protected void StartReceive() {
+            Socket sk = mSocket;
             try {
-                while (mSocket != null) {
+                while (sk != null && mSocket == sk) {
 
-                    if (mSocket.Poll(-1, SelectMode.SelectRead) && mSocket != null) {
-                        int r = mSocket.Receive(mTempBuffer);
+                    if (sk.Poll(-1, SelectMode.SelectRead) && mSocket == sk) {
+                        int r = sk.Receive(mTempBuffer);
                         if (r > 0) {
                             lock (mLock) {
                                 mBuffer.Push(mTempBuffer, r);
@@ -108,12 +114,14 @@ namespace CS {
                 }
             } catch (Exception e) {
                 Debug.LogWarning(e);
-                Close();
+                if (mSocket == sk) {
+                    Close();
+                }
             }
         }
 
         /// <summary>
-        /// A malformed length closes the socket, but the bytes stay in mBuffer.
+        /// A malformed length closes the socket and discards the bytes held in mBuffer.
         /// </summary>
         protected void DispatchRecvBuffer() {
             try {
@@ -130,6 +138,7 @@ namespace CS {
                 }
             } catch (Exception e) {
                 Debug.LogWarning(e);
+                mBuffer.Pop(mBuffer.Size);
                 Close();
             }
         }
