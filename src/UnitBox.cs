@@ -70,6 +70,8 @@ namespace CS
             mDressingRoom.Destroy();
             if (mScene != null)
                 GameObject.Destroy(mScene);
+            if (mTexture != null)
+                GameObject.Destroy(mTexture);
         }
 
         public void Update(float deltaTime)
