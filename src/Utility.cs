@@ -87,16 +87,12 @@ namespace CS
 
             DateTime localTime = epoch.AddSeconds(time + timeZone * 3600);
 
-            // This value is built without a DateTimeKind, so ToUniversalTime treats it as
-            // device-local time. The device's own UTC offset therefore also enters the result, not
-            // only timeZone.
-            DateTime a = new DateTime(localTime.Year, localTime.Month, localTime.Day, localTime.Hour, 0, 0).AddSeconds(timeZone * 3600).ToUniversalTime();
+            // Only timeZone enters the result, not the device's own UTC offset.
+            DateTime a = new DateTime(localTime.Year, localTime.Month, localTime.Day, localTime.Hour, 0, 0);
 
             DateTime b = new DateTime(1970, 1, 1, 0, 0, 0);
 
-            // The timeZone shift is added on both sides and cancels out. What remains is the
-            // truncated local hour measured from the epoch, adjusted by the ToUniversalTime
-            // conversion above.
+            // The truncated local hour, measured from the epoch shifted by timeZone.
             return (long)(a - b.AddSeconds(timeZone * 3600)).TotalSeconds;
         }
 
@@ -126,8 +122,8 @@ namespace CS
         }
 
         /// <summary>
-        /// Same pattern as GetThisHour, but it rounds down to midnight of the local day. The same
-        /// ToUniversalTime conversion of the unspecified-kind value applies.
+        /// Same pattern as GetThisHour, but it rounds down to midnight of the local day. Only
+        /// timeZone enters the result, not the device's own UTC offset.
         /// </summary>
         public static long GetThisDay(long time, int timeZone)
         {
@@ -135,7 +131,7 @@ namespace CS
 
             DateTime localTime = epoch.AddSeconds(time + timeZone * 3600);
 
-            DateTime a = new DateTime(localTime.Year, localTime.Month, localTime.Day, 0, 0, 0).AddSeconds(timeZone * 3600).ToUniversalTime();
+            DateTime a = new DateTime(localTime.Year, localTime.Month, localTime.Day, 0, 0, 0);
 
             DateTime b = new DateTime(1970, 1, 1, 0, 0, 0);
 
@@ -171,7 +167,7 @@ namespace CS
             int mondayA = localTimeA.DayOfWeek != DayOfWeek.Sunday ? (int)(localTimeA.DayOfWeek) : 7;
 
             // Midnight of A's local day, computed the same way as in GetThisDay.
-            long w = (long)(new DateTime(localTimeA.Year, localTimeA.Month, localTimeA.Day, 0, 0, 0).AddSeconds(timeZone * 3600).ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds(timeZone * 3600)).TotalSeconds;
+            long w = (long)(new DateTime(localTimeA.Year, localTimeA.Month, localTimeA.Day, 0, 0, 0) - new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds(timeZone * 3600)).TotalSeconds;
 
             dawnA = w;
 
@@ -188,7 +184,7 @@ namespace CS
 
             // B is reduced exactly as A is. The two results are equal only when both instants fall
             // in the same Monday-to-Sunday week.
-            dawnB = (long)(new DateTime(localTimeB.Year, localTimeB.Month, localTimeB.Day, 0, 0, 0).AddSeconds(timeZone * 3600).ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds(timeZone * 3600)).TotalSeconds;
+            dawnB = (long)(new DateTime(localTimeB.Year, localTimeB.Month, localTimeB.Day, 0, 0, 0) - new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds(timeZone * 3600)).TotalSeconds;
             dawnB -= 86400 * mondayB;
 
             return (dawnA == dawnB);

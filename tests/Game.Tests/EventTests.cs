@@ -26,6 +26,16 @@ namespace Game.Tests
             return run.WaitFor(panel);
         }
 
+        /// <summary>The day of the daily rewards (today's online time and recharge) starts at midnight of the server's
+        /// time zone, whatever the device's own: at least one of two zones differs from the device's.</summary>
+        [Fact]
+        public void TheDayStartsAtMidnightOfTheServersTimeZone()
+        {
+            const long time = 1797191619;
+            foreach (int zone in new[] { 0, 8 })
+                Assert.Equal(time - (time + zone * 3600) % 86400, CS.Utility.GetThisDay(time, zone));
+        }
+
         [Fact]
         public void SignWindowOpensByItselfAndReceiveGivesTheDaysRewardOnceADay()
         {
