@@ -388,7 +388,7 @@ namespace CS
         {
           // Turn rate needed to cover the jump since the last correction, e.g. 30 degrees over 0.5
           // s gives 60 degrees per second; the check above avoids dividing by zero.
-          mLeapAngularSpeed = Mathf.DeltaAngle(mYaw, mVehicle.GetRotation().eulerAngles.y) / mLeapAngularSpeedDelta;
+          mLeapAngularSpeed = Mathf.Abs(Mathf.DeltaAngle(mYaw, mVehicle.GetRotation().eulerAngles.y)) / mLeapAngularSpeedDelta;
           mLeapAngularSpeedDelta = 0.0f;
         }
         mAngularSpeedGoalDirty = true;
