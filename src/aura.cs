@@ -107,9 +107,9 @@ namespace CS
     //-- Update -----------
     public void Update(float deltaTime)
     {
-      // Stops counting once at or below zero, so a single large delta can leave the value negative
+      // Stops counting once below zero, so a single large delta can leave the value negative
       // and expired.
-      if ((double) this.mMaxDuration <= 0.0 || (double) this.mDuration <= 0.0)
+      if ((double) this.mMaxDuration <= 0.0 || (double) this.mDuration < 0.0)
         return;
       this.mDuration -= deltaTime;
     }
