@@ -59,11 +59,11 @@ namespace CS
 					data.mName = TextDataManager.Instance.GetData(nameData, true);
 					UInt32 descData = UInt32.Parse(items[i++]);
 					data.mDescription = TextDataManager.Instance.GetData(descData, true);
-					// Reads exactly mData.Length float columns after the description; Single.Parse
-					// uses the current culture, so decimal marks in the table must match it.
+					// Reads exactly mData.Length float columns after the description, with decimal
+					// points whatever the current culture.
 					for(UInt16 j = 0; j < data.mData.Length; ++j)
 					{
-						data.mData[j] = Single.Parse(items[i++]);
+						data.mData[j] = Single.Parse(items[i++], System.Globalization.CultureInfo.InvariantCulture);
 					}
 
 					AddData(data);

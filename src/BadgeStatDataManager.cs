@@ -58,7 +58,7 @@ namespace CS
 					// length shifts the format column.
 					for(UInt16 j = 0; j < data.mFactor.Length; ++j)
 					{
-						data.mFactor[j] = Single.Parse(items[i++]);
+						data.mFactor[j] = Single.Parse(items[i++], System.Globalization.CultureInfo.InvariantCulture);
 					}
 					UInt32 displayFormatData = UInt32.Parse(items[i++]);
 					data.mDisplayFormat = TextDataManager.Instance.GetData(displayFormatData, true);

@@ -65,7 +65,7 @@ namespace CS
 					data.mPurchasable = UInt16.Parse(items[i++]) != 0 ? true : false;
 					for(UInt16 j = 0; j < data.mPrice.Length; ++j)
 					{
-						data.mPrice[j] = Single.Parse(items[i++]);
+						data.mPrice[j] = Single.Parse(items[i++], System.Globalization.CultureInfo.InvariantCulture);
 					}
 					data.mRebate = Int64.Parse(items[i++]);
 					data.mModel = items[i++];
@@ -74,7 +74,7 @@ namespace CS
 					{
 						ChestLootData chestLootData = new ChestLootData();
 						chestLootData.mGuarantee = UInt16.Parse(items[i++]) != 0 ? true : false;
-						chestLootData.mChance    = Single.Parse(items[i++]);
+						chestLootData.mChance    = Single.Parse(items[i++], System.Globalization.CultureInfo.InvariantCulture);
 						// The reward reads a variable number of columns and advances i, so each
 						// later loot starts where the previous one ended.
 						chestLootData.mReward.Read(items, ref i);

@@ -49,15 +49,15 @@ namespace CS
 					data.mName = TextDataManager.Instance.GetData(nameID, true);
 					var descID = uint.Parse(tokens[idx++]);
 					data.mDescription = TextDataManager.Instance.GetData(descID, true);
-					data.mMaxHealth = float.Parse(tokens[idx++]);
-					data.mSpeed = float.Parse(tokens[idx++]);
-					data.mRadius = float.Parse(tokens[idx++]);
-					data.mLength = float.Parse(tokens[idx++]);
-					data.mFireHeight = float.Parse(tokens[idx++]);
-					data.mMeleeCooldown = float.Parse(tokens[idx++]);
-					data.mMeleeRange = float.Parse(tokens[idx++]);
-					data.mMeleeCastTime = float.Parse(tokens[idx++]);
-					data.mMeleeDamage = float.Parse(tokens[idx++]);
+					data.mMaxHealth = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mSpeed = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mRadius = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mLength = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mFireHeight = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mMeleeCooldown = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mMeleeRange = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mMeleeCastTime = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
+					data.mMeleeDamage = float.Parse(tokens[idx++], System.Globalization.CultureInfo.InvariantCulture);
 					data.mModel = tokens[idx++];
 
 					AddData(data);

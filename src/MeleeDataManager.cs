@@ -48,13 +48,13 @@ namespace CS
                     // before this one or the names resolve against an empty table.
                     data.mName = TextDataManager.Instance.GetData(name, true);
                     data.mSubType = ushort.Parse(vals[index++]);
-                    data.mEquipTime = float.Parse(vals[index++]);
-                    data.mCooldown = float.Parse(vals[index++]);
-                    data.mStartAngle = float.Parse(vals[index++]);
-                    data.mEndAngle = float.Parse(vals[index++]);
-                    data.mSpeed = float.Parse(vals[index++]);
-                    data.mRange = float.Parse(vals[index++]);
-                    data.mDamage = float.Parse(vals[index++]);
+                    data.mEquipTime = float.Parse(vals[index++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mCooldown = float.Parse(vals[index++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mStartAngle = float.Parse(vals[index++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mEndAngle = float.Parse(vals[index++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mSpeed = float.Parse(vals[index++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mRange = float.Parse(vals[index++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mDamage = float.Parse(vals[index++], System.Globalization.CultureInfo.InvariantCulture);
                     // This column holds a skin kind, which is parsed here but not checked against
                     // the skin table.
                     data.mDefaultSkin = uint.Parse(vals[index++]);

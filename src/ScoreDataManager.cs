@@ -47,7 +47,7 @@ namespace CS
                     string[] vals = line.Split(Separators);
                     int index = 0;
                     ScoreData data = new ScoreData();
-                    data.mStats = float.Parse(vals[index++]);
+                    data.mStats = float.Parse(vals[index++], System.Globalization.CultureInfo.InvariantCulture);
                     data.mScore = long.Parse(vals[index++]);
                     dList.AddData(data);
                 }

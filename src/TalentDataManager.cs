@@ -51,7 +51,7 @@ namespace CS
                     // Exactly mData.Length values follow (5 for TalentData), so the icon is the
                     // 9th field.
                     for (ushort i = 0; i < data.mData.Length; ++i)
-                        data.mData[i] = float.Parse(fields[f++]);
+                        data.mData[i] = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
                     data.mIcon = fields[f++];
                     AddData(data);
                 }

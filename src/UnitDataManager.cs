@@ -52,20 +52,20 @@ namespace CS
                     data.mUnlockData = long.Parse(fields[f++]);
                     data.mClass = ushort.Parse(fields[f++]);
                     for (ushort i = 0; i < data.mStatRating.Length; ++i)
-                        data.mStatRating[i] = float.Parse(fields[f++]);
+                        data.mStatRating[i] = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
                     data.mAbility = uint.Parse(fields[f++]);
-                    data.mMaxHealth = float.Parse(fields[f++]);
-                    data.mMaxDownHealth = float.Parse(fields[f++]);
-                    data.mDownHealthLossSpeed = float.Parse(fields[f++]);
-                    data.mReviveHealth = float.Parse(fields[f++]);
-                    data.mResilience = float.Parse(fields[f++]);
-                    data.mSpeed = float.Parse(fields[f++]);
-                    data.mDownSpeed = float.Parse(fields[f++]);
-                    data.mSight = float.Parse(fields[f++]);
+                    data.mMaxHealth = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mMaxDownHealth = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mDownHealthLossSpeed = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mReviveHealth = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mResilience = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mSpeed = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mDownSpeed = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mSight = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
                     data.mInventoryCapacity = ushort.Parse(fields[f++]);
-                    data.mRadius = float.Parse(fields[f++]);
-                    data.mLength = float.Parse(fields[f++]);
-                    data.mFireHeight = float.Parse(fields[f++]);
+                    data.mRadius = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mLength = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mFireHeight = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
                     data.mDefaultSkin = uint.Parse(fields[f++]);
                     AddData(data);
                 }

@@ -44,19 +44,19 @@ namespace CS
                     uint nameKind = uint.Parse(fields[f++]);
                     data.mName = TextDataManager.Instance.GetData(nameKind);
                     data.mSubType = ushort.Parse(fields[f++]);
-                    data.mMaxDurability = float.Parse(fields[f++]);
-                    data.mMaxAutoForwardSpeed = float.Parse(fields[f++]);
-                    data.mMaxForwardSpeed = float.Parse(fields[f++]);
-                    data.mMaxBackSpeed = float.Parse(fields[f++]);
-                    data.mEngineForwardPower = float.Parse(fields[f++]);
-                    data.mEngineBackPower = float.Parse(fields[f++]);
-                    data.mBaseDamping = float.Parse(fields[f++]);
-                    data.mTurnDamping = float.Parse(fields[f++]);
-                    data.mMaxTurnSpeed = float.Parse(fields[f++]);
-                    data.mEngineTurnPower = float.Parse(fields[f++]);
-                    data.mExplodeRange = float.Parse(fields[f++]);
-                    data.mExplodeDamage = float.Parse(fields[f++]);
-                    data.mDensity = float.Parse(fields[f++]);
+                    data.mMaxDurability = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mMaxAutoForwardSpeed = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mMaxForwardSpeed = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mMaxBackSpeed = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mEngineForwardPower = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mEngineBackPower = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mBaseDamping = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mTurnDamping = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mMaxTurnSpeed = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mEngineTurnPower = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mExplodeRange = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mExplodeDamage = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
+                    data.mDensity = float.Parse(fields[f++], System.Globalization.CultureInfo.InvariantCulture);
                     data.mCollisionFilename = fields[f++];
                     data.mFrontWheels = ushort.Parse(fields[f++]);
                     data.mWheels = ushort.Parse(fields[f++]);
@@ -123,9 +123,9 @@ namespace CS
                 // ignored.
                 line = reader.ReadLine();
                 string[] fields = line.Split(Separators);
-                float engineX = float.Parse(fields[0]);
-                float engineY = float.Parse(fields[1]);
-                float engineZ = float.Parse(fields[2]);
+                float engineX = float.Parse(fields[0], System.Globalization.CultureInfo.InvariantCulture);
+                float engineY = float.Parse(fields[1], System.Globalization.CultureInfo.InvariantCulture);
+                float engineZ = float.Parse(fields[2], System.Globalization.CultureInfo.InvariantCulture);
                 data.mEngine=new Vector3(engineX,engineY,engineZ);
 
                 line = reader.ReadLine();
@@ -136,9 +136,9 @@ namespace CS
                 for (ushort i = 0; i < data.mMountPoints.Length;++i) {
                     line = reader.ReadLine();
                     fields = line.Split(Separators);
-                    float mountX = float.Parse(fields[0]);
-                    float mountY = float.Parse(fields[1]);
-                    float mountZ = float.Parse(fields[2]);
+                    float mountX = float.Parse(fields[0], System.Globalization.CultureInfo.InvariantCulture);
+                    float mountY = float.Parse(fields[1], System.Globalization.CultureInfo.InvariantCulture);
+                    float mountZ = float.Parse(fields[2], System.Globalization.CultureInfo.InvariantCulture);
                     data.mMountPoints[(int)i]=new Vector3(mountX,mountY,mountZ);
                 }
 
@@ -146,9 +146,9 @@ namespace CS
                 for (ushort i = 0; i < data.mSeats.Length;++i) {
                     line = reader.ReadLine();
                     fields = line.Split(Separators);
-                    float seatX = float.Parse(fields[0]);
-                    float seatY = float.Parse(fields[1]);
-                    float seatZ = float.Parse(fields[2]);
+                    float seatX = float.Parse(fields[0], System.Globalization.CultureInfo.InvariantCulture);
+                    float seatY = float.Parse(fields[1], System.Globalization.CultureInfo.InvariantCulture);
+                    float seatZ = float.Parse(fields[2], System.Globalization.CultureInfo.InvariantCulture);
                     data.mSeats[(int)i]=new Vector3(seatX,seatY,seatZ);
                 }
 
@@ -156,9 +156,9 @@ namespace CS
                 for (ushort i = 0; i < data.mUnmountPoints.Length;++i) {
                     line = reader.ReadLine();
                     fields = line.Split(Separators);
-                    float unmountX = float.Parse(fields[0]);
-                    float unmountY = float.Parse(fields[1]);
-                    float unmountZ = float.Parse(fields[2]);
+                    float unmountX = float.Parse(fields[0], System.Globalization.CultureInfo.InvariantCulture);
+                    float unmountY = float.Parse(fields[1], System.Globalization.CultureInfo.InvariantCulture);
+                    float unmountZ = float.Parse(fields[2], System.Globalization.CultureInfo.InvariantCulture);
                     data.mUnmountPoints[(int)i]=new Vector3(unmountX,unmountY,unmountZ);
                 }
 
