@@ -90,7 +90,7 @@ namespace CS
 
 				Vector2 position;
 				RectTransform rootParent = mWindow.transform.parent as RectTransform;
-				Vector2 screenPoint = ((StageBattle)StageManager.Instance.GetCurrentStage()).GetLocalController().GetCameraController().GetCamera().WorldToScreenPoint(mCreature.GetVisual().GetPosition());
+				Vector3 screenPoint = ((StageBattle)StageManager.Instance.GetCurrentStage()).GetLocalController().GetCameraController().GetCamera().WorldToScreenPoint(mCreature.GetVisual().GetPosition());
 				// Position is left unchanged when the screen point cannot be mapped into the GUI
 				// root.
 				if(RectTransformUtility.ScreenPointToLocalPointInRectangle(rootParent, screenPoint, GUISystem.Instance.GetGUIRoot().worldCamera, out position))
@@ -99,8 +99,9 @@ namespace CS
 					rt.localPosition = position + Offset;
 				}
 
-				// Hidden at full health and when dead; only damaged living creatures show a bar.
-				bool active = (mCreature.IsAlive() && ! Mathf.Approximately(healthPercent, 1.0f));
+				// Hidden at full health, when dead and behind the camera; only damaged living
+				// creatures in front show a bar.
+				bool active = (screenPoint.z > 0.0f && mCreature.IsAlive() && ! Mathf.Approximately(healthPercent, 1.0f));
 				// SetActive is only called on a change, avoiding per-frame activation calls.
 				if(mGroup.activeSelf != active)
 				{

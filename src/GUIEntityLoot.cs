@@ -53,9 +53,9 @@ namespace CS
 				bool active = false;
 
 				Vector3 screenPoint = ((StageBattle)StageManager.Instance.GetCurrentStage()).GetLocalController().GetCameraController().GetCamera().WorldToScreenPoint(mLoot.GetPosition()); 
-				// Labels are hidden when the loot projects outside the screen; a point behind the
-				// camera may still pass this test since z is not checked.
-				if(screenPoint.x > 0.0f && screenPoint.x < Screen.width && screenPoint.y > 0.0f && screenPoint.y < Screen.height)
+				// Labels are hidden when the loot projects outside the screen or lies behind the
+				// camera.
+				if(screenPoint.z > 0.0f && screenPoint.x > 0.0f && screenPoint.x < Screen.width && screenPoint.y > 0.0f && screenPoint.y < Screen.height)
 				{
 					Vector2 position;
 					RectTransform rootParent = mWindow.transform.parent as RectTransform;

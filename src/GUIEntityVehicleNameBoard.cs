@@ -76,7 +76,7 @@ namespace CS
                 Vector2 localPoint;
                 RectTransform canvasRectTransform = mWindow.transform.parent as RectTransform;
                 // Assumes the current stage is a StageBattle; any other stage throws on the cast.
-                Vector2 screenPoint = ((StageBattle)StageManager.Instance.GetCurrentStage()).GetLocalController().GetCameraController().GetCamera().WorldToScreenPoint(mVehicle.GetVisual().GetPosition());
+                Vector3 screenPoint = ((StageBattle)StageManager.Instance.GetCurrentStage()).GetLocalController().GetCameraController().GetCamera().WorldToScreenPoint(mVehicle.GetVisual().GetPosition());
                 // Only moves the board when the point maps into the canvas; otherwise it keeps its
                 // last position.
                 if (RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasRectTransform, screenPoint, GUISystem.Instance.GetGUIRoot().worldCamera, out localPoint))
@@ -85,9 +85,9 @@ namespace CS
                     rectTransform.localPosition = (localPoint + GUIEntityVehicleNameBoard.Item.Offset);
                 }
 
-                // The board shows only while the vehicle is alive and has a passenger; SetActive
-                // is called only when that state changes.
-                bool windowVisible = mVehicle.IsAlive() && mVehicle.GetPassenger() != null;
+                // The board shows only while the vehicle is alive, has a passenger and is in front
+                // of the camera; SetActive is called only when that state changes.
+                bool windowVisible = screenPoint.z > 0.0f && mVehicle.IsAlive() && mVehicle.GetPassenger() != null;
                 if (mWindow.activeSelf != windowVisible)
                 {
                     mWindow.SetActive(windowVisible);
