@@ -45,9 +45,13 @@ namespace CS {
                         } else {
                             // 使用域名连接
                             IPHostEntry iphe = Dns.GetHostEntry(address);
-                            // Only the first resolved address is tried, and the socket is IPv4
-                            // only.
-                            ipe = new IPEndPoint(iphe.AddressList[0], port);
+                            // The socket is IPv4 only, so the first IPv4 address is taken.
+                            foreach (IPAddress a in iphe.AddressList) {
+                                if (a.AddressFamily == AddressFamily.InterNetwork) {
+                                    ipe = new IPEndPoint(a, port);
+                                    break;
+                                }
+                            }
                         }
 
                         mSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
@@ -139,13 +143,14 @@ namespace CS {
         }
 
         protected void StartReceive() {
+            Socket sk = mSocket;
             try {
-                while (mSocket != null) {
+                while (sk != null && mSocket == sk) {
 
-                    // Blocks until data arrives. The null check after Poll covers a Close made
-                    // during the wait.
-                    if (mSocket.Poll(-1, SelectMode.SelectRead) && mSocket != null) {
-                        int r = mSocket.Receive(mTempBuffer);
+                    // Blocks until data arrives. The check after Poll covers a Close, or a new
+                    // Connect, made during the wait.
+                    if (sk.Poll(-1, SelectMode.SelectRead) && mSocket == sk) {
+                        int r = sk.Receive(mTempBuffer);
                         if (r > 0) {
                             lock (mLock) {
                                 mBuffer.Push(mTempBuffer, r);
@@ -156,10 +161,11 @@ namespace CS {
                     }
                 }
             } catch (Exception e) {
-                Socket sk = mSocket;
-                Debug.LogWarning("Disconnect from " + (sk != null ? sk.RemoteEndPoint.ToString() : "closed socket") + ".");
-                LogException(e);
-                Close();
+                if (mSocket == sk) {
+                    Debug.LogWarning("Disconnect from " + sk.RemoteEndPoint + ".");
+                    LogException(e);
+                    Close();
+                }
             }
         }
 
