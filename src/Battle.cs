@@ -2160,7 +2160,7 @@ namespace CS
 
             Unit attacker = GetUnit(attackerID);
             Creature victim = GetCreature(victimID);
-            if (attacker != null && victim != null)
+            if (attacker != null && victim != null && victim.IsAlive())
             {
                 victim.GetVisual().HandleHitByMelee(attacker);
 
@@ -2326,7 +2326,7 @@ namespace CS
             Unit shooter = GetUnit(shooterID);
             Creature victim = GetCreature(victimID);
 
-            if (shooter != null && victim != null)
+            if (shooter != null && victim != null && victim.IsAlive())
             {
                 victim.GetVisual().HandleHitByBullet(shooter, position);
 
@@ -2475,7 +2475,7 @@ namespace CS
             Bullet bullet = GetBullet(bulletID);
             Creature victim = GetCreature(victimID);
 
-            if (bullet != null && victim != null)
+            if (bullet != null && victim != null && victim.IsAlive())
             {
                 victim.TakeDamage(damage);
                 HandleCreatureDamaged(bullet.GetShooter(), victim, damage);
@@ -2627,7 +2627,7 @@ namespace CS
             Throwable throwable = GetThrowable(throwableID);
             Creature victim = GetCreature(victimID);
 
-            if (throwable != null && victim != null)
+            if (throwable != null && victim != null && victim.IsAlive())
             {
                 victim.TakeDamage(damage);
                 HandleCreatureDamaged(throwable.GetThrower(), victim, damage);
@@ -2718,7 +2718,7 @@ namespace CS
             Throwable throwable = GetThrowable(throwableID);
             Creature victim = GetCreature(victimID);
 
-            if (throwable != null && victim != null)
+            if (throwable != null && victim != null && victim.IsAlive())
             {
                 victim.TakeDamage(damage);
                 HandleCreatureDamaged(throwable.GetThrower(), victim, damage);
@@ -2982,7 +2982,7 @@ namespace CS
 
             Vehicle vehicle = GetVehicle(vehicleID);
             Creature victim = GetCreature(victimID);
-            if (vehicle != null && victim != null)
+            if (vehicle != null && victim != null && victim.IsAlive())
             {
                 vehicle.GetVisual().HandleHitCreature(victim, impulse1);
 
@@ -3120,7 +3120,7 @@ namespace CS
             Vehicle vehicle = GetVehicle(vehicleID);
             Creature victim = GetCreature(victimID);
 
-            if (vehicle != null && victim != null)
+            if (vehicle != null && victim != null && victim.IsAlive())
             {
                 victim.TakeDamage(damage);
                 HandleCreatureDamaged(vehicle.GetDestroyer(), victim, damage);
