@@ -45,9 +45,13 @@ namespace CS {
                         } else {
                             // 使用域名连接
                             IPHostEntry iphe = Dns.GetHostEntry(address);
-                            // Only the first resolved address is tried, and the socket is IPv4
-                            // only.
-                            ipe = new IPEndPoint(iphe.AddressList[0], port);
+                            // The socket is IPv4 only, so the first IPv4 address is taken.
+                            foreach (IPAddress a in iphe.AddressList) {
+                                if (a.AddressFamily == AddressFamily.InterNetwork) {
+                                    ipe = new IPEndPoint(a, port);
+                                    break;
+                                }
+                            }
                         }
 
                         mSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
@@ -139,30 +143,35 @@ namespace CS {
         }
 
         protected void StartReceive() {
+            Socket sk = mSocket;
             try {
-                while (mSocket != null) {
+                while (sk != null && mSocket == sk) {
 
-                    // Blocks until data arrives. The null check after Poll covers a Close made
-                    // during the wait.
-                    if (mSocket.Poll(-1, SelectMode.SelectRead) && mSocket != null) {
-                        int r = mSocket.Receive(mTempBuffer);
+                    // Blocks until data arrives. The check after Poll covers a Close, or a new
+                    // Connect, made during the wait.
+                    if (sk.Poll(-1, SelectMode.SelectRead) && mSocket == sk) {
+                        int r = sk.Receive(mTempBuffer);
                         if (r > 0) {
                             lock (mLock) {
                                 mBuffer.Push(mTempBuffer, r);
                             }
+                        } else {
+                            Close();
                         }
                     }
                 }
             } catch (Exception e) {
-                Debug.LogWarning("Disconnect from " + mSocket.RemoteEndPoint + ".");
-                LogException(e);
-                Close();
+                if (mSocket == sk) {
+                    Debug.LogWarning("Disconnect from " + sk.RemoteEndPoint + ".");
+                    LogException(e);
+                    Close();
+                }
             }
         }
 
         /// <summary>
         /// OnReceive runs before Pop, so a handler that throws leaves the packet in the buffer and
-        /// the catch then closes the connection.
+        /// the catch then closes the connection and drops what is still buffered.
         /// </summary>
         protected void DispatchRecvBuffer() {
             try {
@@ -179,9 +188,11 @@ namespace CS {
                     }
                 }
             } catch (Exception e) {
-                Debug.LogWarning("Disconnect from " + mSocket.RemoteEndPoint + ".");
+                Socket sk = mSocket;
+                Debug.LogWarning("Disconnect from " + (sk != null ? sk.RemoteEndPoint.ToString() : "closed socket") + ".");
                 LogException(e);
                 Close();
+                mBuffer.Pop(mBuffer.Size);
                 OnDisconnect();
             }
         }
