@@ -1534,14 +1534,14 @@ namespace CS
             EliminateKnockeddownTeammates(u);
             if (u == GetLocalUnit())
             {
-                GUIEntityPostmortem entity = GUISystem.Instance.OpenEntity<GUIEntityPostmortem>();
-                entity.SetPlayer(GetLocalPlayer());
+                GUIEntityPostmortem postmortem = GUISystem.Instance.OpenEntity<GUIEntityPostmortem>();
+                postmortem.SetPlayer(GetLocalPlayer());
                 // When a battle result panel is already open, the killer goes to it and the
                 // postmortem panel that was just opened is removed.
                 GUIEntityBattleResult original = GUISystem.Instance.GetEntity<GUIEntityBattleResult>();
                 if (original != null)
                 {
-                    original.TransmitKiller(entity);
+                    original.TransmitKiller(postmortem);
                     GUISystem.Instance.RemoveEntity<GUIEntityPostmortem>();
                 }
             }
@@ -1549,10 +1549,10 @@ namespace CS
             if (killer != null && killer.IsHostile(u))
             {
             }
-            GUIEntityBattleScore entity2 = GUISystem.Instance.GetEntity<GUIEntityBattleScore>();
-            if (entity2 != null)
+            GUIEntityBattleScore score = GUISystem.Instance.GetEntity<GUIEntityBattleScore>();
+            if (score != null)
             {
-                entity2.Refresh();
+                score.Refresh();
             }
         }
 
@@ -1695,15 +1695,15 @@ namespace CS
             {
                 player.SetLoadingProgress(progress);
             }
-            GUIEntityLoading entity = GUISystem.Instance.GetEntity<GUIEntityLoading>();
-            if (entity != null)
+            GUIEntityLoading loading = GUISystem.Instance.GetEntity<GUIEntityLoading>();
+            if (loading != null)
             {
-                entity.SetText(string.Format(TextDataManager.Instance.GetData(10165u, true), GetNumLoadedCombatants(), GetNumCombatants()));
+                loading.SetText(string.Format(TextDataManager.Instance.GetData(10165u, true), GetNumLoadedCombatants(), GetNumCombatants()));
             }
-            GUIEntityBattleScore entity2 = GUISystem.Instance.GetEntity<GUIEntityBattleScore>();
-            if (entity2 != null)
+            GUIEntityBattleScore score = GUISystem.Instance.GetEntity<GUIEntityBattleScore>();
+            if (score != null)
             {
-                entity2.Refresh();
+                score.Refresh();
             }
         }
 
@@ -1799,25 +1799,25 @@ namespace CS
                 }
 
                 loot.GetVisual().Load();
-                GUIEntityLoot entity = GUISystem.Instance.GetEntity<GUIEntityLoot>();
-                if (entity != null)
+                GUIEntityLoot lootGUI = GUISystem.Instance.GetEntity<GUIEntityLoot>();
+                if (lootGUI != null)
                 {
-                    entity.HandleAddLoot(loot);
+                    lootGUI.HandleAddLoot(loot);
                 }
-                GUIEntityInventory entity2 = GUISystem.Instance.GetEntity<GUIEntityInventory>();
-                if (entity2 != null)
+                GUIEntityInventory inventory = GUISystem.Instance.GetEntity<GUIEntityInventory>();
+                if (inventory != null)
                 {
-                    entity2.HandleLootChanged(loot);
+                    inventory.HandleLootChanged(loot);
                 }
-                GUIEntityInventoryLoots entity3 = GUISystem.Instance.GetEntity<GUIEntityInventoryLoots>();
-                if (entity3 != null)
+                GUIEntityInventoryLoots inventoryLoots = GUISystem.Instance.GetEntity<GUIEntityInventoryLoots>();
+                if (inventoryLoots != null)
                 {
-                    entity3.HandleLootChanged(loot);
+                    inventoryLoots.HandleLootChanged(loot);
                 }
-                GUIEntityActionTip entity4 = GUISystem.Instance.GetEntity<GUIEntityActionTip>();
-                if (entity4 != null)
+                GUIEntityActionTip actionTip = GUISystem.Instance.GetEntity<GUIEntityActionTip>();
+                if (actionTip != null)
                 {
-                    entity4.HandleLootChanged(loot);
+                    actionTip.HandleLootChanged(loot);
                 }
             }
         }
@@ -1840,25 +1840,25 @@ namespace CS
             }
 
             loot.GetVisual().Load();
-            GUIEntityLoot entity = GUISystem.Instance.GetEntity<GUIEntityLoot>();
-            if (entity != null)
+            GUIEntityLoot lootGUI = GUISystem.Instance.GetEntity<GUIEntityLoot>();
+            if (lootGUI != null)
             {
-                entity.HandleAddLoot(loot);
+                lootGUI.HandleAddLoot(loot);
             }
-            GUIEntityInventory entity2 = GUISystem.Instance.GetEntity<GUIEntityInventory>();
-            if (entity2 != null)
+            GUIEntityInventory inventory = GUISystem.Instance.GetEntity<GUIEntityInventory>();
+            if (inventory != null)
             {
-                entity2.HandleLootChanged(loot);
+                inventory.HandleLootChanged(loot);
             }
-            GUIEntityInventoryLoots entity3 = GUISystem.Instance.GetEntity<GUIEntityInventoryLoots>();
-            if (entity3 != null)
+            GUIEntityInventoryLoots inventoryLoots = GUISystem.Instance.GetEntity<GUIEntityInventoryLoots>();
+            if (inventoryLoots != null)
             {
-                entity3.HandleLootChanged(loot);
+                inventoryLoots.HandleLootChanged(loot);
             }
-            GUIEntityActionTip entity4 = GUISystem.Instance.GetEntity<GUIEntityActionTip>();
-            if (entity4 != null)
+            GUIEntityActionTip actionTip = GUISystem.Instance.GetEntity<GUIEntityActionTip>();
+            if (actionTip != null)
             {
-                entity4.HandleLootChanged(loot);
+                actionTip.HandleLootChanged(loot);
             }
         }
 
@@ -1869,25 +1869,25 @@ namespace CS
             if (loot != null)
             {
                 RemoveLoot(loot.GetID());
-                GUIEntityLoot entity = GUISystem.Instance.GetEntity<GUIEntityLoot>();
-                if (entity != null)
+                GUIEntityLoot lootGUI = GUISystem.Instance.GetEntity<GUIEntityLoot>();
+                if (lootGUI != null)
                 {
-                    entity.HandleRemoveLoot(loot);
+                    lootGUI.HandleRemoveLoot(loot);
                 }
-                GUIEntityInventory entity2 = GUISystem.Instance.GetEntity<GUIEntityInventory>();
-                if (entity2 != null)
+                GUIEntityInventory inventory = GUISystem.Instance.GetEntity<GUIEntityInventory>();
+                if (inventory != null)
                 {
-                    entity2.HandleLootChanged(loot);
+                    inventory.HandleLootChanged(loot);
                 }
-                GUIEntityInventoryLoots entity3 = GUISystem.Instance.GetEntity<GUIEntityInventoryLoots>();
-                if (entity3 != null)
+                GUIEntityInventoryLoots inventoryLoots = GUISystem.Instance.GetEntity<GUIEntityInventoryLoots>();
+                if (inventoryLoots != null)
                 {
-                    entity3.HandleLootChanged(loot);
+                    inventoryLoots.HandleLootChanged(loot);
                 }
-                GUIEntityActionTip entity4 = GUISystem.Instance.GetEntity<GUIEntityActionTip>();
-                if (entity4 != null)
+                GUIEntityActionTip actionTip = GUISystem.Instance.GetEntity<GUIEntityActionTip>();
+                if (actionTip != null)
                 {
-                    entity4.HandleLootChanged(loot);
+                    actionTip.HandleLootChanged(loot);
                 }
             }
         }
@@ -1957,15 +1957,15 @@ namespace CS
                 {
                     if (victim.IsDead())
                     {
-                        GUIEntityBattleMessage entity = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
-                        if (entity != null)
+                        GUIEntityBattleMessage message = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
+                        if (message != null)
                         {
-                            entity.HandleUnitDie(victim);
+                            message.HandleUnitDie(victim);
                         }
-                        GUIEntityBattleNotify entity2 = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
-                        if (entity2 != null)
+                        GUIEntityBattleNotify notify = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
+                        if (notify != null)
                         {
-                            entity2.HandleUnitDie(victim, victim.GetKiller());
+                            notify.HandleUnitDie(victim, victim.GetKiller());
                         }
                     }
                 }
@@ -2014,37 +2014,37 @@ namespace CS
 
                 bool deathStateChanged = victim.TakeDamage(damage, 0, false);
                 HandleUnitDamaged(null, victim, damage, deathStateChanged);
-                GUIEntityNameBoard entity = GUISystem.Instance.GetEntity<GUIEntityNameBoard>();
-                if (entity != null)
+                GUIEntityNameBoard nameBoard = GUISystem.Instance.GetEntity<GUIEntityNameBoard>();
+                if (nameBoard != null)
                 {
-                    entity.HandleUnitFall(victim, damage);
+                    nameBoard.HandleUnitFall(victim, damage);
                 }
                 if (deathStateChanged)
                 {
                     if (victim.IsDown())
                     {
-                        GUIEntityBattleMessage entity2 = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
-                        if (entity2 != null)
+                        GUIEntityBattleMessage message = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
+                        if (message != null)
                         {
-                            entity2.HandleFallDownUnit(victim);
+                            message.HandleFallDownUnit(victim);
                         }
-                        GUIEntityBattleNotify entity3 = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
-                        if (entity3 != null)
+                        GUIEntityBattleNotify notify = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
+                        if (notify != null)
                         {
-                            entity3.HandleFallDownUnit(victim);
+                            notify.HandleFallDownUnit(victim);
                         }
                     }
                     else if (victim.IsDead())
                     {
-                        GUIEntityBattleMessage entity4 = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
-                        if (entity4 != null)
+                        GUIEntityBattleMessage message = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
+                        if (message != null)
                         {
-                            entity4.HandleFallKillUnit(victim);
+                            message.HandleFallKillUnit(victim);
                         }
-                        GUIEntityBattleNotify entity5 = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
-                        if (entity5 != null)
+                        GUIEntityBattleNotify notify = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
+                        if (notify != null)
                         {
-                            entity5.HandleFallKillUnit(victim, victim.GetKiller());
+                            notify.HandleFallKillUnit(victim, victim.GetKiller());
                         }
                     }
                 }
@@ -2111,38 +2111,38 @@ namespace CS
                 bool deathStateChanged = victim.TakeDamage(damage, 0, false);
                 HandleUnitDamaged(attacker, victim, damage, deathStateChanged);
 
-                GUIEntityNameBoard entity = GUISystem.Instance.GetEntity<GUIEntityNameBoard>();
-                if (entity != null)
+                GUIEntityNameBoard nameBoard = GUISystem.Instance.GetEntity<GUIEntityNameBoard>();
+                if (nameBoard != null)
                 {
-                    entity.HandleMeleeHitUnit(attacker, victim, damage);
+                    nameBoard.HandleMeleeHitUnit(attacker, victim, damage);
                 }
 
                 if (deathStateChanged)
                 {
                     if (victim.IsDown())
                     {
-                        GUIEntityBattleMessage entity2 = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
-                        if (entity2 != null)
+                        GUIEntityBattleMessage message = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
+                        if (message != null)
                         {
-                            entity2.HandleMeleeDownUnit(attacker, gunID, bulletID, victim);
+                            message.HandleMeleeDownUnit(attacker, gunID, bulletID, victim);
                         }
-                        GUIEntityBattleNotify entity3 = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
-                        if (entity3 != null)
+                        GUIEntityBattleNotify notify = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
+                        if (notify != null)
                         {
-                            entity3.HandleMeleeDownUnit(attacker, gunID, bulletID, victim);
+                            notify.HandleMeleeDownUnit(attacker, gunID, bulletID, victim);
                         }
                     }
                     else if (victim.IsDead())
                     {
-                        GUIEntityBattleMessage entity4 = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
-                        if (entity4 != null)
+                        GUIEntityBattleMessage message = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
+                        if (message != null)
                         {
-                            entity4.HandleMeleeKillUnit(attacker, gunID, bulletID, victim);
+                            message.HandleMeleeKillUnit(attacker, gunID, bulletID, victim);
                         }
-                        GUIEntityBattleNotify entity5 = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
-                        if (entity5 != null)
+                        GUIEntityBattleNotify notify = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
+                        if (notify != null)
                         {
-                            entity5.HandleMeleeKillUnit(attacker, gunID, bulletID, victim, victim.GetKiller());
+                            notify.HandleMeleeKillUnit(attacker, gunID, bulletID, victim, victim.GetKiller());
                         }
                     }
                 }
@@ -2251,38 +2251,38 @@ namespace CS
                 if (deathStateChanged && true == shooter.IsHostile(victim))
                     shooter.HandleKillWithBullet(new HitInfo(HitType.HT_UNIT, victim), bulletID);
 
-                GUIEntityNameBoard entity = GUISystem.Instance.GetEntity<GUIEntityNameBoard>();
-                if (entity != null)
+                GUIEntityNameBoard nameBoard = GUISystem.Instance.GetEntity<GUIEntityNameBoard>();
+                if (nameBoard != null)
                 {
-                    entity.HandleBulletHitUnit(shooter, gunID, victim, flags, damage);
+                    nameBoard.HandleBulletHitUnit(shooter, gunID, victim, flags, damage);
                 }
 
                 if (deathStateChanged)
                 {
                     if (victim.IsDown())
                     {
-                        GUIEntityBattleMessage entity2 = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
-                        if (entity2 != null)
+                        GUIEntityBattleMessage message = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
+                        if (message != null)
                         {
-                            entity2.HandleBulletDownUnit(shooter, gunID, bulletID, victim);
+                            message.HandleBulletDownUnit(shooter, gunID, bulletID, victim);
                         }
-                        GUIEntityBattleNotify entity3 = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
-                        if (entity3 != null)
+                        GUIEntityBattleNotify notify = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
+                        if (notify != null)
                         {
-                            entity3.HandleBulletDownUnit(shooter, gunID, bulletID, victim);
+                            notify.HandleBulletDownUnit(shooter, gunID, bulletID, victim);
                         }
                     }
                     else if (victim.IsDead())
                     {
-                        GUIEntityBattleMessage entity4 = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
-                        if (entity4 != null)
+                        GUIEntityBattleMessage message = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
+                        if (message != null)
                         {
-                            entity4.HandleBulletKillUnit(shooter, gunID, bulletID, victim);
+                            message.HandleBulletKillUnit(shooter, gunID, bulletID, victim);
                         }
-                        GUIEntityBattleNotify entity5 = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
-                        if (entity5 != null)
+                        GUIEntityBattleNotify notify = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
+                        if (notify != null)
                         {
-                            entity5.HandleBulletKillUnit(shooter, gunID, bulletID, victim, victim.GetKiller());
+                            notify.HandleBulletKillUnit(shooter, gunID, bulletID, victim, victim.GetKiller());
                         }
                     }
                 }
@@ -2412,38 +2412,38 @@ namespace CS
                 if (deathStateChanged && true == bullet.GetShooter().IsHostile(victim))
                     bullet.GetShooter().HandleKillWithBullet(new HitInfo(HitType.HT_UNIT, victim), bullet.GetGunID());
 
-                GUIEntityNameBoard entity = GUISystem.Instance.GetEntity<GUIEntityNameBoard>();
-                if (entity != null)
+                GUIEntityNameBoard nameBoard = GUISystem.Instance.GetEntity<GUIEntityNameBoard>();
+                if (nameBoard != null)
                 {
-                    entity.HandleBulletExplosionHitUnit(bullet, victim, damage);
+                    nameBoard.HandleBulletExplosionHitUnit(bullet, victim, damage);
                 }
 
                 if (deathStateChanged)
                 {
                     if (victim.IsDown())
                     {
-                        GUIEntityBattleMessage entity2 = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
-                        if (entity2 != null)
+                        GUIEntityBattleMessage message = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
+                        if (message != null)
                         {
-                            entity2.HandleBulletExplosionDownUnit(bullet, victim);
+                            message.HandleBulletExplosionDownUnit(bullet, victim);
                         }
-                        GUIEntityBattleNotify entity3 = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
-                        if (entity3 != null)
+                        GUIEntityBattleNotify notify = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
+                        if (notify != null)
                         {
-                            entity3.HandleBulletExplosionDownUnit(bullet, victim);
+                            notify.HandleBulletExplosionDownUnit(bullet, victim);
                         }
                     }
                     else if (victim.IsDead())
                     {
-                        GUIEntityBattleMessage entity4 = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
-                        if (entity4 != null)
+                        GUIEntityBattleMessage message = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
+                        if (message != null)
                         {
-                            entity4.HandleBulletExplosionKillUnit(bullet, victim);
+                            message.HandleBulletExplosionKillUnit(bullet, victim);
                         }
-                        GUIEntityBattleNotify entity5 = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
-                        if (entity5 != null)
+                        GUIEntityBattleNotify notify = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
+                        if (notify != null)
                         {
-                            entity5.HandleBulletExplosionKillUnit(bullet, victim, victim.GetKiller());
+                            notify.HandleBulletExplosionKillUnit(bullet, victim, victim.GetKiller());
                         }
                     }
                 }
@@ -2564,38 +2564,38 @@ namespace CS
                 bool deathStateChanged = victim.TakeDamage(damage, 0, false);
                 HandleUnitDamaged(throwable.GetThrower(), victim, damage, deathStateChanged);
 
-                GUIEntityNameBoard entity = GUISystem.Instance.GetEntity<GUIEntityNameBoard>();
-                if (entity != null)
+                GUIEntityNameBoard nameBoard = GUISystem.Instance.GetEntity<GUIEntityNameBoard>();
+                if (nameBoard != null)
                 {
-                    entity.HandleThrowableExplosionHitUnit(throwable, victim, damage);
+                    nameBoard.HandleThrowableExplosionHitUnit(throwable, victim, damage);
                 }
 
                 if (deathStateChanged)
                 {
                     if (victim.IsDown())
                     {
-                        GUIEntityBattleMessage entity2 = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
-                        if (entity2 != null)
+                        GUIEntityBattleMessage message = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
+                        if (message != null)
                         {
-                            entity2.HandleThrowableExplosionDownUnit(throwable, victim);
+                            message.HandleThrowableExplosionDownUnit(throwable, victim);
                         }
-                        GUIEntityBattleNotify entity3 = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
-                        if (entity3 != null)
+                        GUIEntityBattleNotify notify = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
+                        if (notify != null)
                         {
-                            entity3.HandleThrowableExplosionDownUnit(throwable, victim);
+                            notify.HandleThrowableExplosionDownUnit(throwable, victim);
                         }
                     }
                     else if (victim.IsDead())
                     {
-                        GUIEntityBattleMessage entity4 = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
-                        if (entity4 != null)
+                        GUIEntityBattleMessage message = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
+                        if (message != null)
                         {
-                            entity4.HandleThrowableExplosionKillUnit(throwable, victim);
+                            message.HandleThrowableExplosionKillUnit(throwable, victim);
                         }
-                        GUIEntityBattleNotify entity5 = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
-                        if (entity5 != null)
+                        GUIEntityBattleNotify notify = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
+                        if (notify != null)
                         {
-                            entity5.HandleThrowableExplosionKillUnit(throwable, victim, victim.GetKiller());
+                            notify.HandleThrowableExplosionKillUnit(throwable, victim, victim.GetKiller());
                         }
                     }
                 }
@@ -2656,38 +2656,38 @@ namespace CS
                 bool deathStateChanged = victim.TakeDamage(damage, 0, false);
                 HandleUnitDamaged(throwable.GetThrower(), victim, damage, deathStateChanged);
 
-                GUIEntityNameBoard entity = GUISystem.Instance.GetEntity<GUIEntityNameBoard>();
-                if (entity != null)
+                GUIEntityNameBoard nameBoard = GUISystem.Instance.GetEntity<GUIEntityNameBoard>();
+                if (nameBoard != null)
                 {
-                    entity.HandleThrowableIncendiaryHitUnit(throwable, victim, damage);
+                    nameBoard.HandleThrowableIncendiaryHitUnit(throwable, victim, damage);
                 }
 
                 if (deathStateChanged)
                 {
                     if (victim.IsDown())
                     {
-                        GUIEntityBattleMessage entity2 = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
-                        if (entity2 != null)
+                        GUIEntityBattleMessage message = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
+                        if (message != null)
                         {
-                            entity2.HandleThrowableIncendiaryDownUnit(throwable, victim);
+                            message.HandleThrowableIncendiaryDownUnit(throwable, victim);
                         }
-                        GUIEntityBattleNotify entity3 = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
-                        if (entity3 != null)
+                        GUIEntityBattleNotify notify = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
+                        if (notify != null)
                         {
-                            entity3.HandleThrowableIncendiaryDownUnit(throwable, victim);
+                            notify.HandleThrowableIncendiaryDownUnit(throwable, victim);
                         }
                     }
                     else if (victim.IsDead())
                     {
-                        GUIEntityBattleMessage entity4 = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
-                        if (entity4 != null)
+                        GUIEntityBattleMessage message = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
+                        if (message != null)
                         {
-                            entity4.HandleThrowableIncendiaryKillUnit(throwable, victim);
+                            message.HandleThrowableIncendiaryKillUnit(throwable, victim);
                         }
-                        GUIEntityBattleNotify entity5 = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
-                        if (entity5 != null)
+                        GUIEntityBattleNotify notify = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
+                        if (notify != null)
                         {
-                            entity5.HandleThrowableIncendiaryKillUnit(throwable, victim, victim.GetKiller());
+                            notify.HandleThrowableIncendiaryKillUnit(throwable, victim, victim.GetKiller());
                         }
                     }
                 }
@@ -2886,38 +2886,38 @@ namespace CS
                 bool deathStateChanged = victim.TakeDamage(damage, 0, false);
                 HandleUnitDamaged(vehicle.GetDriver(), victim, damage, deathStateChanged);
 
-                GUIEntityNameBoard entity = GUISystem.Instance.GetEntity<GUIEntityNameBoard>();
-                if (entity != null)
+                GUIEntityNameBoard nameBoard = GUISystem.Instance.GetEntity<GUIEntityNameBoard>();
+                if (nameBoard != null)
                 {
-                    entity.HandleVehicleHitUnit(vehicle, victim, damage);
+                    nameBoard.HandleVehicleHitUnit(vehicle, victim, damage);
                 }
 
                 if (deathStateChanged)
                 {
                     if (victim.IsDown())
                     {
-                        GUIEntityBattleMessage entity2 = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
-                        if (entity2 != null)
+                        GUIEntityBattleMessage message = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
+                        if (message != null)
                         {
-                            entity2.HandleVehicleDownUnit(vehicle, victim);
+                            message.HandleVehicleDownUnit(vehicle, victim);
                         }
-                        GUIEntityBattleNotify entity3 = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
-                        if (entity3 != null)
+                        GUIEntityBattleNotify notify = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
+                        if (notify != null)
                         {
-                            entity3.HandleVehicleDownUnit(vehicle, victim);
+                            notify.HandleVehicleDownUnit(vehicle, victim);
                         }
                     }
                     else if (victim.IsDead())
                     {
-                        GUIEntityBattleMessage entity4 = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
-                        if (entity4 != null)
+                        GUIEntityBattleMessage message = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
+                        if (message != null)
                         {
-                            entity4.HandleVehicleKillUnit(vehicle, victim);
+                            message.HandleVehicleKillUnit(vehicle, victim);
                         }
-                        GUIEntityBattleNotify entity5 = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
-                        if (entity5 != null)
+                        GUIEntityBattleNotify notify = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
+                        if (notify != null)
                         {
-                            entity5.HandleVehicleKillUnit(vehicle, victim, victim.GetKiller());
+                            notify.HandleVehicleKillUnit(vehicle, victim, victim.GetKiller());
                         }
                     }
                 }
@@ -3057,38 +3057,38 @@ namespace CS
                 // Explosion damage is credited to whoever destroyed the vehicle, not its driver.
                 HandleUnitDamaged(vehicle.GetDestroyer(), victim, damage, deathStateChanged);
 
-                GUIEntityNameBoard entity = GUISystem.Instance.GetEntity<GUIEntityNameBoard>();
-                if (entity != null)
+                GUIEntityNameBoard nameBoard = GUISystem.Instance.GetEntity<GUIEntityNameBoard>();
+                if (nameBoard != null)
                 {
-                    entity.HandleVehicleExplosionHitUnit(vehicle, victim, damage);
+                    nameBoard.HandleVehicleExplosionHitUnit(vehicle, victim, damage);
                 }
 
                 if (deathStateChanged)
                 {
                     if (victim.IsDown())
                     {
-                        GUIEntityBattleMessage entity2 = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
-                        if (entity2 != null)
+                        GUIEntityBattleMessage message = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
+                        if (message != null)
                         {
-                            entity2.HandleVehicleExplosionDownUnit(vehicle, victim);
+                            message.HandleVehicleExplosionDownUnit(vehicle, victim);
                         }
-                        GUIEntityBattleNotify entity3 = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
-                        if (entity3 != null)
+                        GUIEntityBattleNotify notify = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
+                        if (notify != null)
                         {
-                            entity3.HandleVehicleExplosionDownUnit(vehicle, victim);
+                            notify.HandleVehicleExplosionDownUnit(vehicle, victim);
                         }
                     }
                     else if (victim.IsDead())
                     {
-                        GUIEntityBattleMessage entity4 = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
-                        if (entity4 != null)
+                        GUIEntityBattleMessage message = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
+                        if (message != null)
                         {
-                            entity4.HandleVehicleExplosionKillUnit(vehicle, victim);
+                            message.HandleVehicleExplosionKillUnit(vehicle, victim);
                         }
-                        GUIEntityBattleNotify entity5 = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
-                        if (entity5 != null)
+                        GUIEntityBattleNotify notify = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
+                        if (notify != null)
                         {
-                            entity5.HandleVehicleExplosionKillUnit(vehicle, victim, victim.GetKiller());
+                            notify.HandleVehicleExplosionKillUnit(vehicle, victim, victim.GetKiller());
                         }
                     }
                 }
@@ -3325,21 +3325,21 @@ namespace CS
                 bot.SetUnit(unit);
             }
 
-            GUIEntityNameBoard entity = GUISystem.Instance.GetEntity<GUIEntityNameBoard>();
-            if (entity != null)
+            GUIEntityNameBoard nameBoard = GUISystem.Instance.GetEntity<GUIEntityNameBoard>();
+            if (nameBoard != null)
             {
-                entity.HandleBotSpawn(bot);
+                nameBoard.HandleBotSpawn(bot);
             }
-            GUIEntityTeamPanel entity2 = GUISystem.Instance.GetEntity<GUIEntityTeamPanel>();
-            if (entity2 != null)
+            GUIEntityTeamPanel teamPanel = GUISystem.Instance.GetEntity<GUIEntityTeamPanel>();
+            if (teamPanel != null)
             {
-                entity2.HandleBotSpawn(bot);
+                teamPanel.HandleBotSpawn(bot);
             }
 
-            GUIEntityMinimap entity3 = GUISystem.Instance.GetEntity<GUIEntityMinimap>();
-            if (entity3 != null)
+            GUIEntityMinimap minimap = GUISystem.Instance.GetEntity<GUIEntityMinimap>();
+            if (minimap != null)
             {
-                entity3.HandleBotSpawn(bot);
+                minimap.HandleBotSpawn(bot);
             }
         }
 
@@ -3762,19 +3762,19 @@ namespace CS
             if (unit != null && vehicle != null)
             {
                 unit.Mount(vehicle, seat, br);
-                GUIEntityActionTip entity = GUISystem.Instance.GetEntity<GUIEntityActionTip>();
-                if (entity != null)
+                GUIEntityActionTip actionTip = GUISystem.Instance.GetEntity<GUIEntityActionTip>();
+                if (actionTip != null)
                 {
-                    entity.HandleVehicleChanged(vehicle);
+                    actionTip.HandleVehicleChanged(vehicle);
                 }
 
                 if (unit == Utility.GetLocalUnit())
                 {
                     GUIEntityActionDriveAndRide.ShowDriveInterface(true);
-                    GUIEntityActionBar entity2 = GUISystem.Instance.GetEntity<GUIEntityActionBar>();
-                    if (entity2 != null)
+                    GUIEntityActionBar actionBar = GUISystem.Instance.GetEntity<GUIEntityActionBar>();
+                    if (actionBar != null)
                     {
-                        entity2.HandleMounted();
+                        actionBar.HandleMounted();
                     }
                 }
             }
@@ -4530,15 +4530,15 @@ namespace CS
                         {
                             if (elem.IsDead())
                             {
-                                GUIEntityBattleMessage entity = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
-                                if (entity != null)
+                                GUIEntityBattleMessage message = GUISystem.Instance.GetEntity<GUIEntityBattleMessage>();
+                                if (message != null)
                                 {
-                                    entity.HandleUnitDie(elem);
+                                    message.HandleUnitDie(elem);
                                 }
-                                GUIEntityBattleNotify entity2 = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
-                                if (entity2 != null)
+                                GUIEntityBattleNotify notify = GUISystem.Instance.GetEntity<GUIEntityBattleNotify>();
+                                if (notify != null)
                                 {
-                                    entity2.HandleUnitDie(elem, elem.GetKiller());
+                                    notify.HandleUnitDie(elem, elem.GetKiller());
                                 }
                             }
                         }
