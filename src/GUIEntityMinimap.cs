@@ -38,7 +38,7 @@ public class GUIEntityMinimap : GUIEntity
         this.mNoticeBar.Destroy();
         if (this.mBigmapSwitch != null)
         {
-            UnityEngine.Object.Destroy((UnityEngine.Object) this.mBigmapSwitch);
+            UnityEngine.Object.Destroy(this.mBigmapSwitch);
         }
     }
 
@@ -249,27 +249,27 @@ public class GUIEntityMinimap : GUIEntity
 
         public void Destroy()
         {
-            UnityEngine.Object.Destroy((UnityEngine.Object) this.mGroup);
+            UnityEngine.Object.Destroy(this.mGroup);
         }
 
         public void Update(float deltaTime)
         {
-            bool flag = false;
+            bool changed = false;
             Unit.DeathState deathState = this.mUnit.GetDeathState();
             // Only a change in death or mount state rebuilds the visuals, so the common frame does
             // no work past these reads.
             if (this.mDeathState != deathState)
             {
-                flag |= true;
+                changed = true;
                 this.mDeathState = deathState;
             }
             bool mounted = this.mUnit.IsMounted();
             if (this.mMounted != mounted)
             {
-                flag |= true;
+                changed = true;
                 this.mMounted = mounted;
             }
-            if (!flag)
+            if (!changed)
                 return;
             if (deathState == Unit.DeathState.DEAD)
             {
@@ -336,14 +336,14 @@ public class GUIEntityMinimap : GUIEntity
         protected void Refresh()
         {
             // The local unit gets a view cone, and teammates get an arrow.
-            bool flag1 = this.mUnit.GetBattle().GetLocalUnit() == this.mUnit;
-            ushort num = this.mUnit.GetBattle().GetTeamPosition(this.mUnit);
+            bool isLocal = this.mUnit.GetBattle().GetLocalUnit() == this.mUnit;
+            ushort teamPosition = this.mUnit.GetBattle().GetTeamPosition(this.mUnit);
             // Solo teams show no position number; everyone else shows their team slot.
-            bool flag2 = (int) this.mUnit.GetBattle().GetTeamSize(this.mUnit.GetTeam()) <= 1;
-            this.mDirectionView.enabled = flag1;
-            this.mDirectionArrow.enabled = !flag1;
-            this.mDirectionBG.color = Utility.GetTeamMemberColor(num);
-            this.mTeamPosition.text = flag2 ? string.Empty : ((int) num).ToString();
+            bool isSolo = this.mUnit.GetBattle().GetTeamSize(this.mUnit.GetTeam()) <= 1;
+            this.mDirectionView.enabled = isLocal;
+            this.mDirectionArrow.enabled = !isLocal;
+            this.mDirectionBG.color = Utility.GetTeamMemberColor(teamPosition);
+            this.mTeamPosition.text = isSolo ? string.Empty : teamPosition.ToString();
         }
 
         public void SetScale(float scale)
@@ -372,7 +372,7 @@ public class GUIEntityMinimap : GUIEntity
 
         public void Destroy()
         {
-            UnityEngine.Object.Destroy((UnityEngine.Object) this.mGroup);
+            UnityEngine.Object.Destroy(this.mGroup);
         }
 
         public bool IsVisible()
@@ -496,7 +496,7 @@ public class GUIEntityMinimap : GUIEntity
 
         public void Destroy()
         {
-            UnityEngine.Object.Destroy((UnityEngine.Object) this.mWindow);
+            UnityEngine.Object.Destroy(this.mWindow);
         }
 
         public void SetupItemZone()
@@ -527,28 +527,28 @@ public class GUIEntityMinimap : GUIEntity
         {
             // Guards against a window that has already been destroyed; Unity's overloaded null
             // check covers destroyed objects.
-            if (!((UnityEngine.Object) this.mWindow != (UnityEngine.Object) null))
+            if (this.mWindow == null)
                 return;
             this.mWindow.transform.SetAsLastSibling();
         }
 
         protected Vector2 GetUnitMapPosition(Unit unit)
         {
-            Vector3 vector3 = GUIEntityMinimap.GetUnitWorldPosition(unit) - this.mMapCenter;
+            Vector3 offset = GUIEntityMinimap.GetUnitWorldPosition(unit) - this.mMapCenter;
             // The world XZ offset from the map centre, scaled to item-group pixels. The group's
             // own rotation then aligns it with the camera.
-            return new Vector2(vector3.x, vector3.z) * this.mScaleFactor;
+            return new Vector2(offset.x, offset.z) * this.mScaleFactor;
         }
 
         private Vector2 GetZoneMapPosition(Vector3 center)
         {
-            Vector3 vector3 = center - this.mMapCenter;
-            return new Vector2(vector3.x, vector3.z) * this.mScaleFactor;
+            Vector3 offset = center - this.mMapCenter;
+            return new Vector2(offset.x, offset.z) * this.mScaleFactor;
         }
 
         private float GetZoneSize(float radius)
         {
-            return (float) ((double) radius * (double) this.mScaleFactor * 2.0);
+            return radius * this.mScaleFactor * 2.0f;
         }
 
         private float GetUnitMapAngle(Unit unit)
@@ -660,7 +660,7 @@ public class GUIEntityMinimap : GUIEntity
             this.mTimeCounter += deltaTime;
             // Counts in whole seconds. Leftover time past one second is dropped when the counter
             // resets, so long frames slowly lag the countdown.
-            if ((double) this.mTimeCounter < 1.0)
+            if (this.mTimeCounter < 1.0f)
                 return;
             this.mTimeCounter = 0.0f;
             this.Tick();
@@ -681,50 +681,50 @@ public class GUIEntityMinimap : GUIEntity
                 Vector3 unitWorldPosition = GUIEntityMinimap.GetUnitWorldPosition(this.mUnit);
                 Vector3 center = safeZone.mCenter;
                 Vector3 destZoneCenter = destZone.mCenter;
-                float mRadius = safeZone.mRadius;
+                float zoneRadius = safeZone.mRadius;
                 float destZoneRadius = destZone.mRadius;
-                float num1 = Vector3.Magnitude(unitWorldPosition - center);
-                float num2 = Vector3.Magnitude(unitWorldPosition - destZoneCenter);
+                float zoneDistance = Vector3.Magnitude(unitWorldPosition - center);
+                float destZoneDistance = Vector3.Magnitude(unitWorldPosition - destZoneCenter);
                 // Outside the current zone the marker is pinned at the start of the bar, but the
                 // distance to the destination edge is still shown.
-                if ((double) num1 >= (double) mRadius)
+                if (zoneDistance >= zoneRadius)
                 {
                     if (!this.mIsDistanceTextRightSide)
                         this.SetDistanceTextAtRightSide();
-                    this.DisplayDistance(num2 - destZoneRadius);
+                    this.DisplayDistance(destZoneDistance - destZoneRadius);
                     this.SetRunNoticePosition(0f);
                 }
                 else
                 {
                     // Already inside the destination zone: there is nothing to run to, so the
                     // marker goes to the end of the bar and the distance is hidden.
-                    if ((double) num2 < (double) destZoneRadius)
+                    if (destZoneDistance < destZoneRadius)
                     {
                         if (this.mIsDistanceTextRightSide)
                             this.SetDistanceTextAtLeftSide();
                         this.HideDistance();
                         this.SetRunNoticePosition(1f);
                     }
-                    else if ((double) num1 < (double) mRadius && (double) num2 >= (double) destZoneRadius)
+                    else if (zoneDistance < zoneRadius && destZoneDistance >= destZoneRadius)
                     {
-                        this.DisplayDistance(num2 - destZoneRadius);
-                        float num3 = mRadius - num1;
-                        float num4 = num2 - destZoneRadius;
+                        this.DisplayDistance(destZoneDistance - destZoneRadius);
+                        float insideZone = zoneRadius - zoneDistance;
+                        float outsideDestZone = destZoneDistance - destZoneRadius;
                         // Fraction of the way from the current zone edge to the destination zone
                         // edge. For example 30 inside the current edge and 10 outside the
                         // destination edge gives 30 / 40 = 0.75. The denominator cannot be zero
-                        // here, because num3 > 0 in this branch.
-                        float num5 = num3 / (num3 + num4);
+                        // here, because insideZone > 0 in this branch.
+                        float progress = insideZone / (insideZone + outsideDestZone);
                         // Past the halfway point the marker sits toward the right end of the bar,
                         // so the text flips to the left side to stay on the bar.
-                        if ((double) num5 > 0.5)
+                        if (progress > 0.5f)
                         {
                             if (this.mIsDistanceTextRightSide)
                                 this.SetDistanceTextAtLeftSide();
                         }
                         else if (!this.mIsDistanceTextRightSide)
                             this.SetDistanceTextAtRightSide();
-                        this.SetRunNoticePosition(num5);
+                        this.SetRunNoticePosition(progress);
                     }
                 }
             }
@@ -768,7 +768,7 @@ public class GUIEntityMinimap : GUIEntity
 
         public void Destroy()
         {
-            UnityEngine.Object.Destroy((UnityEngine.Object) this.mWindow);
+            UnityEngine.Object.Destroy(this.mWindow);
         }
 
         private void Tick()
@@ -794,16 +794,16 @@ public class GUIEntityMinimap : GUIEntity
         {
             // Formats as MM:SS with zero padding. For example 125 seconds gives "02:05". Minutes
             // of 100 or more print with three digits.
-            int num1 = this.mStateRemainTime / 60;
-            int num2 = this.mStateRemainTime - num1 * 60;
+            int minutes = this.mStateRemainTime / 60;
+            int seconds = this.mStateRemainTime - minutes * 60;
             StringBuilder stringBuilder = new StringBuilder();
-            if (num1 < 10)
+            if (minutes < 10)
                 stringBuilder.Append(0);
-            stringBuilder.Append(num1);
+            stringBuilder.Append(minutes);
             stringBuilder.Append(":");
-            if (num2 < 10)
+            if (seconds < 10)
                 stringBuilder.Append(0);
-            stringBuilder.Append(num2);
+            stringBuilder.Append(seconds);
             this.mRemainTime.text = stringBuilder.ToString();
         }
 
@@ -812,31 +812,31 @@ public class GUIEntityMinimap : GUIEntity
             // Elapsed shrink seconds over the total. With shrinkTime 60 and 45 remaining, the fill
             // is 15 / 60 = 0.25. A shrink time of zero divides by zero, but SetShrinkProgress
             // clamps the result before use.
-            int num = this.mShrinkTime - this.mStateRemainTime;
-            float percent = (float) num / (float) this.mShrinkTime;
+            int elapsed = this.mShrinkTime - this.mStateRemainTime;
+            float percent = (float) elapsed / this.mShrinkTime;
             this.SetShrinkProgress(percent);
         }
 
         private void SetShrinkProgress(float percent)
         {
             percent = Mathf.Clamp(percent, 0.0f, 1f);
-            float num1 = 7f;
-            float num2 = 175f;
+            float emptyWidth = 7f;
+            float fullWidth = 175f;
             // Linear interpolation of the bar width from 7 at empty to 175 at full. Half done
             // gives 7 * 0.5 + 175 * 0.5 = 91.
-            float x = num1 * (1f - percent) + num2 * percent;
+            float x = emptyWidth * (1f - percent) + fullWidth * percent;
             this.mShrinkProgress.sizeDelta = new Vector2(x, this.mShrinkProgress.sizeDelta.y);
         }
 
         private void SetRunNoticePosition(float percent)
         {
             percent = Mathf.Clamp(percent, 0f, 1f);
-            float num1 = -40f;
-            float num2 = 128f;
+            float edgeX = -40f;
+            float safeX = 128f;
             Vector2 anchoredPosition = this.mRunNotice.anchoredPosition;
             // The marker's x runs from -40 at the zone edge to 128 at safety. A value of 0.5 gives
             // 44.
-            this.mRunNotice.anchoredPosition = new Vector2(num1 * (1f - percent) + num2 * percent, anchoredPosition.y);
+            this.mRunNotice.anchoredPosition = new Vector2(edgeX * (1f - percent) + safeX * percent, anchoredPosition.y);
         }
 
         private void SetDistanceTextAtRightSide()
@@ -861,11 +861,11 @@ public class GUIEntityMinimap : GUIEntity
                 this.mRemainDistance.enabled = true;
             // Truncates toward zero and floors negatives at 0, so standing just inside an edge
             // reads "0m".
-            int num = (int) distance;
-            if (num < 0)
-                num = 0;
+            int meters = (int) distance;
+            if (meters < 0)
+                meters = 0;
             StringBuilder stringBuilder = new StringBuilder();
-            stringBuilder.Append(num);
+            stringBuilder.Append(meters);
             stringBuilder.Append('m');
             this.mRemainDistance.text = stringBuilder.ToString();
         }

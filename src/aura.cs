@@ -64,7 +64,7 @@ namespace CS
     {
       // Expires only once the countdown goes below zero, so an effect with 0.5 left after a 0.5
       // step still lasts one more update.
-      return (double) this.mMaxDuration > 0.0 && (double) this.mDuration < 0.0;
+      return this.mMaxDuration > 0.0f && this.mDuration < 0.0f;
     }
 
     public float GetMisc()
@@ -109,7 +109,7 @@ namespace CS
     {
       // Stops counting once below zero, so a single large delta can leave the value negative
       // and expired.
-      if ((double) this.mMaxDuration <= 0.0 || (double) this.mDuration < 0.0)
+      if (this.mMaxDuration <= 0.0f || this.mDuration < 0.0f)
         return;
       this.mDuration -= deltaTime;
     }
