@@ -21,25 +21,25 @@ namespace CS
             camera.transform.localPosition = new Vector3(-2.98f, 3.20f, 6.60f);
             camera.transform.localEulerAngles = new Vector3(13.338f, 145.000f, 0.000f);
 
-            Camera component = camera.AddComponent<Camera>();
+            Camera cameraComponent = camera.AddComponent<Camera>();
             // Clearing only depth draws this stage over whatever the other cameras have already
             // rendered.
-            component.clearFlags = CameraClearFlags.Depth;
-            component.cullingMask = 1 << LayerMask.NameToLayer(RenderLayer.ChestOpen);
-            component.fieldOfView = 45.0f;
-            component.nearClipPlane = 0.05f;
-            component.farClipPlane = 100.0f;
+            cameraComponent.clearFlags = CameraClearFlags.Depth;
+            cameraComponent.cullingMask = 1 << LayerMask.NameToLayer(RenderLayer.ChestOpen);
+            cameraComponent.fieldOfView = 45.0f;
+            cameraComponent.nearClipPlane = 0.05f;
+            cameraComponent.farClipPlane = 100.0f;
 
             GameObject light = new GameObject("Light");
             light.transform.SetParent(mScene.transform, false);
             light.transform.localEulerAngles = new Vector3(53.075f, -521.254f, -527.380f);
 
-            Light component2 = light.AddComponent<Light>();
-            component2.type = LightType.Directional;
-            component2.color = new Color32(255, 216, 163, 255);
-            component2.intensity = 0.97f;
-            component2.shadows = LightShadows.Hard;
-            component2.cullingMask = 1 << LayerMask.NameToLayer(RenderLayer.ChestOpen);
+            Light lightComponent = light.AddComponent<Light>();
+            lightComponent.type = LightType.Directional;
+            lightComponent.color = new Color32(255, 216, 163, 255);
+            lightComponent.intensity = 0.97f;
+            lightComponent.shadows = LightShadows.Hard;
+            lightComponent.cullingMask = 1 << LayerMask.NameToLayer(RenderLayer.ChestOpen);
         }
 
         public void Destroy()
