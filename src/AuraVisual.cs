@@ -24,9 +24,9 @@ namespace CS
 
     public void Destroy()
     {
-      if (!((Object) this.mEffect != (Object) null))
+      if (this.mEffect == null)
         return;
-      Object.Destroy((Object) this.mEffect);
+      Object.Destroy(this.mEffect);
     }
 
     public AuraType GetAura()
@@ -38,9 +38,9 @@ namespace CS
     public void SetEnabled(bool enabled)
     {
       // Only enabling creates the effect; disabling before it exists does nothing.
-      if (enabled && (Object) this.mEffect == (Object) null)
+      if (enabled && this.mEffect == null)
         this.InstantiateEffect();
-      if (!((Object) this.mEffect != (Object) null))
+      if (this.mEffect == null)
         return;
       Renderer[] componentsInChildren = this.mEffect.GetComponentsInChildren<Renderer>();
       for (int index = 0; index < componentsInChildren.Length; ++index)
@@ -56,7 +56,7 @@ namespace CS
     {
       // Without a loaded entity there is nothing to attach to; a later enable will try again.
       GameObject entity = this.mCaster.GetVisual().GetEntity().GetEntity();
-      if ((Object) entity == (Object) null)
+      if (entity == null)
         return;
 
       // Both speed-up types share one effect; types without a match leave the effect null and the
@@ -78,7 +78,7 @@ namespace CS
         this.mEffect = Object.Instantiate<GameObject>(AssetBundleManager.Instance.Retrieve(AssetBundleNames.Effect).GetAsset<GameObject>("CS_Effect_Recover"), entity.transform, false);
       }
 
-      if (!((Object) this.mEffect != (Object) null))
+      if (this.mEffect == null)
         return;
       // Only added to effects actually created, since Instantiate is skipped for other aura types.
       this.mEffect.AddComponent<OccludedSystem.OccludedBlocker>();

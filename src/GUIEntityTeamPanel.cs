@@ -57,12 +57,12 @@ namespace CS {
                 // The stored state starts at the enum default, so the first Update may report no
                 // change and skip the layout if that default matches the unit's state.
                 if (mDeathState != deathState) {
-                    changed |= true;
+                    changed = true;
                     mDeathState = deathState;
                 }
                 bool mount = mUnit.IsMounted();
                 if (mMounted != mount) {
-                    changed |= true;
+                    changed = true;
                     mMounted = mount;
                 }
 
