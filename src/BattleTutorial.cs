@@ -438,8 +438,7 @@ namespace CS
         {
             mSafeZoneSource.Read(br);
             mSafeZoneDest.Read(br);
-            // mSafeZone is aliased to the source object, not copied, so both names refer to the
-            // same zone.
+            // SafeZone is a struct, so mSafeZone starts as a copy of the source zone.
             mSafeZone = mSafeZoneSource;
             mSafeZoneSteadyTime = br.ReadSingle();
             SetSafeZoneState(BattleSurvival.SafeZoneState.SZ_SPAWN);
@@ -489,8 +488,8 @@ namespace CS
 
         protected void HandleSafeZoneSteady(BinaryReader br)
         {
-            // Source now aliases dest, so the Read below overwrites both and mSafeZone too; the
-            // steady phase starts from the new dest values.
+            // SafeZone is a struct: source takes a copy of the previous dest, the Read below
+            // fills dest alone, and the steady phase starts from the source values.
             mSafeZoneSource = mSafeZoneDest;
             mSafeZoneDest.Read(br);
             mSafeZone = mSafeZoneSource;
