@@ -192,7 +192,7 @@ namespace CS {
                 Debug.LogWarning("Disconnect from " + (sk != null ? sk.RemoteEndPoint.ToString() : "closed socket") + ".");
                 LogException(e);
                 Close();
-                mBuffer.Pop(mBuffer.Size);
+                mBuffer.Clear();
                 OnDisconnect();
             }
         }

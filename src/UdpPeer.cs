@@ -138,7 +138,7 @@ namespace CS {
                 }
             } catch (Exception e) {
                 Debug.LogWarning(e);
-                mBuffer.Pop(mBuffer.Size);
+                mBuffer.Clear();
                 Close();
             }
         }
