@@ -2766,6 +2766,11 @@ namespace CS
                 {
                     vehicle.ReadStatus(br);
                 }
+                else
+                {
+                    // An unknown vehicle's status (position, rotation, speed) is skipped, so later entries stay aligned.
+                    br.ReadBytes(sizeof(float) * 8);
+                }
             }
         }
 
@@ -3143,11 +3148,15 @@ namespace CS
                 Creature creature = GetCreature(cid);
                 if (creature != null)
                 {//sync
-                    // Each creature record is a status block followed by a path corner. Unknown
-                    // creature IDs are not consumed, so later entries misalign.
+                    // Each creature record is a status block followed by a path corner.
                     creature.ReadStatus(br, false);
                     int cornerId = br.ReadInt32();
                     creature.SetPathCorner(cornerId);
+                }
+                else
+                {
+                    // An unknown creature's position and path corner are skipped, so later entries stay aligned.
+                    br.ReadBytes(sizeof(float) * 3 + sizeof(int));
                 }
             }
         }
@@ -3276,10 +3285,14 @@ namespace CS
                 Bot bot = GetBot(bid);
                 if (bot != null)
                 {//sync
-                    // Like the creature sync, an unknown bot ID leaves its status block unread.
                     bot.GetUnit().ReadStatus(br, false);
                     int cornerId = br.ReadInt32();
                     bot.SetPathCorner(cornerId);
+                }
+                else
+                {
+                    // Like the creature sync, an unknown bot's status block and path corner are skipped.
+                    br.ReadBytes(sizeof(float) * 5 + sizeof(int));
                 }
             }
         }
@@ -3422,8 +3435,12 @@ namespace CS
                 Player player = GetPlayer(pid);
                 if (player != null)
                 {
-                    // An unknown player ID leaves that player's status block unread.
                     player.GetUnit().ReadStatus(br, false);
+                }
+                else
+                {
+                    // An unknown player's status block is skipped, so later entries stay aligned.
+                    br.ReadBytes(sizeof(float) * 5);
                 }
             }
         }

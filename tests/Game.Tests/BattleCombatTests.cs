@@ -62,6 +62,18 @@ namespace Game.Tests
                 run.Server.Battle.Damage(u, damage, null, before => new Packet(NetMessage.MSG_UNIT_FALL).U32(u.Id).F32(before).F32(damage));
         }
 
+        /// <summary>Where the client has the creature or the bot's unit of the id (the battle's GetCreature or GetBot).</summary>
+        static Vector3 OnClient(GameRun run, string getter, uint id)
+        {
+            object stage = run.Type("CS.StageManager").GetProperty("Instance").GetValue(null);
+            stage = stage.GetType().GetMethod("GetCurrentStage").Invoke(stage, null);
+            object battle = stage.GetType().GetMethod("GetBattle").Invoke(stage, null);
+            object found = battle.GetType().GetMethod(getter, new[] { typeof(uint) }).Invoke(battle, new object[] { id });
+            if (getter == "GetBot") found = found.GetType().GetMethod("GetUnit").Invoke(found, null);
+            object p = found.GetType().GetMethod("GetPosition").Invoke(found, null);
+            return new Vector3((float)p.GetType().GetField("x").GetValue(p), (float)p.GetType().GetField("y").GetValue(p), (float)p.GetType().GetField("z").GetValue(p));
+        }
+
         /// <summary>Runs frames until the condition on the server's battle holds (15 s at most).</summary>
         static void Until(GameRun run, Func<ServerBattle, bool> condition, string what)
         {
@@ -92,7 +104,8 @@ namespace Game.Tests
         }
 
         /// <summary>A tap on the right half faces the nearest enemy and fires; the server echoes the operate, hits the bot
-        /// the gun points at and lowers its health, which the client shows; the right button's special action echoes.</summary>
+        /// the gun points at and lowers its health, which the client shows; the right button's special action echoes; a
+        /// bots' status list moves the bot past an id the client does not know.</summary>
         [Fact]
         public void ATapFiresAndTheServersHitLowersTheBotsHealth()
         {
@@ -105,6 +118,16 @@ namespace Game.Tests
                 run.WaitFor("NameBoard(Clone)/EffectGroup/CombatText(Clone): " + GunDataManager.Instance.GetData(ServerBattle.LOADOUT_GUN).mDamage);
                 run.Command("press 900 360 right");
                 run.Until(() => run.ServerLog.Contains("-> MSG_SPECIAL_OPERATE unit="), "the special operate echoed");
+
+                // A bots' status list that starts with an id the client does not know still moves the bot after it.
+                BattleBot bot = Locked(run, b => b.Bots[0]);
+                lock (run.Server.Lock)
+                {
+                    bot.Unit.Position += new Vector3(0f, 0f, 10f);
+                    run.Server.Battle.Broadcast(Current(run), new Packet(NetMessage.MSG_BOTS_STATUS).U16(2)
+                        .U32(Current(run).NewId()).Status(bot.Unit).I32(0).U32(bot.Id).Status(bot.Unit).I32(0));
+                }
+                run.Until(() => Vector3.Distance(OnClient(run, "GetBot", bot.Id), bot.Unit.Position) < 0.5f, "the bot moved by the list");
             }
         }
 
@@ -255,7 +278,7 @@ namespace Game.Tests
         }
 
         /// <summary>Zombie from the hall: a wave is announced, its creatures come for the player; a tap shoots the nearest
-        /// creature and the server lowers its health.</summary>
+        /// creature and the server lowers its health; the creatures' status list moves one past a creature that expired.</summary>
         [Fact]
         public void ZombieWavesBringCreaturesThatTheGunHurts()
         {
@@ -267,6 +290,16 @@ namespace Game.Tests
                 run.Command("press 900 360");
                 Until(run, b => b.Creatures.Any(c => c.Health < c.Data.mMaxHealth), "a creature hit");
                 Assert.Contains("-> MSG_BULLET_HIT_CREATURE shooter=", run.ServerLog);
+
+                // The client lets the first creature expire while the server still lists it: the next one still moves.
+                BattleCreature gone = Locked(run, b => b.Creatures[0]), moved = Locked(run, b => b.Creatures[1]);
+                lock (run.Server.Lock)
+                {
+                    run.Server.Battle.Broadcast(Current(run), new Packet(NetMessage.MSG_CREATURE_EXPIRE).U32(gone.Id));
+                    moved.Position += new Vector3(0f, 0f, 40f);
+                }
+                // Positions go out once a second; the creature walks the 40 back in some 16 s.
+                run.Until(() => Vector3.Distance(OnClient(run, "GetCreature", moved.Id), moved.Position) < 5f, "the creature moved by the list", 6);
             }
         }
 
