@@ -62,14 +62,19 @@ namespace Game.Tests
                 run.Server.Battle.Damage(u, damage, null, before => new Packet(NetMessage.MSG_UNIT_FALL).U32(u.Id).F32(before).F32(damage));
         }
 
-        /// <summary>Where the client has the creature or the bot's unit of the id (the battle's GetCreature or GetBot).</summary>
-        static Vector3 OnClient(GameRun run, string getter, uint id)
+        /// <summary>The client's battle (the current stage's).</summary>
+        static object ClientBattle(GameRun run)
         {
             object stage = run.Type("CS.StageManager").GetProperty("Instance").GetValue(null);
             stage = stage.GetType().GetMethod("GetCurrentStage").Invoke(stage, null);
-            object battle = stage.GetType().GetMethod("GetBattle").Invoke(stage, null);
+            return stage.GetType().GetMethod("GetBattle").Invoke(stage, null);
+        }
+
+        /// <summary>Where the client has the unit or creature of the id (the battle's GetUnit or GetCreature).</summary>
+        static Vector3 OnClient(GameRun run, string getter, uint id)
+        {
+            object battle = ClientBattle(run);
             object found = battle.GetType().GetMethod(getter, new[] { typeof(uint) }).Invoke(battle, new object[] { id });
-            if (getter == "GetBot") found = found.GetType().GetMethod("GetUnit").Invoke(found, null);
             object p = found.GetType().GetMethod("GetPosition").Invoke(found, null);
             return new Vector3((float)p.GetType().GetField("x").GetValue(p), (float)p.GetType().GetField("y").GetValue(p), (float)p.GetType().GetField("z").GetValue(p));
         }
@@ -127,7 +132,7 @@ namespace Game.Tests
                     run.Server.Battle.Broadcast(Current(run), new Packet(NetMessage.MSG_BOTS_STATUS).U16(2)
                         .U32(Current(run).NewId()).Status(bot.Unit).I32(0).U32(bot.Id).Status(bot.Unit).I32(0));
                 }
-                run.Until(() => Vector3.Distance(OnClient(run, "GetBot", bot.Id), bot.Unit.Position) < 0.5f, "the bot moved by the list");
+                run.Until(() => Vector3.Distance(OnClient(run, "GetUnit", bot.Unit.Id), bot.Unit.Position) < 0.5f, "the bot moved by the list");
             }
         }
 
@@ -314,9 +319,7 @@ namespace Game.Tests
                 run.Command("click BattleTutorial(Clone)/Panel0/Click");
                 run.WaitFor("BattleTutorial(Clone)/Panel1/Background/Text: Walk to the door.");
                 // The door and loot steps need the tutorial map's doorway, which the empty scene lacks.
-                object stage = run.Type("CS.StageManager").GetProperty("Instance").GetValue(null);
-                stage = stage.GetType().GetMethod("GetCurrentStage").Invoke(stage, null);
-                object battle = stage.GetType().GetMethod("GetBattle").Invoke(stage, null);
+                object battle = ClientBattle(run);
                 battle.GetType().GetMethod("SetStep").Invoke(battle, new[] { Enum.Parse(run.Type("CS.BattleTutorial+Step"), "STEP_LOOT_END") });
                 run.WaitFor("BattleTutorial(Clone)/Panel6/Click/Text");
                 run.Command("click BattleTutorial(Clone)/Panel6/Click");
